@@ -75,7 +75,7 @@ namespace MacMBoxExport
                                     if (IsAccessTokenExpired(respCreate, resultStr))
                                     {
                                         bool aub = LogDll.WriteErrorLog("RefreshTokensAsync Start.");
-                                        if (!Task.Run(() => RefreshTokensAsync(ConstantsDll.DataCenterZD)).Result)
+                                        if (!Task.Run(() => RefreshZdTokensAsync(ConstantsDll.DataCenterZD)).Result)
                                         {
                                             bool auf = LogDll.WriteErrorLog("RefreshTokensAsync Failed.");
                                             return 2;

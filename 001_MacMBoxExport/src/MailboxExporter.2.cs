@@ -34,9 +34,6 @@ using Microsoft.Graph.Me.Calendars.Item.Events;
 using Microsoft.Graph.Users.Item.Calendars.Item.Events;
 using System.Text.Json;
 using Azure.Identity;
-using Microsoft.Graph.Users.Item.ExportItem;
-using JsonRequestBody = MacMBoxExport.Function1.JsonRequestBody;
-using JsonResponseBody = MacMBoxExport.Function1.JsonResponseBody;
 using Microsoft.Graph.Users.Item.MailFolders;
 using Microsoft.Graph.Users.Item.ContactFolders.Item.Contacts;
 

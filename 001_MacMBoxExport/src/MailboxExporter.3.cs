@@ -5,8 +5,6 @@ using System.Web;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using Microsoft.Win32.SafeHandles;
 using Microsoft.Graph;
 using Mono.Data.Sqlite;

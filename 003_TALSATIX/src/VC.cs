@@ -8,11 +8,9 @@ using Foundation;
 using CoreGraphics;
 using AppKit;
 
-using Aspose.Email.Outlook;
 using Aspose.Email.Clients.Imap;
 using Aspose.Email.Clients;
 using Aspose.Email.Mime;
-using Aspose.Email.Live.Demos.UI;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Users.Item.MailFolders;
 using Microsoft.Graph.Users.Item.MailFolders.Item.ChildFolders;

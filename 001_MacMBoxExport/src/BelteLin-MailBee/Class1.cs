@@ -123,7 +123,7 @@ namespace MacMBoxExport
 			}
 		}
 
-		public static async Task<int> GraphClientAsync()
+		public async Task<int> Tab1ELogin1Admin()
 		{
 			try
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Mono.Data.Sqlite;
-using ToolsDll;
 
 
 

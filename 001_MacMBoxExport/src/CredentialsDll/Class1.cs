@@ -9,8 +9,6 @@ namespace MacMBoxExport
 
     using Azure.Core;
 
-    using Dropbox.Api;
-    using Dropbox.Api.Files;
 
     using Microsoft.Graph;
     using Microsoft.Graph.Models;
@@ -18,7 +16,6 @@ namespace MacMBoxExport
     using Microsoft.Graph.Users.Item.ContactFolders.Item.Contacts;
     using Microsoft.Identity.Client;
 
-    using elnonor;
 
     public partial class MailboxExporter
     {
@@ -101,7 +98,7 @@ namespace MacMBoxExport
                     mse.Message + ConstantsDll.MSALEXCEP);
 
                 // MSAL auth-type errors
-                if (mse.ErrorCode == MsalError.InvalidGrant ||
+                if (mse.ErrorCode == MsalError.InvalidGrantError ||
                     mse.ErrorCode == MsalError.AuthenticationCanceledError)
                 {
                     ConstantsDll.NetNotAvl = true;

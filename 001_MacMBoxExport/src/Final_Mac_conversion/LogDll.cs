@@ -1089,6 +1089,53 @@ namespace MacMBoxExport
 			}
 			return 1;
 		}
+		// Prefixes and texts of the login and export error-log lines (MailboxExporter).
+		public const string LOGERRORLOG_PREFIX = "MailboxExporter: ";
+		public static string clsErrorLogpath = "MailboxExporter.CreateXMLFile: ";
+		public static string logDateFormat = "MM/dd/yyyy HH:mm:ss";
+		public static string logDateFormatInd = "dd/MM/yyyy HH:mm:ss";
+		public static System.Globalization.CultureInfo contUs = new System.Globalization.CultureInfo("en-US");
+		public static System.Globalization.CultureInfo contInd = new System.Globalization.CultureInfo("en-IN");
+		// Folder beside the library that holds the HTML templates of the exports.
+		public static string TemplatePath = AppContext.BaseDirectory.TrimEnd('/');
+		// The caller's stack frame, for MethodName.
+		public static System.Diagnostics.StackFrame LSF
+		{
+			get { return new System.Diagnostics.StackFrame(1); }
+		}
+		public static string MethodName(System.Diagnostics.StackFrame frame)
+		{
+			System.Reflection.MethodBase method = frame == null ? null : frame.GetMethod();
+			return method == null ? string.Empty : method.Name + ": ";
+		}
+		// Wait between Zoho token requests; returns the milliseconds waited.
+		public static async System.Threading.Tasks.Task<int> CalculateDelay()
+		{
+			int iDelay = 1000;
+			await System.Threading.Tasks.Task.Delay(iDelay);
+			return iDelay;
+		}
+		public static string atmm() { return "Tab1NextThread_LoginDll: "; }
+		public static string chuye() { return " (Gmail: typed host failed)"; }
+		public static string alertty() { return " (Gmail: imap.gmail.com failed)"; }
+		public static string theFive() { return " (Gmail: imap.googlemail.com failed)"; }
+		public static string and() { return " (Yandex: typed host failed)"; }
+		public static string huldx() { return " (Yandex: imap.yandex.com failed)"; }
+		public static string jokeAbright() { return " (Yandex: imap.yandex.ru failed)"; }
+		public static string lio() { return " (Yahoo: typed host failed)"; }
+		public static string maw() { return " (Yahoo: host without imap. failed)"; }
+		public static string nathannn() { return " (Yahoo: email domain failed)"; }
+		public static string juju() { return " (AOL: typed host failed)"; }
+		public static string atmmData() { return " (AOL: imap.aol.com failed)"; }
+		public static string good() { return " (AOL: imap.aol.co.uk failed)"; }
+		public static string kangthio() { return " (typed host failed)"; }
+		public static string atmmArr() { return " (host without imap. failed)"; }
+		public static string mad() { return " (email domain failed)"; }
+		public static string jaa() { return " (typed host failed)"; }
+		public static string jakaa() { return " (second host failed)"; }
+		public static string jakb() { return " (third host failed)"; }
+		public static string boomM() { return "Tab1NextThread_LoginDll: no IMAP client after login"; }
+		public static string jakM() { return " (login failed)"; }
 		private sealed class FolderRow
 		{
 			public string Folder;

@@ -15,8 +15,6 @@ using Microsoft.Graph.Me.Messages.Item.Attachments.Item;
 using Microsoft.Graph.Me.SendMail;
 using Microsoft.Graph.Models.Security;
 using Google.Apis.Drive.v3;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using Google.Apis.Gmail.v1;
 using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Auth.OAuth2.Responses;
@@ -24,20 +22,14 @@ using Google.Apis.Drive.v3.Data;
 using Google.Apis.Download;
 using NReco.Csv;
 using Mono.Data.Sqlite;
-using Org.BouncyCastle.Utilities;
 using Channel = Google.Apis.Gmail.v1.Data.Channel;
 using iText.Html2pdf;
-using MimeTypes;
 using Microsoft.Graph.Contacts;
 using MailBee.Mime;
-using MailBee.Pop3Mail;
 using MailBee.ImapMail;
-using Org.BouncyCastle.Crypto.Parameters;
 using Aspose.Email;
 using Aspose.Email.Mapi;
-using Aspose.Email.Live.Demos.UI.Models;
 using Microsoft.Graph.Me.Messages.Item.Move;
-using Microsoft.Graph.Communications.Calls.GetPlaceOrPlaces;
 
 namespace MacMBoxExport
 {
@@ -122,7 +114,7 @@ namespace MacMBoxExport
                             ConstantsDll.FOUR, mex.ErrorCode, ConstantsDll.SEVEN, mex.Message, ConstantsDll.FIFTEEN
                         }));
                 var code = mex.ErrorCode;
-                bool bNw = (code == MsalError.RequestTimeout || code == MsalError.MsalClientException);
+                bool bNw = (code == MsalError.RequestTimeout || code == MsalError.NetworkNotAvailableError);
                 if (bNw) 
                 { 
                     ConstantsDll.NetNotAvl = true; 
@@ -240,7 +232,7 @@ namespace MacMBoxExport
                             ConstantsDll.FOUR, mex.ErrorCode, ConstantsDll.SEVEN, mex.Message, ConstantsDll.FIFTEEN
                         }));
                 var code = mex.ErrorCode;
-                bool bNw = (code == MsalError.RequestTimeout || code == MsalError.MsalClientException);
+                bool bNw = (code == MsalError.RequestTimeout || code == MsalError.NetworkNotAvailableError);
                 if (bNw)
                 {
                     ConstantsDll.NetNotAvl = true;

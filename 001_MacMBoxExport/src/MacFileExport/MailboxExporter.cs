@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Aspose.Email;
 using Microsoft.Graph.Models;
-using mac_log_dll;
 
 namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        private async Task<Microsoft.Graph.Models.Message> CreateMessageMSGraph(MailMessage mailMessage, bool flag, string folderID)
+        public async Task<Microsoft.Graph.Models.Message> CreateMessageMSGraph(MailMessage mailMessage, bool flag, string folderID)
         {
             return await this.CreateMessageMSGraphCore(mailMessage, flag, folderID, true, "Mac_CreateMessageMSGraph:");
         }
@@ -140,7 +139,7 @@ namespace MacMBoxExport
                 try
                 {
                     message = await this.ExecuteGraphWithRetryAsync(
-                        () => this.GraphClient.Users["me"].MailFolders[folderID].Messages.PostAsync(requestBody),
+                        () => ConstantsDll.graphClientTar.Users["me"].MailFolders[folderID].Messages.PostAsync(requestBody),
                         "Mac_API: CreateMessageMSGraph POST | tag: " + tag);
                 }
                 catch (Exception exMsg)

@@ -18,7 +18,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using LogRvItemInformationSpace;
 
 namespace MacMBoxExport
 {

@@ -11,11 +11,8 @@ using System.Security.Cryptography;
 
 using MailBee.Mime;
 using MailBee.ImapMail;
-using MailBee.IO;
 using System.Threading.Tasks;
 
-using Dropbox.Api;
-using Dropbox.Api.Files;
 
 using Google.Apis.Drive.v3;
 using File = Google.Apis.Drive.v3.Data.File;

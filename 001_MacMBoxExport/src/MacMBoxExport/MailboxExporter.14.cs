@@ -19,16 +19,9 @@ using Microsoft.Identity.Client;
 using Aspose.Words;
 using Azure.Core.Extensions;
 using System.Security.Cryptography;
-using Dropbox.Api.Sharing;
-using Dropbox.Api.Files;
-using Dropbox.Api;
 using System.Net.NetworkInformation;
 using Google.Apis.Util.Store;
 using Sys = System;
-using Org.BouncyCastle.Asn1.Ocsp;
-using Org.BouncyCastle.Asn1.Cmp;
-using Org.BouncyCastle.Asn1.Pkcs;
-using Org.BouncyCastle.Utilities;
 using System.Security.Cryptography.X509Certificates;
 
 namespace MacMBoxExport
@@ -115,7 +108,7 @@ namespace MacMBoxExport
             {
                 LogDll.WriteErrorLog($"MsalClientException Error Code: {msex.ErrorCode}:: {msex.Message}");
 
-                if (msex.ErrorCode == Microsoft.Identity.Client.MsalError.NetworkNotAvailable || msex.ErrorCode == Microsoft.Identity.Client.MsalError.RequestTimeout)
+                if (msex.ErrorCode == Microsoft.Identity.Client.MsalError.NetworkNotAvailableError || msex.ErrorCode == Microsoft.Identity.Client.MsalError.RequestTimeout)
                 {
                     ConstantsDll.NetNotAvl = true;
                     return null;
@@ -242,7 +235,7 @@ namespace MacMBoxExport
             {
                 LogDll.WriteErrorLog($"MsalClientException Error Code: {msex.ErrorCode}:: {msex.Message}");
 
-                if (msex.ErrorCode == Microsoft.Identity.Client.MsalError.NetworkNotAvailable || msex.ErrorCode == Microsoft.Identity.Client.MsalError.RequestTimeout)
+                if (msex.ErrorCode == Microsoft.Identity.Client.MsalError.NetworkNotAvailableError || msex.ErrorCode == Microsoft.Identity.Client.MsalError.RequestTimeout)
                 {
                     ConstantsDll.NetNotAvl = true;
                     return null;

@@ -17,7 +17,7 @@ namespace MacMBoxExport
             MailFolderCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.MailFolders.GetAsync();
+                return await ConstantsDll.graphClient.Me.MailFolders.GetAsync();
                
             }
             catch (ServiceException ex2)
@@ -32,7 +32,7 @@ namespace MacMBoxExport
             MailFolderCollectionResponse result1 = null;
             try
             {                
-                return await App.GraphClient.Me.MailFolders.WithUrl(folderID.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Me.MailFolders.WithUrl(folderID.OdataNextLink).GetAsync();
                 
             }
             catch (ServiceException ex2)
@@ -47,7 +47,7 @@ namespace MacMBoxExport
             MailFolderCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.MailFolders[folToken].ChildFolders.GetAsync();                
+                return await ConstantsDll.graphClient.Me.MailFolders[folToken].ChildFolders.GetAsync();                
             }
             catch (ServiceException ex2)
             {
@@ -61,7 +61,7 @@ namespace MacMBoxExport
             MailFolderCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.MailFolders[folToken].ChildFolders.WithUrl(folderID.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Me.MailFolders[folToken].ChildFolders.WithUrl(folderID.OdataNextLink).GetAsync();
              
             }
             catch (ServiceException ex2)
@@ -76,11 +76,11 @@ namespace MacMBoxExport
             Stream result1 = null;
             try
             {
-                var requestInfo = App.GraphClient.Me.Messages[messID].ToGetRequestInformation(  I=>
+                var requestInfo = ConstantsDll.graphClient.Me.Messages[messID].ToGetRequestInformation(  I=>
                 {
                     I.Options.Add(CoreRedirectHandler.OptionsName, disableRedirect);
                 });
-                return await App.GraphClient.RequestAdapter.SendPrimitiveAsync<Stream>(requestInfo);          
+                return await ConstantsDll.graphClient.RequestAdapter.SendPrimitiveAsync<Stream>(requestInfo);          
             }
             catch (ServiceException ex2)
             {
@@ -157,11 +157,11 @@ namespace MacMBoxExport
             try
             {
 
-                var requestInfo2 = App.GraphClient.Users[uID].Messages[messID].ToGetRequestInformation(r =>
+                var requestInfo2 = ConstantsDll.graphClient.Users[uID].Messages[messID].ToGetRequestInformation(r =>
                 {
                     r.Options.Add(CoreRedirectHandler.OptionsName, disableRedirect);
                 });
-                return await App.GraphClient.RequestAdapter.SendPrimitiveAsync<Stream>(requestInfo2);
+                return await ConstantsDll.graphClient.RequestAdapter.SendPrimitiveAsync<Stream>(requestInfo2);
                 
             }
             catch (ServiceException ex2)
@@ -176,7 +176,7 @@ namespace MacMBoxExport
             MessageCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.MailFolders[folderID].Messages.GetAsync();
+                return await ConstantsDll.graphClient.Me.MailFolders[folderID].Messages.GetAsync();
              
             }
             catch (ServiceException ex2)
@@ -191,7 +191,7 @@ namespace MacMBoxExport
             MessageCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Users[userID].MailFolders[folderID].Messages.GetAsync();
+                return await ConstantsDll.graphClient.Users[userID].MailFolders[folderID].Messages.GetAsync();
                
             }
             catch (ServiceException ex2)
@@ -206,7 +206,7 @@ namespace MacMBoxExport
             MessageCollectionResponse result1 = null;
             try
             {                
-                return await App.GraphClient.Me.MailFolders[folderID].Messages.WithUrl(messageCollectionResponse.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Me.MailFolders[folderID].Messages.WithUrl(messageCollectionResponse.OdataNextLink).GetAsync();
                 
             }
             catch (ServiceException ex2)
@@ -221,7 +221,7 @@ namespace MacMBoxExport
             MessageCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Users[uID].MailFolders[folderID].Messages.WithUrl(messageCollectionResponse.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].MailFolders[folderID].Messages.WithUrl(messageCollectionResponse.OdataNextLink).GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -236,7 +236,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -251,7 +251,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -266,7 +266,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Users[uID].Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Contacts.GetAsync();
  
             }
             catch (ServiceException ex2)
@@ -281,7 +281,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Users[uID].Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Contacts.GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -290,27 +290,12 @@ namespace MacMBoxExport
             return result1;
         }
 
-        public async Task<ContactCollectionResponse> GetContactsFromRootNextPage(ContactCollectionResponse result1)
-        {
-            ContactCollectionResponse result2 = null;
-            try
-            {
-                return await App.GraphClient.Me.Contacts.WithUrl(result1.OdataNextLink).GetAsync();
-                
-            }
-            catch (ServiceException ex2)
-            {
-                result2 = await FormatOdataError(ex2);
-            }
-            return result2;
-        }
-
         public async Task<ContactCollectionResponse> GetContactsFromRootNextPageAdmin(ContactCollectionResponse result1, string uID)
         {
             ContactCollectionResponse result2 = null;
             try
             {
-                return await App.GraphClient.Users[uID].Contacts.WithUrl(result1.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Contacts.WithUrl(result1.OdataNextLink).GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -325,7 +310,7 @@ namespace MacMBoxExport
             ContactFolderCollectionResponse result2 = null;
             try
             {
-                return await App.GraphClient.Me.ContactFolders.GetAsync();
+                return await ConstantsDll.graphClient.Me.ContactFolders.GetAsync();
                
             }
             catch (ServiceException ex2)
@@ -340,7 +325,7 @@ namespace MacMBoxExport
             ContactFolderCollectionResponse result2 = null;
             try
             {
-                return await App.GraphClient.Users[uID].ContactFolders.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].ContactFolders.GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -354,7 +339,7 @@ namespace MacMBoxExport
             ContactFolderCollectionResponse result3 = null;
             try
             {
-                return await App.GraphClient.Me.ContactFolders.WithUrl(result2.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Me.ContactFolders.WithUrl(result2.OdataNextLink).GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -369,7 +354,7 @@ namespace MacMBoxExport
             ContactFolderCollectionResponse result3 = null;
             try
             {
-                return await App.GraphClient.Users[uID].ContactFolders.WithUrl(result2.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].ContactFolders.WithUrl(result2.OdataNextLink).GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -383,7 +368,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -398,7 +383,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -413,7 +398,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Users[uID].Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Contacts.GetAsync();
                 
             }
             catch (ServiceException ex2)
@@ -428,7 +413,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Users[uID].Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Contacts.GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -442,7 +427,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result2 = null;
             try
             {
-                return await App.GraphClient.Me.ContactFolders[folderID].Contacts.WithUrl(result1.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Me.ContactFolders[folderID].Contacts.WithUrl(result1.OdataNextLink).GetAsync();
                 
             }
             catch (ServiceException ex2)
@@ -457,7 +442,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result2 = null;
             try
             {
-                return await App.GraphClient.Users[uID].ContactFolders[folderID].Contacts.WithUrl(result1.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].ContactFolders[folderID].Contacts.WithUrl(result1.OdataNextLink).GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -466,28 +451,13 @@ namespace MacMBoxExport
             return result2;
         }
 
-        public async Task<CalendarCollectionResponse> GetCalendarFoldersRoot()
-        {
-            CalendarCollectionResponse result = null;
-            try
-            {
-                return await App.GraphClient.Me.Calendars.GetAsync();
-                 
-            }
-            catch (ServiceException ex2)
-            {
-                result = await FormatOdataError(ex2);
-            }
-            return result;
-        }
-
         public async Task<CalendarCollectionResponse> GetCalendarFoldersRootAdmin(string uID)
         {
             CalendarCollectionResponse result = null;
             try
             {
 
-                return await App.GraphClient.Users[uID].Calendars.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Calendars.GetAsync();
         
             }
             catch (ServiceException ex2)
@@ -502,7 +472,7 @@ namespace MacMBoxExport
             CalendarCollectionResponse result = null;
             try
             {
-                return await App.GraphClient.Me.Calendars.WithUrl(calendarCollectionResponse.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Me.Calendars.WithUrl(calendarCollectionResponse.OdataNextLink).GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -518,7 +488,7 @@ namespace MacMBoxExport
             try
             {
 
-                return await App.GraphClient.Users[uID].Calendars.WithUrl(calendarCollectionResponse.OdataNextLink).GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].Calendars.WithUrl(calendarCollectionResponse.OdataNextLink).GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -534,7 +504,7 @@ namespace MacMBoxExport
             try
             {
 
-                return await App.GraphClient.Me.Events.GetAsync();
+                return await ConstantsDll.graphClient.Me.Events.GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -549,7 +519,7 @@ namespace MacMBoxExport
             EventCollectionResponse result1 = null;
             try
             {
-                return await App.GraphClient.Me.Events.GetAsync();
+                return await ConstantsDll.graphClient.Me.Events.GetAsync();
                  
             }
             catch (ServiceException ex2)

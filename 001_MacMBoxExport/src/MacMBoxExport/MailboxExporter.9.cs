@@ -3,7 +3,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Linq;
-using sALF = MacMBoxExport.SharedAttachmentLibraryFunctions;
 using System.Net.Http;
 using System.Text.Json;
 using Microsoft.Graph;

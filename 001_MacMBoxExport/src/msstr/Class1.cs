@@ -19,7 +19,6 @@ using Google.Apis.Drive.v3;
 using Google.Apis.Util.Store;
 using NReco.Csv;
 using DateTime = System.DateTime;
-using MimeTypes;
 using Path = System.IO.Path;
 using FileStream = System.IO.FileStream;
 using System.Numerics;

@@ -3,7 +3,6 @@ using System.Text;
 using System.Text.Json;
 using Foundation;
 using AppKit;
-using ObjCRuntime;
 using CoreGraphics;
 using Microsoft.Graph;
 using Microsoft.Kiota.Abstractions;
@@ -12,7 +11,6 @@ using Microsoft.Graph.Models.ODataErrors;
 using Microsoft.Identity.Client;
 using Aspose.Email.Clients.Imap;
 using Aspose.Email.Clients.Exchange.WebService;
-using Aspose.Email.Mail;
 
 
 namespace MacMBoxExport

@@ -1,5 +1,4 @@
 using AppKit;
-using CoreLocation;
 using Foundation;
 using System;
 using System.Collections.Generic;
@@ -19,10 +18,8 @@ using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Storage.Pst;
 using Aspose.Email.Clients.Imap;
 using Aspose.Email.Storage.Mbox;
-using Aspose.Email.Storage.Olm;
 using Aspose.Email.Mapi;
 using Aspose.Email.Mime;
-using Aspose.Email.Tools;
 using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using Microsoft.Kiota.Abstractions;

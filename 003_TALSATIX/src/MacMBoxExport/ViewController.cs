@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using MailBee.Imap;
 using System.Net.Mail;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -10,8 +9,6 @@ using AppKit;
 using CoreGraphics;
 using System.Dynamic;
 using Microsoft.Win32;
-using Aspose.Email.Outlook.Pst;
-using CoreFoundation;
 using System.Diagnostics;
 
 namespace MacMBoxExport

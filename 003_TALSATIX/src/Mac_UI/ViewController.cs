@@ -16,8 +16,6 @@ using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using Aspose.Email;
 using Aspose.Email.Mapi;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using Foundation;
 using AppKit;
 using CoreGraphics;

@@ -2,7 +2,6 @@ using System;
 using CoreGraphics;
 using Foundation;
 using AppKit;
-using ImageIO;
 
 namespace MacMBoxExport
 {

@@ -14,11 +14,8 @@ using Microarea.MacExport;
 using MailBee.ImapMail;
 
 using MailBee.Mime;
-using MailBee.SmtpMail;
 using NReco.Csv;
 using Google.Apis.Gmail.v1;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using System.Security.Cryptography.X509Certificates;
 
 

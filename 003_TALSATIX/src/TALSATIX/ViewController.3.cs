@@ -7,25 +7,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Aspose.Email.Tools;
 using Aspose.Email;
 using Aspose.Email.Clients;
 using Aspose.Email.Mapi;
-using Aspose.Email.Storage;
 using Aspose.Email.Storage.Pst;
 using Aspose.Email.Storage.Mbox;
-using Aspose.Email.Exchange;
 using Aspose.Email.Clients.Exchange;
 using Aspose.Email.Clients.Exchange.WebService;
-using Aspose.Email.FileFormats;
-using Aspose.Email.FileFormats.Tnef;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 
-using Aspose.Email.Charsets;
 using System.ComponentModel;
 using System.Linq;
-using Mac = MailBee.Mac;
 using System.Net.Http;
 using NReco.Csv;
 using System.Text.Json;
@@ -34,12 +27,8 @@ using System.Net.Http.Headers;
 
 using System.CodeDom.Compiler;
 using MailBee;
-using MailBee.ConnectTo;
 using MailBee.ImapMail;
 using MailBee.Mime;
-using MailBee.SmtpMail;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using static System.Net.Mime.MediaTypeNames;
 using Application = AppKit.NSApplication;
 

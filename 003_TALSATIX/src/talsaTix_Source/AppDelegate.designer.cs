@@ -1,10 +1,8 @@
 using System;
 using Foundation;
 using AppKit;
-using CoreData;
 using System.CodeDom.Compiler;
 using CoreGraphics;
-using Dropbox.Api.Files;
 using Microsoft.Graph;
 using Aspose.Email.Mapi;
 

@@ -12,9 +12,7 @@ using AppKit;
 using Foundation;
 using MailBee;
 using MailBee.ImapMail;
-using MailBee.Global;
 using MailBee.Mime;
-using MailBee.Security;
 
 using System.Net.Http;
 using System.Net.Http.Headers;

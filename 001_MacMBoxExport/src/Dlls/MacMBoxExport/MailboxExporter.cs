@@ -1,11 +1,7 @@
 using MacMBoxExport;
 using System;
-using Aspose.Email.EmailServers;
-using Aspose.Email.MIME;
 using Aspose.Email;
 using MailBee.ImapMail;
-using MailBee.Global;
-using MailBee.Security;
 using mim = MailBee.Mime;
 using System.IO.Compression;
 using Azure;

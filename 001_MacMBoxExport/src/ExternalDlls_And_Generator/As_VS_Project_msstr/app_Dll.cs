@@ -15,7 +15,6 @@ using Aspose.Email.Clients.Graph;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.Identity.Client;
-using MimeTypes;
 
 namespace MacMBoxExport
 {
@@ -167,7 +166,7 @@ namespace MacMBoxExport
                     DisplayName = name
                 };
 
-                myFolder = await ConstantsDll.graphServiceClientTar.Me.Contacts.ContactFolders.PostAsync(folder);
+                myFolder = await ConstantsDll.graphServiceClientTar.Me.ContactFolders.PostAsync(folder);
                 if (myFolder != null)
                 {
                     return myFolder.Id;
@@ -279,7 +278,7 @@ namespace MacMBoxExport
                         DisplayName = name
                     };
 
-                    myFolder = await ConstantsDll.graphServiceClientTar.Me.Contacts.ContactFolders.PostAsync(folder);
+                    myFolder = await ConstantsDll.graphServiceClientTar.Me.ContactFolders.PostAsync(folder);
                     if (myFolder != null)
                     {
                         return myFolder.Id;

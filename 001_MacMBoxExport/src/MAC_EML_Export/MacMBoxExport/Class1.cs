@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using DataFiles;
-using GlobalVariables;
 using Aspose.Email.Mapi;
 using iText.Kernel.Pdf;
 using iText.Kernel.Pdf.Filespec;

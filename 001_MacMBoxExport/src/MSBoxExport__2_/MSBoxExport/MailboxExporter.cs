@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Syncfusion;
 using System.Collections.Generic;
 using System.Text;
 using System.Net.Http;
@@ -14,7 +13,6 @@ using Syncfusion.DocIO.DLS;
 
 using Syncfusion.DocIORenderer;
 using Syncfusion.Pdf;
-using Syncfusion.Licensing;
 
 using Syncfusion.PresentationToPdfConverter;
 using Syncfusion.Presentation;

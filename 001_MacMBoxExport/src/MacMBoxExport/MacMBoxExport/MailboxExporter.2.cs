@@ -1,9 +1,5 @@
-using CommonFunctions;
 using System;
 using Aspose.Email.Mapi;
-using static MacMBoxExport.CommonMethods;
-using static CommonFunctions.CSVFileHelperClass;
-using static CommonFunctions.CommonObjects;
 
 namespace MacMBoxExport
 {

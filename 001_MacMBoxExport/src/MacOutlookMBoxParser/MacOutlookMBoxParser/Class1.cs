@@ -6,8 +6,6 @@ using System.Net.Http;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Models.ODataErrors;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using Microsoft.Kiota.Abstractions;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Drive.v3;
@@ -17,7 +15,6 @@ using Google.Apis.Services;
 using Mono.Data.Sqlite;
 using MailBee.ImapMail;
 using System.Xml.Serialization;
-using MailBee.Global;
 using Azure.Core;
 using Google.Apis.Util.Store;
 

@@ -154,7 +154,7 @@ namespace MacMBoxExport
             catch (Microsoft.Identity.Client.MsalClientException ex)
             {
                 bool chkErrMsg = LogDll.WriteErrorLog("GetGEMeContactFolder(): Microsoft.Identity.Client.MsalClientException: " + ex.ErrorCode + "\r\n" + ex.Message + "\r\n");
-                if (ex.ErrorCode == Microsoft.Identity.Client.MsalError.RequestTimeout || ex.ErrorCode == Microsoft.Identity.Client.MsalError.UserInteractionRequired)
+                if (ex.ErrorCode == Microsoft.Identity.Client.MsalError.RequestTimeout || ex.ErrorCode == Microsoft.Identity.Client.MsalError.InteractionRequired)
                 {
                     ConstantsDll.NetNotAvl = true;
                     return null;

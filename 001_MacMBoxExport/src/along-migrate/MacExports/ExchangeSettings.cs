@@ -22,6 +22,9 @@ namespace MacMBoxExport
         public static int TimeoutMilliseconds = 90000;
         public static int MaxAttemptsPerItem = 3;
         public static int MaxBackOffMilliseconds = 30000;
+        public static int InitialBackOffMilliseconds = 1000;
+        public static double BackOffGrowth = 2.0;
+        public static int MaxFolderNameLength = 255;
         public static string FallbackFolderName = "Migration_Fallback";
         public static string FailedItemsFolderName = "Migration_Failed_Items";
 
@@ -58,6 +61,21 @@ namespace MacMBoxExport
                     return String.Empty;
                 }
             }
+        }
+
+        public static string NormalizeUrl(string candidate)
+        {
+            if (String.IsNullOrWhiteSpace(candidate))
+                return String.Empty;
+
+            string url = candidate.Trim();
+            if (url.IndexOf("://", StringComparison.Ordinal) < 0)
+                url = "https://" + url;
+
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.AbsolutePath == "/" || uri.AbsolutePath.Length == 0))
+                url = url.TrimEnd('/') + "/EWS/Exchange.asmx";
+            return url;
         }
 
         public static string ValidateUrl(string candidate)

@@ -9,20 +9,17 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Gmail.v1;
 using Google.Apis.Gmail.v1.Data;
 using Microsoft.Identity.Client;
-using Dropbox.Api;
 using Google.Apis.Util.Store;
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
 using Google.Apis.Services;
 using NReco.Csv;
-using MimeTypes;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Models.ODataErrors;
 using Microsoft.Graph;
 using Azure.Core;
 using System.Security.Cryptography;
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
 
 namespace MacMBoxExport;
 public partial class MailboxExporter
@@ -104,7 +101,7 @@ public partial class MailboxExporter
             _ = LogDll.WriteErrorLog($"Util function MsalClientException - ErrorCode: {mce.ErrorCode}, Message: {mce.Message}");
             bool networkIssue =
                 mce.ErrorCode == MsalError.AuthenticationUiFailedError ||
-                mce.ErrorCode == MsalError.NonInteractiveAuthDisabled;
+                mce.ErrorCode == MsalError.NetworkNotAvailableError;
 
             if (networkIssue)
             {
@@ -222,7 +219,7 @@ public partial class MailboxExporter
             _ = LogDll.WriteErrorLog($"Util function MsalClientException - ErrorCode: {mce.ErrorCode}, Message: {mce.Message}");
             bool networkIssue =
                 mce.ErrorCode == MsalError.AuthenticationUiFailedError ||
-                mce.ErrorCode == MsalError.NonInteractiveAuthDisabled;
+                mce.ErrorCode == MsalError.NetworkNotAvailableError;
 
             if (networkIssue)
             {

@@ -8,7 +8,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        private async Task<T> ExecuteGraphAsyncWithRetry<T>(Func<Task<T>> operation, string tag)
+        private async Task<T> ExecuteGraphWithRetryAsync<T>(Func<Task<T>> operation, string tag)
         {
             for (int attempt = 0; ; attempt++)
             {

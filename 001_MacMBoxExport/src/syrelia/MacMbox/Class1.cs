@@ -4,7 +4,7 @@ using System.IO;
 
 namespace MacMBoxExport
 {
-    public class MailboxExporter
+    public partial class MailboxExporter
     {
         public string GetCSVStringFromEmail(Aspose.Email.Mapi.MapiMessage mapiMessageObj, Aspose.Email.MailMessage mailMessageObj, string strFolderPath)
         {

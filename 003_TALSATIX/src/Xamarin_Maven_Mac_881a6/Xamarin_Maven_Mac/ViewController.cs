@@ -2,7 +2,6 @@ using System;
 using MailBee;
 using MailBee.ImapMail;
 using MailBee.Mime;
-using MailBee.SmtpMail;
 using Foundation;
 using System.Net.Sockets;
 using AppKit;

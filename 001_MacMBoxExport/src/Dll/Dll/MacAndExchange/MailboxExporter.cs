@@ -179,7 +179,7 @@ namespace MacMBoxExport
                 // Token expired mid-run -> refresh and retry (basic 401/invalid_token check)
                 if (!res.IsSuccessStatusCode && IsAccessTokenExpired(res, txt))
                 {
-                    var refreshed = await RefreshTokensAsync(null);
+                    var refreshed = await RefreshZdTokensAsync(null);
                     if (refreshed)
                     {
                         res.Dispose();
@@ -224,7 +224,7 @@ namespace MacMBoxExport
                 // Token expired mid-run -> refresh and retry (basic 401/invalid_token check)
                 if (!res.IsSuccessStatusCode && IsAccessTokenExpired(res, txt))
                 {
-                    var refreshed = await RefreshTokensAsync(server);
+                    var refreshed = await RefreshZdTokensAsync(server);
                     if (refreshed)
                     {
                         res.Dispose();
@@ -342,7 +342,7 @@ namespace MacMBoxExport
                 ConstantsDll.ZS = ConstantsDll.zohoBaseHost + mailDc + "/api/v1";
                 ConstantsDll.ZD = ConstantsDll.zohoBaseHost + mailDc + "/api/v1";
 
-                int iAcc = await RefreshTokensAsync(mailDc) ? 0 : 1;
+                int iAcc = await RefreshZdTokensAsync(mailDc) ? 0 : 1;
 
                 if (iAcc == 0)
                 {
@@ -510,7 +510,7 @@ namespace MacMBoxExport
             }
             return false;
         }
-        private static async Task<bool> RefreshTokensAsync(string server)
+        private static async Task<bool> RefreshZdTokensAsync(string server)
         {
             if (string.IsNullOrWhiteSpace(ConstantsDll.ZRTD))
             {

@@ -260,7 +260,7 @@ namespace MacMBoxExport
 
                 if (retry)
                 {
-                    if (!await RefreshTokenAsync())
+                    if (!RefreshAdminTok())
                     {
                         LogDll.WriteErrorLog("GetMailFldAsync(): Token refresh failed. Cannot continue");
                         return null;

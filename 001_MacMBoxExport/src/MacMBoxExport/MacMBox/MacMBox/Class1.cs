@@ -10,9 +10,7 @@ using System.Net.Http;
 using System.Text.Json;
 using System.IO.Compression;
 
-using NReco.PdfGenerator;
 
-using Org.BouncyCastle.Security;
 using System.Text.Json.Nodes;
 
 using System.Security.Cryptography;

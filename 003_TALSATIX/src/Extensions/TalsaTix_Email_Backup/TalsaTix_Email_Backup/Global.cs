@@ -1,7 +1,5 @@
 using AppKit;
 using MailBee.Mime;
-using MailBee.POP3Mail;
-using MailBee.SmtpMail;
 
 namespace MacMBoxExport
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 
 using Foundation;
 using AppKit;
-using ObjCRuntime;
 using CoreGraphics;
 
 using SearchUnlim;

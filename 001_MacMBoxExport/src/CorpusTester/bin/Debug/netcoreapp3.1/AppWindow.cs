@@ -1,21 +1,15 @@
 using System;
 using Aspose.Email;
 using Aspose.Words;
-using Aspose.Email.Outlook;
 using Aspose.Email.Storage.Pst;
 using System.IO;
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using System.Threading.Tasks;
-using Syncfusion.Licensing;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.DocIORenderer;
 using NReco.Csv;
 using iText.Html2pdf;
-using iText.Html2pdf.Resolver.Font;
 using iText.Kernel.Pdf;
-using iText.Kernel.Pdf.Xobject;
 using iText.Layout;
 using Microsoft.Graph;
 using Microsoft.Graph.Me.Messages.Item.Attachments.CreateUploadSession;
@@ -23,7 +17,6 @@ using Microsoft.Graph.Models;
 using Microsoft.Kiota.Abstractions;
 using Directory = System.IO.Directory;
 using Environment = System.Environment;
-using NReco.PdfGenerator;
 using Aspose.Email.Storage.Mbox;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Drive.v3;
@@ -33,7 +26,6 @@ using Google.Apis.Services;
 using Google.Apis.Download;
 using Google.Apis.Upload;
 using Google.Apis.Util.Store;
-using MimeTypes;
 using Azure.Core;
 using System.Net.WebSockets;
 using MacMBoxExport;
@@ -45,7 +37,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        private async Task<bool> LargeFileUploadUsingUploadSessionAsync(string messageId, FileAttachment att, string tag)
+        private async Task<bool> AddAttachmentToMessageAsync(string messageId, FileAttachment att, string tag)
         {
             try
             {
@@ -65,7 +57,7 @@ namespace MacMBoxExport
                     };
 
                     var uploadSession = await ExecuteGraphWithRetryAsync(
-                        () => Program.graphClientTar.Me.Messages[messageId].Attachments.CreateUploadSession.PostAsync(sessionBody),
+                        () => ConstantsDll.graphClientTar.Me.Messages[messageId].Attachments.CreateUploadSession.PostAsync(sessionBody),
                         $"Attachment::{tag}::CreateUploadSession");
 
                     using (var stream = new MemoryStream(att.ContentBytes))
@@ -109,7 +101,7 @@ namespace MacMBoxExport
                 else
                 {
                     await ExecuteGraphWithRetryAsync(
-                        () => Program.graphClientTar.Me.Messages[messageId].Attachments.PostAsync(att),
+                        () => ConstantsDll.graphClientTar.Me.Messages[messageId].Attachments.PostAsync(att),
                         $"Attachment::{tag}::PostAttachment");
                 }
                 return true;

@@ -3,13 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Security.Authentication;
 using System.Text.Json;
-using Dropbox;
-using Dropbox.Api;
-using DataModels;
-using LogDllNS;
-using ConstantsDllNS;
-using DiskIOHelperNS;
-using GraphApiHelperJK;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Kiota.Abstractions;
@@ -75,7 +68,7 @@ namespace MacMBoxExport
 			{
 				var aet = ae.Flatten();
 				bool logResult = LogDll.WriteErrorLog("AggregateExceptionFlattened: " + aet.Message + "; Possible network failure");
-				if (aet.InnerExceptions.Any(ie => ie.InnerException is Microsoft.Graph.Authentication.TokenRefreshingException))
+				if (aet.InnerExceptions.Any(ie => ie.InnerException is System.Net.Http.HttpRequestException))
 				{
 					ConstantsDll.NetNotAvl = true;
 					return null;
