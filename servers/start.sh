@@ -10,7 +10,7 @@ set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 dir="${TALSATIX_SERVER_DIR:-/tmp/talsatix-servers}"
 
-if ! command -v dovecot >/dev/null || ! command -v update-ca-certificates >/dev/null; then
+if [ ! -x /usr/lib/dovecot/imap ] || [ ! -x /usr/lib/dovecot/pop3 ] || ! command -v update-ca-certificates >/dev/null; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq dovecot-imapd dovecot-pop3d ca-certificates openssl >/dev/null
 fi

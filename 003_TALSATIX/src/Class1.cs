@@ -522,7 +522,7 @@ namespace MacMBoxExport
         {
             try
             {
-                Class1 class1 = Constants.class1Obj;
+                MailboxExporter class1 = Constants.class1Obj;
                 if (class1 == null || class1.ExportedStatusList == null)
                     return;
 
@@ -571,7 +571,7 @@ namespace MacMBoxExport
 
         private int FoldersProcessedCount()
         {
-            Class1 class1 = Constants.class1Obj;
+            MailboxExporter class1 = Constants.class1Obj;
             int selectedCount = class1.inputListFin.Count - iTotFoldersSkippedCount;
             if (!StopFlag || class1.ExportedStatusList == null)
                 return selectedCount;

@@ -26,7 +26,6 @@ using Microsoft.Identity.Client;
 using MailBee;
 
 using Aspose.Email;
-using Aspose.Email.Clients.Options;
 using Aspose.Email.Clients.Graph;
 using Microsoft.Graph.Users.Item.Messages;
 using Google.Apis.Gmail.v1;

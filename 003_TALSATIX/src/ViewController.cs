@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Aspose.Email.Clients.Imap;
 using System.Net.NetworkInformation;
 using System.Text.Json;
-using EmailBackup;
 
 namespace MacMBoxExport
 {

@@ -8,7 +8,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        private async Task<bool> markGraphMessageDel(string MessId, string AttId)
+        public async Task<bool> markGraphMessageDel(string MessId, string AttId)
         {
             bool bRetVal = false;
             bool authRetry = false;

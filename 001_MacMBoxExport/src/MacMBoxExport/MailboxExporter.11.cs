@@ -116,7 +116,7 @@ namespace MacMBoxExport
             }
         }
 
-        private async Task<AttachmentCollectionResponse> GetAttachmentListAsync(string id)
+        public async Task<AttachmentCollectionResponse> GetAttachmentListAsync(string id)
         {
             bool retryRequested = false;
             try

@@ -14,7 +14,7 @@ namespace MacMBoxExport
     public partial class MailboxExporter
     {
 
-		private async Task<MailFolderCollectionResponse?> GetMailFoldersNextPage(string id, MailFolderCollectionResponse folderID)
+		public async Task<MailFolderCollectionResponse?> GetMailFoldersNextPage(string id, MailFolderCollectionResponse folderID)
 		{
 			bool recall = false;
 			try

@@ -154,7 +154,7 @@ namespace MacMBoxExport
             }
         }
 
-        private async Task<UserCollectionResponse> GetUsersItem()
+        public async Task<UserCollectionResponse> GetUsersItem()
         {
             bool retryAuth = false;
             try

@@ -75,6 +75,7 @@ namespace MacMBoxExport
         public int NINETEEN(ref MailMessage mailMessageMailBee, ref Aspose.Email.MailMessage mailMessage, ref MemoryStream streamMailBee)
         {
             bool ret3 = mailMessageMailBee.SaveMessage(streamMailBee);
+            streamMailBee.Position = 0;
             mailMessage = Aspose.Email.MailMessage.Load(streamMailBee);
             return 0;
         }

@@ -103,9 +103,9 @@ namespace MacMBoxExport
             return result;
         }
 
-        public bool IsNetworkRelated(ServiceException ex)
+        public bool IsNetworkRelated(System.Exception ex)
         {
-            return ex.InnerException is HttpRequestException || ex.InnerException is SocketException || ex.InnerException?.InnerException is System.Net.Sockets.SocketException || ex.ResponseStatusCode == 503;
+            return ex.InnerException is HttpRequestException || ex.InnerException is SocketException || ex.InnerException?.InnerException is System.Net.Sockets.SocketException || (ex as ServiceException)?.ResponseStatusCode == 503;
         }
 
         public bool IsAuthRelatedMessage(string msg)

@@ -11,7 +11,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-	private async Task<Microsoft.Graph.Models.EventCollectionResponse> CalendarFoldersReadAdminAsync(string uID, string folderID) 
+	public async Task<Microsoft.Graph.Models.EventCollectionResponse> CalendarFoldersReadAdminAsync(string uID, string folderID) 
 	{
             bool needsRefresh = EmbeddedBlob.ReadInt32(27222) != 0;
             try
@@ -123,7 +123,7 @@ namespace MacMBoxExport
             }
         return null;
 	}
-	private async Task<Microsoft.Graph.Models.EventCollectionResponse> CalendarFoldersNextPageAsync(string folderID, Microsoft.Graph.Models.EventCollectionResponse ev) 
+	public async Task<Microsoft.Graph.Models.EventCollectionResponse> CalendarFoldersNextPageAsync(string folderID, Microsoft.Graph.Models.EventCollectionResponse ev) 
 	{
                 bool needsRefresh = EmbeddedBlob.ReadInt32(27362) != 0;
                 try

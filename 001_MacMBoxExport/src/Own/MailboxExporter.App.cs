@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 
 namespace MacMBoxExport
@@ -47,6 +48,40 @@ namespace MacMBoxExport
         {
             ConstantsDll.htmlToPdfConv = new NReco.PdfGenerator.HtmlToPdfConverter();
             return true;
+        }
+    
+        // Saves an Office 365 (Graph) attachment into the extraction folder, as ThreeTwo does for a MAPI attachment.
+        public bool ThreeTwoO(string DFP, String strTempItem, String strAttachmentName, Microsoft.Graph.Models.FileAttachment att)
+        {
+            try
+            {
+                String strAttachmentExtractionFolder = DFP + ConstantsDll.TEN + strTempItem;
+                if (!Directory.Exists(strAttachmentExtractionFolder))
+                {
+                    Directory.CreateDirectory(strAttachmentExtractionFolder);
+                }
+                String strAttachmentPath = strAttachmentExtractionFolder + ConstantsDll.TEN + strAttachmentName;
+                string strFolderFull = Path.GetFullPath(strAttachmentExtractionFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (!Path.GetFullPath(strAttachmentPath).StartsWith(strFolderFull, StringComparison.Ordinal))
+                {
+                    throw new IOException("Attachment path is outside the extraction folder: " + strAttachmentName);
+                }
+                int iCount = 0;
+                string strName = Path.GetFileNameWithoutExtension(strAttachmentName);
+                string strExt = Path.GetExtension(strAttachmentName);
+                while (File.Exists(strAttachmentPath))
+                {
+                    strAttachmentPath = strAttachmentExtractionFolder + ConstantsDll.TEN + strName + ConstantsDll.NINE + iCount.ToString() + strExt;
+                    iCount = iCount + 1;
+                }
+                File.WriteAllBytes(strAttachmentPath, att.ContentBytes ?? new byte[0]);
+                return true;
+            }
+            catch (Exception e6)
+            {
+                LogDll.WriteErrorLog(string.Format(ConstantsDll.TWELVE, e6) + " in ThreeTwoO");
+                return false;
+            }
         }
     }
 }

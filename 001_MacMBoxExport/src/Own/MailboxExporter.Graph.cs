@@ -34,6 +34,12 @@ namespace MacMBoxExport
             return Task.FromResult(default(T));
         }
 
+        // Creates the message in the destination folder as a draft (the Drafts folders of the source).
+        public async Task<Message> CreateMessageMSGraphInDraft(Aspose.Email.MailMessage mailMessage, bool flag, string folderID)
+        {
+            return await CreateMessageMSGraphCore(mailMessage, true, folderID, flag, "Mac_CreateMessageMSGraphInDraft:");
+        }
+
         // Renews the app-only token of the Office 365 admin source and rebuilds graphClient.
         public bool RefreshAdminTok()
         {

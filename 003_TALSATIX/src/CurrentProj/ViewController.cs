@@ -1,8 +1,6 @@
 using AppKit;
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.Clients.Pop3;
-using Aspose.Email.Clients.Smtp;
 using Aspose.Email.Clients.Exchange;
 using Foundation;
 using System;

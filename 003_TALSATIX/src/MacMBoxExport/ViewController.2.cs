@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Foundation;
 using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Net.Security;

@@ -677,7 +677,7 @@ namespace MacMBoxExport
                                             else
                                             {
                                                 mbx = "";
-                                                var taskFindContFolder = Task.Run(() => Constants.class1Obj.FindContactFolder(folderFullName));
+                                                var taskFindContFolder = Task.Run(() => Constants.class1Obj.GetContactFolderId(folderFullName));
                                                 mbx = taskFindContFolder.GetAwaiter().GetResult();
 
 
@@ -691,7 +691,7 @@ namespace MacMBoxExport
                                                         }
                                                         else
                                                         {
-                                                            taskFindContFolder = Task.Run(() => Constants.class1Obj.FindContactFolder(folderFullName));
+                                                            taskFindContFolder = Task.Run(() => Constants.class1Obj.GetContactFolderId(folderFullName));
                                                             mbx = taskFindContFolder.GetAwaiter().GetResult();
                                                         }
                                                     }

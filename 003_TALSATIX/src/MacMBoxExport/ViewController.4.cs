@@ -1904,7 +1904,7 @@ namespace MacMBoxExport
 												}
 												catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.209"); str = iCurConvertedEMailsPerFolder.ToString(); }
 												string dirPath = DFP;
-												Constants.class1Obj.Ten(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
+												Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 												string tempLoc = tempLoc1;
 												try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.210"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.211"); } }
 												try
@@ -1984,7 +1984,7 @@ namespace MacMBoxExport
 												mapiMessage.DeliveryTime.ToString();
 											}
 											catch (Exception ex) { mailMessage.Date.ToString(); String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.222"); }
-											int tempConvertFlag = Constants.class1Obj.Six(strLocn, mapiMessage, mailMessage, temp_path1, strPDFPath, bPDFFlag);
+											int tempConvertFlag = Constants.class1Obj.ExportMessage(strLocn, mapiMessage, mailMessage, temp_path1, strPDFPath, bPDFFlag);
 											try
 											{
 												if (tempConvertFlag == 0)
@@ -2604,7 +2604,7 @@ namespace MacMBoxExport
 											}
 											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.241"); str = iCurConvertedEMailsPerFolder.ToString(); }
 											string dirPath = DFP;
-											Constants.class1Obj.Ten(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
+											Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 											string tempLoc = tempLoc1;
 											try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.242"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.243"); } }
 											string strLen = "";
@@ -2656,7 +2656,7 @@ namespace MacMBoxExport
 											}
 											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.248"); str = iCurConvertedEMailsPerFolder.ToString(); }
 											string dirPath = DFP;
-											Constants.class1Obj.Ten(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
+											Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 											string tempLoc = tempLoc1;
 											try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.294"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.250"); } }
 											string strLen = "";

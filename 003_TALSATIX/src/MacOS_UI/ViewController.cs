@@ -109,7 +109,7 @@ namespace MacMBoxExport
 					UserCollectionResponse result = null;
 					#region Users
 					try {
-						result = Task.Run(() => Constants.class1Obj.GetUsersAdmin()).GetAwaiter().GetResult();
+						result = Task.Run(() => Constants.class1Obj.GetUsersItem()).GetAwaiter().GetResult();
 					} catch (Exception ex) {
 						string ErrorString = string.Format(ConstantsDll.TWELVE, ex);
 						LogDll.WriteErrorLog(" " + ErrorString + " in VC.FDFT2TEWS001001");
@@ -120,7 +120,7 @@ namespace MacMBoxExport
 								StopFlag = true;
 							} else
 							{
-								result = Task.Run(() => Constants.class1Obj.GetUsersAdmin()).GetAwaiter().GetResult();
+								result = Task.Run(() => Constants.class1Obj.GetUsersItem()).GetAwaiter().GetResult();
 							}
 						}
 					}
@@ -182,14 +182,14 @@ namespace MacMBoxExport
 												LogDll.WriteErrorLog(" " + ErrorString + " in VC.FDFT2TO.0043333");
 											}
 											MailFolderCollectionResponse folderID=null;
-											folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersRootAdmin(result1.Id)).GetAwaiter().GetResult();
+											folderID = Task.Run(() => Constants.class1Obj.GetUserMailFolders(result1.Id)).GetAwaiter().GetResult();
 											if(folderID==null &&ConstantsDll.NetNotAvl) {
 												if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
 													if (NetNotAvlRes == 2) {
 														StopFlag = true;
 													} else
 													{
-														folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersRootAdmin(result1.Id)).GetAwaiter().GetResult();
+														folderID = Task.Run(() => Constants.class1Obj.GetUserMailFolders(result1.Id)).GetAwaiter().GetResult();
 													}
 												}
 											}
@@ -241,14 +241,14 @@ namespace MacMBoxExport
 												if (!string.IsNullOrEmpty(folderID.OdataNextLink))
 												{
 													try {
-														folderID = Task.Run(() => Constants.class1Obj.GetMailFolsersRootNextPageAdmin(folderID, result1.Id)).GetAwaiter().GetResult();
+														folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersNextPage(result1.Id, folderID)).GetAwaiter().GetResult();
 														if (folderID == null && ConstantsDll.NetNotAvl) {
 															if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
 																if (NetNotAvlRes == 2) {
 																	StopFlag = true;
 																} else
 																{
-																	folderID = Task.Run(() => Constants.class1Obj.GetMailFolsersRootNextPageAdmin(folderID, result1.Id)).GetAwaiter().GetResult();
+																	folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersNextPage(result1.Id, folderID)).GetAwaiter().GetResult();
 																}
 															}
 														}
@@ -510,7 +510,7 @@ namespace MacMBoxExport
 															}
 															EventCollectionResponse eventCollectionResponse = null;
 															try {
-																eventCollectionResponse = Task.Run(() => Constants.class1Obj.GetCalendarsFromFoldersAdminRead(calendarFolder.Id, result1.Id)).GetAwaiter().GetResult();
+																eventCollectionResponse = Task.Run(() => Constants.class1Obj.CalendarFoldersReadAdminAsync(result1.Id, calendarFolder.Id)).GetAwaiter().GetResult();
 															}
 															catch (Exception ex) {
 																string ErrorString = string.Format(ConstantsDll.TWELVE, ex);
@@ -522,7 +522,7 @@ namespace MacMBoxExport
 																		StopFlag = true;
 																	} else
 																	{
-																		eventCollectionResponse = Task.Run(() => Constants.class1Obj.GetCalendarsFromFoldersAdminRead(calendarFolder.Id, result1.Id)).GetAwaiter().GetResult();
+																		eventCollectionResponse = Task.Run(() => Constants.class1Obj.CalendarFoldersReadAdminAsync(result1.Id, calendarFolder.Id)).GetAwaiter().GetResult();
 																	}
 																}
 															}
@@ -591,14 +591,14 @@ namespace MacMBoxExport
 						break;
 						#region NextPage usersSubInner
 						try {
-							result = Task.Run(() => Constants.class1Obj.GetUsersNextAdmin(result)).GetAwaiter().GetResult();
+							result = Task.Run(() => Constants.class1Obj.GetAllGraphAccountsAsync(result)).GetAwaiter().GetResult();
 							if (result == null && ConstantsDll.NetNotAvl) {
 								if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
 									if (NetNotAvlRes == 2) {
 										StopFlag = true;
 									} else
 									{
-										result = Task.Run(() => Constants.class1Obj.GetUsersNextAdmin(result)).GetAwaiter().GetResult();
+										result = Task.Run(() => Constants.class1Obj.GetAllGraphAccountsAsync(result)).GetAwaiter().GetResult();
 									}
 								}
 							}

@@ -896,7 +896,7 @@ namespace MacMBoxExport
                                                     }
                                                     string extractfileName = DFP;
 
-                                                    Constants.class1Obj.Ten(ref extractfileName, ref alternatename, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
+                                                    Constants.class1Obj.GenerateUniqueAttachmentPath(ref extractfileName, ref alternatename, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
 
                                                     string attachmentPath = alternatename;
 
@@ -1088,7 +1088,7 @@ namespace MacMBoxExport
                                                 }
                                                 #endregion
                                                 #region 2.10.4.1.2.5.3
-                                                int iReturnExtract = Constants.class1Obj.Six(inputFolder, mapiM, am, extractPath, fileName, bPDFFlag);
+                                                int iReturnExtract = Constants.class1Obj.ExportMessage(inputFolder, mapiM, am, extractPath, fileName, bPDFFlag);
                                                 #endregion
 
                                                 #region 2.10.4.1.2.5.7
@@ -1628,7 +1628,7 @@ namespace MacMBoxExport
 
                                                 string basepath = DFP;
 
-                                                Constants.class1Obj.Ten(ref basepath, ref extractfileName, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
+                                                Constants.class1Obj.GenerateUniqueAttachmentPath(ref basepath, ref extractfileName, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
 
 
                                                 String outFilePath = extractfileName;
@@ -1770,7 +1770,7 @@ namespace MacMBoxExport
 
                                                 string basepath = DFP;
 
-                                                Constants.class1Obj.Ten(ref basepath, ref extractfileName, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
+                                                Constants.class1Obj.GenerateUniqueAttachmentPath(ref basepath, ref extractfileName, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
 
 
                                                 String outFilePath = extractfileName;

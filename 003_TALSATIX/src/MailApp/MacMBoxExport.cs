@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using MailBee.ImapMail;
-using Aspose.Email.Clients.Sharepoint;
 using Aspose.Email.Clients;
 using System.Windows;
 

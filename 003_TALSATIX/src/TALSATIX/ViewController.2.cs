@@ -6,11 +6,8 @@ using Foundation;
 using Aspose.Email;
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.Clients.Pop3;
-using Aspose.Email.Clients.Smtp;
 using Aspose.Email.Mapi;
 using Aspose.Email.Storage.Pst;
-using Microarea.MacExport;
 using MailBee.ImapMail;
 
 using MailBee.Mime;

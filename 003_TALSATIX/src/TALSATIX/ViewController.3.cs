@@ -2630,7 +2630,7 @@ namespace MacMBoxExport
                                                 }
 
                                                 fName1Dup = DFP;
-                                                Constants.class1Obj.Ten(ref fName1Dup, ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
+                                                Constants.class1Obj.GenerateUniqueAttachmentPath(ref fName1Dup, ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
                                                 fName2 = filePath1;
 
                                                 try
@@ -2817,7 +2817,7 @@ namespace MacMBoxExport
                                                 LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.222");
                                             }
 
-                                            int iPDFRetValue = Constants.class1Obj.Six(fName1, mapiMessage, sourceMessage2, fName1Dup, s12345, bPDFFlag);
+                                            int iPDFRetValue = Constants.class1Obj.ExportMessage(fName1, mapiMessage, sourceMessage2, fName1Dup, s12345, bPDFFlag);
 
                                             try
                                             {
@@ -3822,7 +3822,7 @@ namespace MacMBoxExport
                                             }
 
                                             fName1Dup = DFP;
-                                            Constants.class1Obj.Ten(ref fName1Dup, ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
+                                            Constants.class1Obj.GenerateUniqueAttachmentPath(ref fName1Dup, ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
                                             fName2 = filePath1;
 
                                             try
@@ -3940,7 +3940,7 @@ namespace MacMBoxExport
                                             }
 
                                             fName1Dup = DFP;
-                                            Constants.class1Obj.Ten(ref fName1Dup, ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
+                                            Constants.class1Obj.GenerateUniqueAttachmentPath(ref fName1Dup, ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
                                             fName2 = filePath1;
 
                                             try

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using Constants;
 using NReco.Csv;
 using Aspose.Email;
 using Aspose.Email.Storage.Mbox;
@@ -253,7 +252,7 @@ namespace MacMBoxExport
 							parentFol = "";
 
 							if (strFldId == "Con") {
-								parentFol = Task.Run (() => Constants.class1Obj.FindContactFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+								parentFol = Task.Run (() => Constants.class1Obj.GetContactFolderId (strTodaysDirPath)).GetAwaiter ().GetResult ();
 								if (parentFol.Length <= 0) {
 									if (ConstantsDll.NetNotAvl) {
 										if (RetryUntilNetworkRestoredAsync ().GetAwaiter ().GetResult ()) {
@@ -261,7 +260,7 @@ namespace MacMBoxExport
 											{
 												StopFlag = true;
 											} else {
-												parentFol = Task.Run (() => Constants.class1Obj.FindContactFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+												parentFol = Task.Run (() => Constants.class1Obj.GetContactFolderId (strTodaysDirPath)).GetAwaiter ().GetResult ();
 											}
 										}
 									}
@@ -282,7 +281,7 @@ namespace MacMBoxExport
 									}
 								}
 							} else if (strFldId == "Cal") {
-								parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+								parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolderAspose (strTodaysDirPath)).GetAwaiter ().GetResult ();
 								if (parentFol.Length <= 0) {
 									if (ConstantsDll.NetNotAvl) {
 										if (RetryUntilNetworkRestoredAsync ().GetAwaiter ().GetResult ()) {
@@ -290,7 +289,7 @@ namespace MacMBoxExport
 											{
 												StopFlag = true;
 											} else {
-												parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+												parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolderAspose (strTodaysDirPath)).GetAwaiter ().GetResult ();
 											}
 										}
 									}
@@ -382,7 +381,7 @@ namespace MacMBoxExport
 							parentFol = "";
 
 							if (strFldId == "Con") {
-								parentFol = Task.Run (() => Constants.class1Obj.FindContactFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+								parentFol = Task.Run (() => Constants.class1Obj.GetContactFolderId (strTodaysDirPath)).GetAwaiter ().GetResult ();
 								if (parentFol.Length <= 0) {
 									if (ConstantsDll.NetNotAvl) {
 										if (RetryUntilNetworkRestoredAsync ().GetAwaiter ().GetResult ()) {
@@ -390,7 +389,7 @@ namespace MacMBoxExport
 											{
 												StopFlag = true;
 											} else {
-												parentFol = Task.Run (() => Constants.class1Obj.FindContactFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+												parentFol = Task.Run (() => Constants.class1Obj.GetContactFolderId (strTodaysDirPath)).GetAwaiter ().GetResult ();
 											}
 										}
 									}
@@ -411,7 +410,7 @@ namespace MacMBoxExport
 									}
 								}
 							} else if (strFldId == "Cal") {
-								parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+								parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolderAspose (strTodaysDirPath)).GetAwaiter ().GetResult ();
 								if (parentFol.Length <= 0) {
 									if (ConstantsDll.NetNotAvl) {
 										if (RetryUntilNetworkRestoredAsync ().GetAwaiter ().GetResult ()) {
@@ -419,7 +418,7 @@ namespace MacMBoxExport
 											{
 												StopFlag = true;
 											} else {
-												parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolder (strTodaysDirPath)).GetAwaiter ().GetResult ();
+												parentFol = Task.Run (() => Constants.class1Obj.FindCalendarFolderAspose (strTodaysDirPath)).GetAwaiter ().GetResult ();
 											}
 										}
 									}
@@ -595,7 +594,7 @@ namespace MacMBoxExport
 											}
 										}
 
-										Microsoft.Graph.Models.Contact createdContact = Task.Run (() => Constants.class1Obj.CreateContact (parentFol, message)).GetAwaiter ().GetResult ();
+										Microsoft.Graph.Models.Contact createdContact = Task.Run (() => Constants.class1Obj.CreateContactAsync (parentFol, message)).GetAwaiter ().GetResult ();
 										if (createdContact == null) {
 											if (ConstantsDll.NetNotAvl) {
 												if (RetryUntilNetworkRestoredAsync ().GetAwaiter ().GetResult ()) {
@@ -603,7 +602,7 @@ namespace MacMBoxExport
 													{
 														StopFlag = true;
 													} else {
-														createdContact = Task.Run (() => Constants.class1Obj.CreateContact (parentFol, message)).GetAwaiter ().GetResult ();
+														createdContact = Task.Run (() => Constants.class1Obj.CreateContactAsync (parentFol, message)).GetAwaiter ().GetResult ();
 													}
 												}
 											}
@@ -1637,20 +1636,6 @@ namespace MacMBoxExport
 					EnableStartBackupButton();
 				});
 			}
-		}
-
-		private static string ToFileNamePart (string value)
-		{
-			if (string.IsNullOrEmpty (value)) {
-				return string.Empty;
-			}
-			char[] invalid = Path.GetInvalidFileNameChars ();
-			StringBuilder sb = new StringBuilder (value.Length);
-			foreach (char c in value) {
-				bool bad = Array.IndexOf (invalid, c) >= 0 || c == Path.DirectorySeparatorChar || c == Path.AltDirectorySeparatorChar;
-				sb.Append (bad ? '_' : c);
-			}
-			return sb.ToString ();
 		}
 	}
 }

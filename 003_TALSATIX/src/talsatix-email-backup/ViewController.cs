@@ -17,7 +17,6 @@ using MailBee.Mime;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
-using Security;
 using CoreGraphics;
 
 using System.Linq;

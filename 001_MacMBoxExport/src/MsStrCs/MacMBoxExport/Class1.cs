@@ -8,7 +8,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        private async Task<Contact?> CreateContactAsync(String folder, Microsoft.Graph.Models.Contact con)
+        public async Task<Contact?> CreateContactAsync(String folder, Microsoft.Graph.Models.Contact con)
         {
             Boolean NoErr = true;
 

@@ -24,7 +24,7 @@ using Syncfusion.Pdf;
 namespace MacMBoxExport;
 public partial class MailboxExporter
 {
-    private async Task<MailFolderCollectionResponse?> GetUserMailFolders(string id)
+    public async Task<MailFolderCollectionResponse?> GetUserMailFolders(string id)
     {
         MailFolderCollectionResponse? result;
         bool tryRefresh = false;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Aspose.Email;
 using Aspose.Email.Clients.Exchange.WebService;
-using Aspose.Email.Clients.Pop3;
 using Aspose.Email.Storage.Pst;
 using Aspose.Email.Storage.Mbox;
 using Aspose.Email.Mapi;
@@ -2565,7 +2564,7 @@ namespace MacMBoxExport
                                                         fileSaveNames = iCurConvertedEMailsPerFolder.ToString();
                                                     }
                                                     fileSaveEmlPath = DFP;
-                                                    Constants.class1Obj.Ten(ref fileSaveEmlPath, ref fileSaveEmlLastPath, DFP, fileSaveNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
+                                                    Constants.class1Obj.GenerateUniqueAttachmentPath(ref fileSaveEmlPath, ref fileSaveEmlLastPath, DFP, fileSaveNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
                                                     String fileSaveEmlPathLatest = fileSaveEmlLastPath;
 
                                                     try
@@ -2790,7 +2789,7 @@ namespace MacMBoxExport
                                                 }
 
 
-                                                res9 = Constants.class1Obj.Six(strHtmlSavePath, amMessage, macEmailMessage, displayFilePath, dummy, bPDFFlag);
+                                                res9 = Constants.class1Obj.ExportMessage(strHtmlSavePath, amMessage, macEmailMessage, displayFilePath, dummy, bPDFFlag);
 
                                                 try
                                                 {
@@ -3208,7 +3207,7 @@ namespace MacMBoxExport
                                                         fileSaveNames = iCurConvertedEMailsPerFolder.ToString();
                                                     }
                                                     fileSaveEmlPath = DFP;
-                                                    Constants.class1Obj.Ten(ref fileSaveEmlPath, ref fileSaveEmlLastPath, DFP, fileSaveNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
+                                                    Constants.class1Obj.GenerateUniqueAttachmentPath(ref fileSaveEmlPath, ref fileSaveEmlLastPath, DFP, fileSaveNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
                                                     String fileSaveEmlPathLatest = fileSaveEmlLastPath;
 
                                                     try
@@ -3336,7 +3335,7 @@ namespace MacMBoxExport
                                                         fileSaveNames = iCurConvertedEMailsPerFolder.ToString();
                                                     }
                                                     fileSaveEmlPath = DFP;
-                                                    Constants.class1Obj.Ten(ref fileSaveEmlPath, ref fileSaveEmlLastPath, DFP, fileSaveNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
+                                                    Constants.class1Obj.GenerateUniqueAttachmentPath(ref fileSaveEmlPath, ref fileSaveEmlLastPath, DFP, fileSaveNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
                                                     String fileSaveEmlPathLatest = fileSaveEmlLastPath;
 
                                                     try
@@ -3515,7 +3514,7 @@ namespace MacMBoxExport
                                                 Microsoft.Graph.Models.AttachmentCollectionResponse mAttachments = null;
                                                 List<String> lAttList = new List<string>();
                                                 
-                                                var tsk1 = Task.Run(() => Constants.class1Obj.GetAtt(mId)).GetAwaiter();
+                                                var tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mId)).GetAwaiter();
                                                 mAttachments = tsk1.GetResult();
                                                 
 
@@ -3534,7 +3533,7 @@ namespace MacMBoxExport
                                                             }
                                                             else
                                                             {
-                                                                tsk1 = Task.Run(() => Constants.class1Obj.GetAtt(mId)).GetAwaiter();
+                                                                tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mId)).GetAwaiter();
                                                                 mAttachments = tsk1.GetResult();
                                                             }
                                                         }
@@ -3620,7 +3619,7 @@ namespace MacMBoxExport
                                                                         Microsoft.Graph.Models.Attachment att1 = null;
                                                                         if (bReturn10 && bMsgCheck1)
                                                                         {
-                                                                            var tskAtt = Task.Run(() => Constants.class1Obj.GetAttFromID(mId, att.Id)).GetAwaiter();
+                                                                            var tskAtt = Task.Run(() => Constants.class1Obj.AttGetAttachments(mId, att.Id)).GetAwaiter();
                                                                             att1 = tskAtt.GetResult();
                                                                             
                                                                             if (att1 == null)
@@ -3637,7 +3636,7 @@ namespace MacMBoxExport
                                                                                         }
                                                                                         else
                                                                                         {
-                                                                                            tskAtt = Task.Run(() => Constants.class1Obj.GetAttFromID(mId, att.Id)).GetAwaiter();
+                                                                                            tskAtt = Task.Run(() => Constants.class1Obj.AttGetAttachments(mId, att.Id)).GetAwaiter();
                                                                                             att1 = tskAtt.GetResult();
                                                                                         }
                                                                                     }
@@ -3679,7 +3678,7 @@ namespace MacMBoxExport
 
                                                         else
                                                         {
-                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttNext(mAttachments, mId)).GetAwaiter();
+                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
                                                             mAttachments = tsk1.GetResult();
                                                             if (mAttachments == null)
                                                             {
@@ -3695,7 +3694,7 @@ namespace MacMBoxExport
                                                                         }
                                                                         else
                                                                         {
-                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttNext(mAttachments, mId)).GetAwaiter();
+                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
                                                                             mAttachments = tsk1.GetResult();
                                                                         }
                                                                     }
@@ -3721,7 +3720,7 @@ namespace MacMBoxExport
 
                                                     try
                                                     {
-                                                        var tskDel = Task.Run(() => Constants.class1Obj.DeleteAtt(mId, lAttList[iTotAtt])).GetAwaiter();
+                                                        var tskDel = Task.Run(() => Constants.class1Obj.markGraphMessageDel(mId, lAttList[iTotAtt])).GetAwaiter();
                                                         var resT = tskDel.GetResult();
                                                         
                                                         if (!resT)
@@ -3738,7 +3737,7 @@ namespace MacMBoxExport
                                                                     }
                                                                     else
                                                                     {
-                                                                        tskDel = Task.Run(() => Constants.class1Obj.DeleteAtt(mId, lAttList[iTotAtt])).GetAwaiter();
+                                                                        tskDel = Task.Run(() => Constants.class1Obj.markGraphMessageDel(mId, lAttList[iTotAtt])).GetAwaiter();
                                                                         resT = tskDel.GetResult();
                                                                     }
                                                                 }
@@ -4058,7 +4057,7 @@ namespace MacMBoxExport
                                                 
                                                 Microsoft.Graph.Models.AttachmentCollectionResponse mAttachments = null;
                                                 
-                                                var tsk1 = Task.Run(() => Constants.class1Obj.GetAtt(mId)).GetAwaiter();
+                                                var tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mId)).GetAwaiter();
                                                 mAttachments = tsk1.GetResult();
                                                 
 
@@ -4078,7 +4077,7 @@ namespace MacMBoxExport
                                                             }
                                                             else
                                                             {
-                                                                tsk1 = Task.Run(() => Constants.class1Obj.GetAtt(mId)).GetAwaiter();
+                                                                tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mId)).GetAwaiter();
                                                                 mAttachments = tsk1.GetResult();
                                                             }
                                                         }
@@ -4173,7 +4172,7 @@ namespace MacMBoxExport
                                                                     Microsoft.Graph.Models.Attachment att1 = null;
                                                                     if (bReturn10 && bMsgCheck1)
                                                                     {
-                                                                        var tskAtt = Task.Run(() => Constants.class1Obj.GetAttFromID(mId, att.Id)).GetAwaiter();
+                                                                        var tskAtt = Task.Run(() => Constants.class1Obj.AttGetAttachments(mId, att.Id)).GetAwaiter();
                                                                         att1 = tskAtt.GetResult();
                                                                        
                                                                         if (att1 == null)
@@ -4190,7 +4189,7 @@ namespace MacMBoxExport
                                                                                     }
                                                                                     else
                                                                                     {
-                                                                                        tskAtt = Task.Run(() => Constants.class1Obj.GetAttFromID(mId, att.Id)).GetAwaiter();
+                                                                                        tskAtt = Task.Run(() => Constants.class1Obj.AttGetAttachments(mId, att.Id)).GetAwaiter();
                                                                                         att1 = tskAtt.GetResult();
                                                                                     }
                                                                                 }
@@ -4238,7 +4237,7 @@ namespace MacMBoxExport
                                                         }
                                                         else
                                                         {
-                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttNext(mAttachments, mId)).GetAwaiter();
+                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
                                                             mAttachments = tsk1.GetResult();
                                                             if (mAttachments == null)
                                                             {
@@ -4254,7 +4253,7 @@ namespace MacMBoxExport
                                                                         }
                                                                         else
                                                                         {
-                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttNext(mAttachments, mId)).GetAwaiter();
+                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
                                                                             mAttachments = tsk1.GetResult();
                                                                         }
                                                                     }

@@ -5,9 +5,7 @@ using Foundation;
 using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Clients.Exchange;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.Clients.Pop3;
 using Aspose.Email;
-using Aspose.Email.Clients.SecureSocketLayer;
 using System.Collections.Generic;
 using Microsoft.Identity.Client;
 

@@ -11,7 +11,7 @@ namespace MacMBoxExport
     public class ActivateLicDlg : NSViewController
     {
         NSViewController _presentor;
-        Class1 class1Obj;
+        MailboxExporter class1Obj;
         public EventHandler HideActButton;
 
         // Offline activation additions. Built in code rather than in the storyboard
@@ -96,7 +96,7 @@ namespace MacMBoxExport
 
                 try
                 {
-                    class1Obj = new Class1();
+                    class1Obj = new MailboxExporter();
                 }
                 catch (Exception exObj)
                 {

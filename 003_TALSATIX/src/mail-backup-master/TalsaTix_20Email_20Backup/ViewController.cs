@@ -18,7 +18,6 @@ using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Abstractions.Authentication;
-using Aspose.Email.Clients.Gmail;
 using Google.Apis.Gmail.v1.Data;
 using System.Security.Principal;
 using System.Net.Mime;

@@ -2210,7 +2210,7 @@ namespace MacMBoxExport
 
 									try
 									{
-										calResp = Task.Run(() => Constants.class1Obj.GetCalendarsFromFoldersNextPage(calResp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
+										calResp = Task.Run(() => Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[iForIndex], calResp)).GetAwaiter().GetResult();
 										if (calResp == null && ConstantsDll.NetNotAvl)
 										{
 											bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -2222,7 +2222,7 @@ namespace MacMBoxExport
 												}
 												else
 												{
-													calResp = Task.Run(() => Constants.class1Obj.GetCalendarsFromFoldersNextPage(calResp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
+													calResp = Task.Run(() => Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[iForIndex], calResp)).GetAwaiter().GetResult();
 												}
 											}
 										}
@@ -3007,7 +3007,7 @@ namespace MacMBoxExport
 															}
 															string tempStrDestTemp = DFP;
 
-															Constants.class1Obj.Ten(ref tempStrDestTemp, ref strDestTemp2, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
+															Constants.class1Obj.GenerateUniqueAttachmentPath(ref tempStrDestTemp, ref strDestTemp2, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
 
 															string strDestTemp = strDestTemp2;
 
@@ -3190,7 +3190,7 @@ namespace MacMBoxExport
 															LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.101");
 														}
 
-														int ret12 = Constants.class1Obj.Six(strDestOut, cMessageMapi, objMM, strHtmlPath, strDestAtt, bPDFFlag);
+														int ret12 = Constants.class1Obj.ExportMessage(strDestOut, cMessageMapi, objMM, strHtmlPath, strDestAtt, bPDFFlag);
 														try
 														{
 															if (ret12 == 0)
@@ -3617,7 +3617,7 @@ namespace MacMBoxExport
 
 														string tempStrDestTemp = DFP;
 
-														Constants.class1Obj.Ten(ref tempStrDestTemp, ref strDestTempTemp, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
+														Constants.class1Obj.GenerateUniqueAttachmentPath(ref tempStrDestTemp, ref strDestTempTemp, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
 
 														string strDestTemp2 = strDestTempTemp;
 
@@ -3733,7 +3733,7 @@ namespace MacMBoxExport
 
 														string tempStrDestTemp = DFP;
 
-														Constants.class1Obj.Ten(ref tempStrDestTemp, ref strDestTemp2, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
+														Constants.class1Obj.GenerateUniqueAttachmentPath(ref tempStrDestTemp, ref strDestTemp2, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
 
 														try
 														{
@@ -3879,7 +3879,7 @@ namespace MacMBoxExport
 
 													List<string> lAttList = new List<string>();
 
-													attResp =Task.Run(() => Constants.class1Obj.GetAtt(mess.Id)).GetAwaiter().GetResult();
+													attResp =Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mess.Id)).GetAwaiter().GetResult();
 													if (attResp == null && ConstantsDll.NetNotAvl)
 													{
 														bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -3891,7 +3891,7 @@ namespace MacMBoxExport
 															}
 															else
 															{
-																attResp = Task.Run(() => Constants.class1Obj.GetAtt(mess.Id)).GetAwaiter().GetResult();
+																attResp = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mess.Id)).GetAwaiter().GetResult();
 															}
 														}
 													}
@@ -3943,7 +3943,7 @@ namespace MacMBoxExport
 																		if (bFilter8 == true && bAttFresh == true && bAttFilterSize == true)
 																		{
 																			Microsoft.Graph.Models.Attachment att2 = null;
-																			att2 = Task.Run(() => Constants.class1Obj.GetAttFromID(mess.Id, att.Id)).GetAwaiter().GetResult();
+																			att2 = Task.Run(() => Constants.class1Obj.AttGetAttachments(mess.Id, att.Id)).GetAwaiter().GetResult();
 																			if (att2 == null && ConstantsDll.NetNotAvl)
 																			{
 																				bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -3955,7 +3955,7 @@ namespace MacMBoxExport
 																					}
 																					else
 																					{
-																						att2 = Task.Run(() => Constants.class1Obj.GetAttFromID(mess.Id, att.Id)).GetAwaiter().GetResult();
+																						att2 = Task.Run(() => Constants.class1Obj.AttGetAttachments(mess.Id, att.Id)).GetAwaiter().GetResult();
 																					}
 																				}
 																			}
@@ -3978,7 +3978,7 @@ namespace MacMBoxExport
 																break;
 															}
 
-															attResp = Task.Run(() => Constants.class1Obj.GetAttNext(attResp, mess.Id)).GetAwaiter().GetResult();
+															attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
 															if (attResp == null && ConstantsDll.NetNotAvl)
 															{
 																bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -3990,7 +3990,7 @@ namespace MacMBoxExport
 																	}
 																	else
 																	{
-																		attResp = Task.Run(() => Constants.class1Obj.GetAttNext(attResp, mess.Id)).GetAwaiter().GetResult();
+																		attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
 																	}
 																}
 															}
@@ -4009,7 +4009,7 @@ namespace MacMBoxExport
 														{
 															bool delVal = false;
 
-															delVal = Task.Run(() => Constants.class1Obj.DeleteAtt(mess.Id, lAttList[iTotAtt])).GetAwaiter().GetResult();
+															delVal = Task.Run(() => Constants.class1Obj.markGraphMessageDel(mess.Id, lAttList[iTotAtt])).GetAwaiter().GetResult();
 															if (delVal == false && ConstantsDll.NetNotAvl)
 															{
 																bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -4021,7 +4021,7 @@ namespace MacMBoxExport
 																	}
 																	else
 																	{
-																		delVal = Task.Run(() => Constants.class1Obj.DeleteAtt(mess.Id, lAttList[iTotAtt])).GetAwaiter().GetResult();
+																		delVal = Task.Run(() => Constants.class1Obj.markGraphMessageDel(mess.Id, lAttList[iTotAtt])).GetAwaiter().GetResult();
 																	}
 																}
 															}
@@ -4255,7 +4255,7 @@ namespace MacMBoxExport
 
 													Microsoft.Graph.Models.AttachmentCollectionResponse attResp = null;
 
-													attResp = Task.Run(() => Constants.class1Obj.GetAtt(mess.Id)).GetAwaiter().GetResult();
+													attResp = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mess.Id)).GetAwaiter().GetResult();
 													if (attResp == null && ConstantsDll.NetNotAvl)
 													{
 														bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -4267,7 +4267,7 @@ namespace MacMBoxExport
 															}
 															else
 															{
-																attResp = Task.Run(() => Constants.class1Obj.GetAtt(mess.Id)).GetAwaiter().GetResult();
+																attResp = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(mess.Id)).GetAwaiter().GetResult();
 															}
 														}
 													}
@@ -4323,7 +4323,7 @@ namespace MacMBoxExport
 																	}
 
 																	Microsoft.Graph.Models.Attachment att2 = null;
-																	att2 = Task.Run(() => Constants.class1Obj.GetAttFromID(mess.Id, att.Id)).GetAwaiter().GetResult();
+																	att2 = Task.Run(() => Constants.class1Obj.AttGetAttachments(mess.Id, att.Id)).GetAwaiter().GetResult();
 																	if (att2 == null && ConstantsDll.NetNotAvl)
 																	{
 																		bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -4335,7 +4335,7 @@ namespace MacMBoxExport
 																			}
 																			else
 																			{
-																				att2 = Task.Run(() => Constants.class1Obj.GetAttFromID(mess.Id, att.Id)).GetAwaiter().GetResult();
+																				att2 = Task.Run(() => Constants.class1Obj.AttGetAttachments(mess.Id, att.Id)).GetAwaiter().GetResult();
 																			}
 																		}
 																	}
@@ -4361,7 +4361,7 @@ namespace MacMBoxExport
 																break;
 															}
 
-															attResp = Task.Run(() => Constants.class1Obj.GetAttNext(attResp, mess.Id)).GetAwaiter().GetResult();
+															attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
 															if (attResp == null && ConstantsDll.NetNotAvl)
 															{
 																bool bTobreak = RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult();
@@ -4373,7 +4373,7 @@ namespace MacMBoxExport
 																	}
 																	else
 																	{
-																		attResp = Task.Run(() => Constants.class1Obj.GetAttNext(attResp, mess.Id)).GetAwaiter().GetResult();
+																		attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
 																	}
 																}
 															}

@@ -11,7 +11,7 @@ using ADGraph = Microsoft.Graph;
 namespace MacMBoxExport;
 public partial class MailboxExporter
 {
-	private async Task<string> GetContactFolderId(string name)
+	public async Task<string> GetContactFolderId(string name)
 	{
 		bool flag = false;
 		ContactFolderCollectionResponse contactFolderCollectionResponse = null;

@@ -6,7 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
-using static ConstantsDll;
+using static MacMBoxExport.ConstantsDll;
 
 namespace MacMBoxExport
 {

@@ -6,9 +6,7 @@ using Foundation;
 using AppKit;
 using CoreGraphics;
 
-using SearchUnlim;
 
-using HashLibrary;
 
 
 

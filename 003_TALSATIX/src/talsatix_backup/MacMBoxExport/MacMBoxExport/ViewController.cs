@@ -455,7 +455,7 @@ namespace MacMBoxExport
                     {
                         if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                         {
-                            System.nint index = ConstantsDll.TWEIDL;
+                            nint index = ConstantsDll.TWEIDL;
                             try
                             {
                                 SDate.SelectItem(index);
@@ -469,7 +469,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        System.nint index = SDate.IndexOfSelectedItem;
+                        nint index = SDate.IndexOfSelectedItem;
 
                         SDate.SelectItem(index);
                     }
@@ -486,7 +486,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        System.nint index = SDate.IndexOfSelectedItem;
+                        nint index = SDate.IndexOfSelectedItem;
 
                         SDate.SelectItem(index);
                     }

@@ -905,7 +905,7 @@ namespace MacMBoxExport
 															iMyCnt4 = iCurConvertedEMailsPerFolder.ToString();
 														}
 														string strPath2 = DFP;
-														Constants.class1Obj.Ten(ref strPath2, ref strSaveFile4, DFP, iMyCnt4, curFolderList[index], iCurConvertedEMailsPerFolder);
+														Constants.class1Obj.GenerateUniqueAttachmentPath(ref strPath2, ref strSaveFile4, DFP, iMyCnt4, curFolderList[index], iCurConvertedEMailsPerFolder);
 														string strEmlFile = strSaveFile4;
 														try
 														{
@@ -1072,7 +1072,7 @@ namespace MacMBoxExport
 														string message = string.Format(ConstantsDll.TWELVE, ex);
 														LogDll.WriteErrorLog(" " + message + " in VC.1.101");
 													}
-													int iPdfResult = Constants.class1Obj.Six(strCmd, mapiMessage, mailMessage, toFilePath, savingName, bPDFFlag);
+													int iPdfResult = Constants.class1Obj.ExportMessage(strCmd, mapiMessage, mailMessage, toFilePath, savingName, bPDFFlag);
 													try
 													{
 														if (iPdfResult == 0)
@@ -1461,7 +1461,7 @@ namespace MacMBoxExport
 														iMyCnt5 = iCurConvertedEMailsPerFolder.ToString();
 													}
 													string strPath3 = DFP;
-													Constants.class1Obj.Ten(ref strPath3, ref strSaveFile5, DFP, iMyCnt5, curFolderList[index], iCurConvertedEMailsPerFolder);
+													Constants.class1Obj.GenerateUniqueAttachmentPath(ref strPath3, ref strSaveFile5, DFP, iMyCnt5, curFolderList[index], iCurConvertedEMailsPerFolder);
 													string strEmlFile = strSaveFile5;
 													try
 													{
@@ -1565,7 +1565,7 @@ namespace MacMBoxExport
 														iMyCnt6 = iCurConvertedEMailsPerFolder.ToString();
 													}
 													string strPath4 = DFP;
-													Constants.class1Obj.Ten(ref strPath4, ref strSaveFile6, DFP, iMyCnt6, curFolderList[index], iCurConvertedEMailsPerFolder);
+													Constants.class1Obj.GenerateUniqueAttachmentPath(ref strPath4, ref strSaveFile6, DFP, iMyCnt6, curFolderList[index], iCurConvertedEMailsPerFolder);
 													string strEmlFile = strSaveFile6;
 													try
 													{
@@ -1698,7 +1698,7 @@ namespace MacMBoxExport
 												}
 												Microsoft.Graph.Models.AttachmentCollectionResponse value = null;
 												List<string> lAttList = new List<string>();
-												value = Task.Run(() => Constants.class1Obj.GetAtt(messageId)).GetAwaiter().GetResult();
+												value = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(messageId)).GetAwaiter().GetResult();
 												if (value == null && ConstantsDll.NetNotAvl)
 												{
 													if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -1709,7 +1709,7 @@ namespace MacMBoxExport
 														}
 														else
 														{
-															value = Task.Run(() => Constants.class1Obj.GetAtt(messageId)).GetAwaiter().GetResult();
+															value = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(messageId)).GetAwaiter().GetResult();
 														}
 													}
 												}
@@ -1743,7 +1743,7 @@ namespace MacMBoxExport
 																	if (bFilter6)
 																	{
 																		bExtMatch = false;
-																		string[] filterExt = FilterExt;
+																		string[] filterExt = FilterExt.ToArray();
 																		foreach (string left in filterExt)
 																		{
 																			if (left == strExt)
@@ -1769,7 +1769,7 @@ namespace MacMBoxExport
 																	if (bFilter8 && bExtMatch && bSizeMatch)
 																	{
 																		Microsoft.Graph.Models.Attachment iAttachment = null;
-																		iAttachment = Task.Run(() => Constants.class1Obj.GetAttFromID(messageId, attachment.Id)).GetAwaiter().GetResult();
+																		iAttachment = Task.Run(() => Constants.class1Obj.AttGetAttachments(messageId, attachment.Id)).GetAwaiter().GetResult();
 																		if (iAttachment == null && ConstantsDll.NetNotAvl)
 																		{
 																			if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -1780,7 +1780,7 @@ namespace MacMBoxExport
 																				}
 																				else
 																				{
-																					iAttachment = Task.Run(() => Constants.class1Obj.GetAttFromID(messageId, attachment.Id)).GetAwaiter().GetResult();
+																					iAttachment = Task.Run(() => Constants.class1Obj.AttGetAttachments(messageId, attachment.Id)).GetAwaiter().GetResult();
 																				}
 																			}
 																		}
@@ -1799,7 +1799,7 @@ namespace MacMBoxExport
 														{
 															break;
 														}
-														value = Task.Run(() => Constants.class1Obj.GetAttNext(value, messageId)).GetAwaiter().GetResult();
+														value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
 														if (value == null && ConstantsDll.NetNotAvl)
 														{
 															if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -1810,7 +1810,7 @@ namespace MacMBoxExport
 																}
 																else
 																{
-																	value = Task.Run(() => Constants.class1Obj.GetAttNext(value, messageId)).GetAwaiter().GetResult();
+																	value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
 																}
 															}
 														}
@@ -1825,7 +1825,7 @@ namespace MacMBoxExport
 												{
 													try
 													{
-														bool bDeleted = Task.Run(() => Constants.class1Obj.DeleteAtt(messageId, lAttList[iTotAtt])).GetAwaiter().GetResult();
+														bool bDeleted = Task.Run(() => Constants.class1Obj.markGraphMessageDel(messageId, lAttList[iTotAtt])).GetAwaiter().GetResult();
 														if (!bDeleted && ConstantsDll.NetNotAvl)
 														{
 															if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -1836,7 +1836,7 @@ namespace MacMBoxExport
 																}
 																else
 																{
-																	bDeleted = Task.Run(() => Constants.class1Obj.DeleteAtt(messageId, lAttList[iTotAtt])).GetAwaiter().GetResult();
+																	bDeleted = Task.Run(() => Constants.class1Obj.markGraphMessageDel(messageId, lAttList[iTotAtt])).GetAwaiter().GetResult();
 																}
 															}
 														}
@@ -2047,7 +2047,7 @@ namespace MacMBoxExport
 												{
 												}
 												Microsoft.Graph.Models.AttachmentCollectionResponse value = null;
-												value = Task.Run(() => Constants.class1Obj.GetAtt(messageId)).GetAwaiter().GetResult();
+												value = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(messageId)).GetAwaiter().GetResult();
 												if (value == null && ConstantsDll.NetNotAvl)
 												{
 													if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -2058,7 +2058,7 @@ namespace MacMBoxExport
 														}
 														else
 														{
-															value = Task.Run(() => Constants.class1Obj.GetAtt(messageId)).GetAwaiter().GetResult();
+															value = Task.Run(() => Constants.class1Obj.GetAttachmentListAsync(messageId)).GetAwaiter().GetResult();
 														}
 													}
 												}
@@ -2092,7 +2092,7 @@ namespace MacMBoxExport
 																	if (bFilter6)
 																	{
 																		bExtMatch = false;
-																		string[] filterExt = FilterExt;
+																		string[] filterExt = FilterExt.ToArray();
 																		foreach (string left2 in filterExt)
 																		{
 																			if (left2 == strExt)
@@ -2120,7 +2120,7 @@ namespace MacMBoxExport
 																		continue;
 																	}
 																	Microsoft.Graph.Models.Attachment iAttachment2 = null;
-																	iAttachment2 = Task.Run(() => Constants.class1Obj.GetAttFromID(messageId, attachment3.Id)).GetAwaiter().GetResult();
+																	iAttachment2 = Task.Run(() => Constants.class1Obj.AttGetAttachments(messageId, attachment3.Id)).GetAwaiter().GetResult();
 																	if (iAttachment2 == null && ConstantsDll.NetNotAvl)
 																	{
 																		if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -2131,7 +2131,7 @@ namespace MacMBoxExport
 																			}
 																			else
 																			{
-																				iAttachment2 = Task.Run(() => Constants.class1Obj.GetAttFromID(messageId, attachment3.Id)).GetAwaiter().GetResult();
+																				iAttachment2 = Task.Run(() => Constants.class1Obj.AttGetAttachments(messageId, attachment3.Id)).GetAwaiter().GetResult();
 																			}
 																		}
 																	}
@@ -2152,7 +2152,7 @@ namespace MacMBoxExport
 																	continue;
 																}
 																Microsoft.Graph.Models.Attachment iAttachment3 = null;
-																iAttachment3 = Task.Run(() => Constants.class1Obj.GetAttFromID(messageId, attachment3.Id)).GetAwaiter().GetResult();
+																iAttachment3 = Task.Run(() => Constants.class1Obj.AttGetAttachments(messageId, attachment3.Id)).GetAwaiter().GetResult();
 																if (iAttachment3 == null && ConstantsDll.NetNotAvl)
 																{
 																	if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -2163,7 +2163,7 @@ namespace MacMBoxExport
 																		}
 																		else
 																		{
-																			iAttachment3 = Task.Run(() => Constants.class1Obj.GetAttFromID(messageId, attachment3.Id)).GetAwaiter().GetResult();
+																			iAttachment3 = Task.Run(() => Constants.class1Obj.AttGetAttachments(messageId, attachment3.Id)).GetAwaiter().GetResult();
 																		}
 																	}
 																}
@@ -2186,7 +2186,7 @@ namespace MacMBoxExport
 														{
 															break;
 														}
-														value = Task.Run(() => Constants.class1Obj.GetAttNext(value, messageId)).GetAwaiter().GetResult();
+														value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
 														if (value == null && ConstantsDll.NetNotAvl)
 														{
 															if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -2197,7 +2197,7 @@ namespace MacMBoxExport
 																}
 																else
 																{
-																	value = Task.Run(() => Constants.class1Obj.GetAttNext(value, messageId)).GetAwaiter().GetResult();
+																	value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
 																}
 															}
 														}

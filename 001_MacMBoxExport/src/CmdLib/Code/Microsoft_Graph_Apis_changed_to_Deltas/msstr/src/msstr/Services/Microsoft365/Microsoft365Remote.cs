@@ -162,7 +162,7 @@ namespace MacMBoxExport
 
 
 
-        async Task<AttachmentCollectionResponse?> GetAttachmentRef(string id, AttachmentCollectionResponse? attachmentCollection)
+        public async Task<AttachmentCollectionResponse?> GetAttachmentRef(string id, AttachmentCollectionResponse? attachmentCollection)
         {
             bool retry = false;
 
