@@ -10,7 +10,7 @@ namespace MacMBoxExport
     {
         private void bkThreadTab4Next_DoWorkSZTO(object sender, System.ComponentModel.DoWorkEventArgs eArgs)
         {
-            Int32 iTabIndex = ConstantsDll.TEN;
+            Int32 iTabIndex = 10;
             string strLogPath = System.IO.Path.GetTempPath();
 
             string strProdVersion = string.Empty;

@@ -54,7 +54,7 @@ namespace MacMBoxExport
 			catch (Exception e)
 			{
 				var s = string.Format(ConstantsDll.TWELVE, e);
-				LogDll.WriteErrorLog(ConstantsDll.ONE + s + ConstantsDll.THIRTEEN);
+				LogDll.WriteErrorLog("Zoho: " + s + ConstantsDll.THIRTEEN);
 				return (null);
 			}
 		}
@@ -74,7 +74,7 @@ namespace MacMBoxExport
 					new KeyValuePair<string, string>(ConstantsDll.secret, ConstantsDll.six?.Trim() ?? "")
 				};
 
-				LogDll.WriteErrorLog(ConstantsDll.ONE + endpoint);
+				LogDll.WriteErrorLog("Zoho token refresh: " + endpoint);
 
 				using var content = new FormUrlEncodedContent(formData);
 
@@ -117,7 +117,7 @@ namespace MacMBoxExport
 			catch (Exception ex)
 			{
 				var s = string.Format(ConstantsDll.TWELVE, ex);
-				LogDll.WriteErrorLog(ConstantsDll.ONE + s + ConstantsDll.FIF);
+				LogDll.WriteErrorLog("Zoho: " + s + ConstantsDll.FIF);
 
 				return false;
 			}
@@ -157,8 +157,8 @@ namespace MacMBoxExport
 			catch (Exception ex)
 			{
 				var s = string.Format(ConstantsDll.TWELVE, ex);
-				LogDll.WriteErrorLog(ConstantsDll.ONE + s + ConstantsDll.SEVEN);
-				return (ConstantsDll.SIX);
+				LogDll.WriteErrorLog("Graph admin sign-in: " + s + ConstantsDll.SEVEN);
+				return (6);
 			}
 		}
 	}

@@ -37,9 +37,9 @@ namespace MacMBoxExport
 
                             if (i == j)
                             {
-                                ind = ConstantsDll.TWO;
+                                ind = 2;
                             }
-                            return ConstantsDll.TWO;
+                            return 2;
                         }
                         else
                         {
@@ -61,7 +61,7 @@ namespace MacMBoxExport
                         {
                             if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                             {
-                                return ConstantsDll.THREE;
+                                return 3;
                             }
                         }
 
@@ -103,9 +103,9 @@ namespace MacMBoxExport
 
                                         if (i == j)
                                         {
-                                            ind = ConstantsDll.TWO;
+                                            ind = 2;
                                         }
-                                        return ConstantsDll.FOUR;
+                                        return 4;
                                     }
                                     else
                                     {
@@ -124,7 +124,7 @@ namespace MacMBoxExport
 
                                 if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                                 {
-                                    return ConstantsDll.FIVE;
+                                    return 5;
                                 }
                             }
                         }
@@ -133,7 +133,7 @@ namespace MacMBoxExport
 
 
             }
-            return ConstantsDll.THREE;
+            return 3;
         }
 
         public int Tab2MailBeeLoginReDLL(ref MailBee.ImapMail.Imap objMailBeeDest, string IMAPEmailDest, string IMAPPassDest, string IMAPHostDest, string IMAPPortDest, ref int ind)
@@ -166,9 +166,9 @@ namespace MacMBoxExport
 
                         if (i == j)
                         {
-                            ind = ConstantsDll.TWO;
+                            ind = 2;
                         }
-                        return ConstantsDll.TWO;
+                        return 2;
                     }
                     else
                     {
@@ -187,7 +187,7 @@ namespace MacMBoxExport
 
                     if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                     {
-                        return ConstantsDll.THREE;
+                        return 3;
                     }
                 }
 
@@ -229,9 +229,9 @@ namespace MacMBoxExport
 
                                 if (i == j)
                                 {
-                                    ind = ConstantsDll.TWO;
+                                    ind = 2;
                                 }
-                                return ConstantsDll.FOUR;
+                                return 4;
                             }
                             else
                             {
@@ -249,13 +249,13 @@ namespace MacMBoxExport
                     {
                         if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                         {
-                            return ConstantsDll.FIVE;
+                            return 5;
                         }
                     }
                 }
             }
 
-            return ConstantsDll.THREE;
+            return 3;
         }
 
         public int makeL()
@@ -269,7 +269,7 @@ namespace MacMBoxExport
             strMailbox.Add(ConstantsDll.LIT["800D00008F4C49B789CDF94AA3EAF2482F4D2CB1CBAC8C16"]);
             strMailbox.Add(ConstantsDll.LIT["800D0000E51E39272D018747A132AD5F51136F19ABF6D3C3"]);
 
-            return ConstantsDll.FOUR;
+            return 4;
         }
 
         public int One(int iForIndex, int iExportType)
@@ -300,7 +300,7 @@ namespace MacMBoxExport
             {
                 inputListFinTBFileInfo.Insert(iForIndex, null);
             }
-            return ConstantsDll.THREE;
+            return 3;
 
         }
 
@@ -348,7 +348,7 @@ namespace MacMBoxExport
             {
                 string exss = string.Format(ConstantsDll.TWELVE, eLITrror8).ToString();
                 bool bx = LogDll.WriteErrorLog("Error: " + exss + "Error: folderInfo_Write.AddSubFolder(trPath); at ");
-                return ConstantsDll.FOUR;
+                return 4;
             }
 
             return ConstantsDll.ZERO;
@@ -367,14 +367,14 @@ namespace MacMBoxExport
                 if (folderInfo_Temp == null)
                 {
                     folderInfo_Write = folderInfoParent.AddSubFolder(folderName, type);
-                    return ConstantsDll.FIVE;
+                    return 5;
                 }
                 else
                 {
                     if (PstFolderHolds(folderInfo_Temp, type))
                     {
                         folderInfo_Write = folderInfo_Temp;
-                        return ConstantsDll.SIX;
+                        return 6;
                     }
 
 
@@ -425,7 +425,7 @@ namespace MacMBoxExport
             {
                 string exss = string.Format(ConstantsDll.TWELVE, eLITrror8).ToString();
                 bool bx = LogDll.WriteErrorLog("Error: " + exss + "Error: folderInfo_Write.AddSubFolder(trPath); at ");
-                return ConstantsDll.FOUR;
+                return 4;
             }
 
             return ConstantsDll.ZERO;

@@ -127,7 +127,7 @@ namespace MacMBoxExport
                 var contactFolderRequestRefreshed = ConstantsDll.graphClient.Users[uID].ContactFolders[folderID].Contacts;
                 return await contactFolderRequestRefreshed.GetAsync(config =>
                 {
-                    config.QueryParameters.Top = ConstantsDll.TEN;
+                    config.QueryParameters.Top = 10;
                     config.QueryParameters.Filter = ConstantsDll.ZERO_EIGHT;
                 });
             }

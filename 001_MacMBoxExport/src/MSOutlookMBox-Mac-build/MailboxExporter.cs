@@ -42,7 +42,7 @@ namespace MacMBoxExport
             {
                 var t = await ConstantsDll.graphClient.Users[Uid].Messages[id].Attachments.GetAsync(config =>
                 {
-                    config.QueryParameters.Top = ConstantsDll.FIFTY;
+                    config.QueryParameters.Top = 50;
                 });
                 return t;
             }
@@ -50,7 +50,7 @@ namespace MacMBoxExport
             {
                  string strErr = odataError.Error?.Code ?? "";
                 string msgErr = odataError.Error?.Message ?? "";
-                bool bErr = LogDll.WriteErrorLog("OdataErr:" + strErr + "\n" + "OdataMessage:" + msgErr + "\n" + ConstantsDll.ONE);
+                bool bErr = LogDll.WriteErrorLog("OdataErr:" + strErr + "\n" + "OdataMessage:" + msgErr + "\n" + "in GetAllAttachments");
                 if (IsAuthODataError(strErr))
                 {
                     NeedsRetry = true;
@@ -142,7 +142,7 @@ namespace MacMBoxExport
                 {
                     var t = await ConstantsDll.graphClient.Users[Uid].Messages[id].Attachments.GetAsync(config =>
                     {
-                        config.QueryParameters.Top = ConstantsDll.FIFTY;
+                        config.QueryParameters.Top = 50;
                     });
                     return t;
                 }
@@ -168,7 +168,7 @@ namespace MacMBoxExport
             {
                 string strErr = odataError.Error?.Code ?? "";
                 string msgErr = odataError.Error?.Message ?? "";
-                bool bErr = LogDll.WriteErrorLog("OdataErr:" + strErr + "\n" + "OdataMessage:" + msgErr + "\n" + ConstantsDll.ONE);
+                bool bErr = LogDll.WriteErrorLog("OdataErr:" + strErr + "\n" + "OdataMessage:" + msgErr + "\n" + "in AttGetAttachments");
                 if (IsAuthODataError(strErr))
                 {
                     NeedsRetry = true;

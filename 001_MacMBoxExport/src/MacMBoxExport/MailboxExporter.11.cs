@@ -32,7 +32,7 @@ namespace MacMBoxExport
     {
         private static async Task<List<string>> GetZohoFolderList(string server, string accesstoken)
         {
-            LogDll.WriteErrorLog(ConstantsDll.ONE);
+            LogDll.WriteErrorLog("Zoho: reading the folder list");
             try
             {
                 string path = $"{server}{ConstantsDll.FIVE}";
@@ -143,7 +143,7 @@ namespace MacMBoxExport
             }
             catch (Microsoft.Graph.ServiceException gse)
             {
-                bool added = LogDll.WriteErrorLog(string.Format(ConstantsDll.ELEVEN, gse.ResponseStatusCode, gse.Message));
+                bool added = LogDll.WriteErrorLog(string.Format(ConstantsDll.GRAPH_ERR, gse.ResponseStatusCode, gse.Message));
                 if (IsNetworkRelated(gse))
                 {
                     ConstantsDll.NetNotAvl = true;

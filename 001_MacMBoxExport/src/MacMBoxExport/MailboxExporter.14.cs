@@ -160,7 +160,7 @@ namespace MacMBoxExport
             try
             {
                 return await ConstantsDll.graphClient.Users.GetAsync(
-                    config => config.QueryParameters.Top = ConstantsDll.TEN
+                    config => config.QueryParameters.Top = 10
                 );
             }
             catch (Microsoft.Graph.Models.ODataErrors.ODataError odataErr)
@@ -263,7 +263,7 @@ namespace MacMBoxExport
                 try
                 {
                     return await ConstantsDll.graphClient.Users.GetAsync(
-                        config => config.QueryParameters.Top = ConstantsDll.TEN
+                        config => config.QueryParameters.Top = 10
                     );
                 }
                 catch (Sys.Exception ex)

@@ -108,13 +108,13 @@ namespace MacMBoxExport
             {
                 if (mapiMessage.DeliveryTime.ToString().Length > 0)
                 {
-                    html = html + ConstantsDll.SIXONETWO + mapiMessage.DeliveryTime.ToString() + ConstantsDll.FIVETHREE;
+                    html = html + ConstantsDll.SIXONETWO + mapiMessage.DeliveryTime.ToString() + ConstantsDll.DATEANDTIME_TD;
                 }
                 else
                 {
                     if (mailMessage.Date.ToString().Length > 0)
                     {
-                        html = html + ConstantsDll.SIXONETWO + mailMessage.Date.ToString() + ConstantsDll.FIVETHREE;
+                        html = html + ConstantsDll.SIXONETWO + mailMessage.Date.ToString() + ConstantsDll.DATEANDTIME_TD;
                     }
                 }
             }
@@ -131,7 +131,7 @@ namespace MacMBoxExport
                     string strFrom = ((object)mailMessage.From).ToString();
                     strFrom = strFrom.Replace("<", "");
                     strFrom = strFrom.Replace(">", "");
-                    html = html + ConstantsDll.SIXONEFIVEOFIVE + strFrom + ConstantsDll.FIVETHREE;
+                    html = html + ConstantsDll.SIXONEFIVEOFIVE + strFrom + ConstantsDll.DATEANDTIME_TD;
                 }
             }
             catch (Exception e2)
@@ -148,7 +148,7 @@ namespace MacMBoxExport
                     string strTo = ((object)mailMessage.To).ToString();
                     strTo = strTo.Replace("<", "");
                     strTo = strTo.Replace(">", "");
-                    html = html + ConstantsDll.SIXONESIXNINETWO + strTo + ConstantsDll.FIVETHREE;
+                    html = html + ConstantsDll.SIXONESIXNINETWO + strTo + ConstantsDll.DATEANDTIME_TD;
                 }
             }
             catch (Exception e3)
@@ -165,7 +165,7 @@ namespace MacMBoxExport
                     string strTo = ((object)mailMessage.CC).ToString();
                     strTo = strTo.Replace("<", "");
                     strTo = strTo.Replace(">", "");
-                    html = html + ConstantsDll.SIXONEEIGHTFOUR + strTo + ConstantsDll.FIVETHREE;
+                    html = html + ConstantsDll.SIXONEEIGHTFOUR + strTo + ConstantsDll.DATEANDTIME_TD;
                 }
             }
             catch (Exception e4)
@@ -181,7 +181,7 @@ namespace MacMBoxExport
                     string strTo = ((object)mailMessage.Bcc).ToString();
                     strTo = strTo.Replace("<", "");
                     strTo = strTo.Replace(">", "");
-                    html = html + ConstantsDll.SIXONENINEFOUR + strTo + ConstantsDll.FIVETHREE;
+                    html = html + ConstantsDll.SIXONENINEFOUR + strTo + ConstantsDll.DATEANDTIME_TD;
                 }
             }
             catch (Exception e5)
@@ -195,7 +195,7 @@ namespace MacMBoxExport
                 string resultString = string.Empty;
                 if (mailMessage.Subject.ToString().Length > 0)
                 {
-                    html = html + ConstantsDll.SIXONETWOEIGHTTHREE + mailMessage.Subject.ToString() + ConstantsDll.FIVETHREE;
+                    html = html + ConstantsDll.SIXONETWOEIGHTTHREE + mailMessage.Subject.ToString() + ConstantsDll.DATEANDTIME_TD;
 
                     string strSub = mailMessage.Subject.ToString();
                     strSub.Trim();
@@ -211,7 +211,7 @@ namespace MacMBoxExport
 
             if (strTemp.Length > 0)
             {
-                html = html + ConstantsDll.SIXONETHREETHREE + strTemp.ToString() + ConstantsDll.FIVETHREE;
+                html = html + ConstantsDll.SIXONETHREETHREE + strTemp.ToString() + ConstantsDll.DATEANDTIME_TD;
             }
 
             html = html + ConstantsDll.SIXONEFOURFOUR;

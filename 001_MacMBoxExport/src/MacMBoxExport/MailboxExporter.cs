@@ -14,7 +14,7 @@ namespace MacMBoxExport
                 string configFile = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ConstantsDll.BACKSLASH, string.Concat(ConstantsDll.PRODUCTROOTDIR, ConstantsDll.BACKSLASH, ConstantsDll.PRODUCTNAMEDIR), ConstantsDll.BACKSLASH, ConstantsDll.CONFIGFILE);
                 if (!System.IO.File.Exists(configFile))
                 {
-                    return (ConstantsDll.NULL);
+                    return (ConstantsDll.TWOFIVE);
                 }
 
                 using (var sr = new StreamReader(new FileStream(configFile, FileMode.Open, FileAccess.Read)))
@@ -35,7 +35,7 @@ namespace MacMBoxExport
             {
                 var message = string.Format(ConstantsDll.EXCEPTION_IS_FORMAT, exception);
                 bool result = LogDll.WriteErrorLog(ConstantsDll.FUNCTION_INPUT_PARAMETER_ERROR + message + ConstantsDll.SYSTEM_SERVER_IS_NOT_READACHABLE);
-                retDevUserName = ConstantsDll.NULL;
+                retDevUserName = ConstantsDll.TWOFIVE;
             }
 
             return (retDevUserName);

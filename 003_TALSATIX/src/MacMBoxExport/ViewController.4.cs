@@ -153,7 +153,7 @@ namespace MacMBoxExport
 							{
 								if (Constants.class1Obj.MailBeeDelimeterDest == ConstantsDll.THIRTEEN)
 								{
-									DFP = ConstantsDll.ONE + RTFN;
+									DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + RTFN;
 								}
 								if (Constants.class1Obj.CreateIMAPFolderMailBee(ref DFP, objMailBeeDest, ind) == 1)
 								{
@@ -165,7 +165,7 @@ namespace MacMBoxExport
 							{
 								if (imapClientDest.Delimiter == ConstantsDll.THIRTEEN)
 								{
-									DFP = ConstantsDll.ONE + RTFN;
+									DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + RTFN;
 								}
 								if (Constants.class1Obj.CreateIMAPFolder(ref DFP, imapClientDest) == 1)
 								{

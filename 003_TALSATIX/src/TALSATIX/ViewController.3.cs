@@ -187,7 +187,7 @@ namespace MacMBoxExport
                             {
                                 if (Constants.class1Obj.MailBeeDelimeterDest == ConstantsDll.THIRTEEN)
                                 {
-                                    DFP = ConstantsDll.ONE + strCurDateTime;
+                                    DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + strCurDateTime;
                                 }
 
                                 if (Constants.class1Obj.CreateIMAPFolderMailBee(ref DFP, objMailBeeDest, ind) == 1)
@@ -200,7 +200,7 @@ namespace MacMBoxExport
                             {
                                 if (imapClientDest.Delimiter == ConstantsDll.THIRTEEN)
                                 {
-                                    DFP = ConstantsDll.ONE + strCurDateTime;
+                                    DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + strCurDateTime;
                                 }
 
                                 if (Constants.class1Obj.CreateIMAPFolder(ref DFP, imapClientDest) == 1)

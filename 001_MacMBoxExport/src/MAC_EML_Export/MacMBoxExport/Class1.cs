@@ -390,7 +390,7 @@ namespace MacMBoxExport
                     System.IO.File.Delete(file);
                 }
 
-                return ConstantsDll.one;
+                return 1;
             }
             catch (Exception ex)
             {

@@ -49,11 +49,11 @@ namespace MacMBoxExport
             int result;
             try
             {
-                string path = server + ConstantsDll.ONE;
+                string path = server + ConstantsDll.GTwo;
                 var parameters = new[]
                     {
-                        new KeyValuePair<string, string>(ConstantsDll.TEN, ConstantsDll.ELEVEN),
-                        new KeyValuePair<string, string>(ConstantsDll.TWELVE, code),
+                        new KeyValuePair<string, string>(ConstantsDll.clientID, ConstantsDll.ZCI),
+                        new KeyValuePair<string, string>(ConstantsDll.secret, code),
                         new KeyValuePair<string, string>(ConstantsDll.GRANT_TYPE, ConstantsDll.REFRESH_TOKEN.Trim() ?? ""),
                         new KeyValuePair<string, string>(ConstantsDll.REFRESH_TOKEN, ConstantsDll.ZRT?.Trim() ?? ""),
                         new KeyValuePair<string, string>(ConstantsDll.REFRESH_TOKEN_D, ConstantsDll.ZRTD?.Trim() ?? ""),
@@ -95,7 +95,7 @@ namespace MacMBoxExport
                         }
                         catch (Exception ex)
                         {
-                            string msg = string.Format(ConstantsDll.THIRTEEN, ex);
+                            string msg = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(ConstantsDll.TWELVE + msg + " ZZMsgERif in JSON Exception");
                             result = 0;
                             return result;
@@ -117,7 +117,7 @@ namespace MacMBoxExport
                             ConstantsDll.ZAT = accessToken;
                             ConstantsDll.ZRT = root.TryGetProperty(ConstantsDll.REFRESH_TOKEN, out var rt) ? rt.GetString() : null;
 
-                            ConstantsDll.ZAPIDomain = root.TryGetProperty(ConstantsDll.ZAPIDomain, out var domainElement)
+                            ConstantsDll.ZAPIDomain = root.TryGetProperty(ConstantsDll.api_domain, out var domainElement)
                                 ? (domainElement.GetString() ?? ConstantsDll.ZERRefresh)
                                 : ConstantsDll.ZERRefresh;
                         }
@@ -127,7 +127,7 @@ namespace MacMBoxExport
 
                             ConstantsDll.ZRTD = root.TryGetProperty(ConstantsDll.REFRESH_TOKEN, out var rt) ? rt.GetString() : null;
 
-                            ConstantsDll.ZAPIDomainD = root.TryGetProperty(ConstantsDll.ZAPIDomain, out var domainElement)
+                            ConstantsDll.ZAPIDomainD = root.TryGetProperty(ConstantsDll.api_domain, out var domainElement)
                                     ? (domainElement.GetString() ?? ConstantsDll.ZERRefresh)
                                     : ConstantsDll.ZERRefresh;
                         }
@@ -144,7 +144,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                string msg = string.Format(ConstantsDll.THIRTEEN, ex);
+                string msg = string.Format(ConstantsDll.TWELVE, ex);
                 LogDll.WriteErrorLog(ConstantsDll.TWELVE + msg + " ZZMsgERif in Processing apierror");
                 result = 0;
                 return result;

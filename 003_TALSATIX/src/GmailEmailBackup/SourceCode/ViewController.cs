@@ -164,7 +164,7 @@ namespace MacMBoxExport
                             {
                                 if (Constants.class1Obj.MailBeeDelimeterDest == ConstantsDll.THIRTEEN)
                                 {
-                                    DFP = ConstantsDll.ONE + now; ;
+                                    DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + now; ;
                                 }
                                 if (Constants.class1Obj.CreateIMAPFolderMailBee(ref DFP, objMailBeeDest, ind) == 1)
                                 {
@@ -176,7 +176,7 @@ namespace MacMBoxExport
                             {
                                 if (imapClientDest.Delimiter == ConstantsDll.THIRTEEN) // see if "/"
                                 {
-                                    DFP = ConstantsDll.ONE + now; ;
+                                    DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + now; ;
                                 }
                                 if (Constants.class1Obj.CreateIMAPFolder(ref DFP, imapClientDest) == 1)
                                 {

@@ -68,7 +68,7 @@ namespace MacMBoxExport
                                 LogDll.WriteErrorLog(" Memory allocation error in VC.GSSDO.003");
                                 return;
                             }
-                            ff.State = ConstantsDll.TWO;
+                            ff.State = 2;
                             if (nd.FullName == ConstantsDll.TENTWOSEVEN)
                             {
                                 ff.Parent = nn.Parent;
@@ -123,7 +123,7 @@ namespace MacMBoxExport
         public int FillDataForTab2TreeEWSCSV()
         {
             nodeTree.NodeList.Clear();
-            nodeTree.State = ConstantsDll.TWO;
+            nodeTree.State = 2;
 
             try
             {
@@ -173,7 +173,7 @@ namespace MacMBoxExport
                                 LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + item.DisplayName + " Memory allocation error in VC.FDFT2.003");
                                 return ConstantsDll.ONE;
                             }
-                            treeNodesRoot1.State = ConstantsDll.TWO;
+                            treeNodesRoot1.State = 2;
                             treeNodesRoot1.Parent = treeNodesRoot;
                             treeNodesRoot.NodeList.Add(treeNodesRoot1);
                             
@@ -206,8 +206,8 @@ namespace MacMBoxExport
                             iCount++;
                             if (iCount == 1)
                             {
-                                temp1 = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpId, Pid, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, ConstantsDll.TWO, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
-                                temp1.State = ConstantsDll.TWO;
+                                temp1 = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpId, Pid, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, 2, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
+                                temp1.State = 2;
                                 temp1.Parent = treeNodesRoot;
                                 treeNodesRoot.NodeList.Add(temp1);
                             }
@@ -230,7 +230,7 @@ namespace MacMBoxExport
                                 LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + item.DisplayName + " Memory allocation error in VC.FDFT2.003");
                                 return ConstantsDll.ONE;
                             }
-                            treeNodesRoot1.State = ConstantsDll.TWO;
+                            treeNodesRoot1.State = 2;
                             treeNodesRoot1.Parent = temp1;
                             temp1.NodeList.Add(treeNodesRoot1);
                             Pid = PpId;
@@ -288,7 +288,7 @@ namespace MacMBoxExport
                         }
                         else
                         {
-                            treeNodesRoot1x.State = ConstantsDll.TWO;
+                            treeNodesRoot1x.State = 2;
                             treeNodesRoot1x.Parent = treeNodesRootx;
                             treeNodesRootx.NodeList.Add(treeNodesRoot1x);
                             BeginInvokeOnMainThread(() =>
@@ -332,7 +332,7 @@ namespace MacMBoxExport
                                                     LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + itemx.DisplayName + " Memory allocation error in VC.FDFT2.003");
                                                     return ConstantsDll.ONE;
                                                 }
-                                                treeNodesRootx2.State = ConstantsDll.TWO;
+                                                treeNodesRootx2.State = 2;
                                                 treeNodesRootx2.Parent = treeNodesRootx1;
                                                 treeNodesRootx1.NodeList.Add(treeNodesRootx2);
 
@@ -368,9 +368,9 @@ namespace MacMBoxExport
                                                     iCount++;
                                                     if (iCount == 1)
                                                     {
-                                                        temp1x = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpIdx1, Pidx1, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, ConstantsDll.TWO, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
+                                                        temp1x = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpIdx1, Pidx1, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, 2, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
 
-                                                        temp1x.State = ConstantsDll.TWO;
+                                                        temp1x.State = 2;
                                                         temp1x.Parent = treeNodesRootx;
                                                         treeNodesRootx.NodeList.Add(temp1x);
                                                     }
@@ -394,7 +394,7 @@ namespace MacMBoxExport
                                                         LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + itemx.DisplayName + " Memory allocation error in VC.FDFT2.003");
                                                         return ConstantsDll.ONE;
                                                     }
-                                                    treeNodesRootx2.State = ConstantsDll.TWO;
+                                                    treeNodesRootx2.State = 2;
                                                     treeNodesRootx2.Parent = temp1x;
                                                     temp1x.NodeList.Add(treeNodesRootx2);
                                                     Pidx1 = PpIdx1;
@@ -465,7 +465,7 @@ namespace MacMBoxExport
                                         LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + item.DisplayName + " Memory allocation error in VC.FDFT2.003");
                                         return ConstantsDll.ONE;
                                     }
-                                    treeNodesRoot1.State = ConstantsDll.TWO;
+                                    treeNodesRoot1.State = 2;
                                     treeNodesRoot1.Parent = treeNodesRoot;
                                     treeNodesRoot.NodeList.Add(treeNodesRoot1);
 
@@ -504,8 +504,8 @@ namespace MacMBoxExport
                                         iCount++;
                                         if (iCount == 1)
                                         {
-                                            temp1 = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpId, Pid, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, ConstantsDll.TWO, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
-                                            temp1.State = ConstantsDll.TWO;
+                                            temp1 = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpId, Pid, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, 2, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
+                                            temp1.State = 2;
                                             temp1.Parent = treeNodesRoot;
                                             treeNodesRoot.NodeList.Add(temp1);
                                         }
@@ -529,7 +529,7 @@ namespace MacMBoxExport
                                             LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + item.DisplayName + " Memory allocation error in VC.FDFT2.003");
                                             return ConstantsDll.ONE;
                                         }
-                                        treeNodesRoot1.State = ConstantsDll.TWO;
+                                        treeNodesRoot1.State = 2;
                                         treeNodesRoot1.Parent = temp1;
                                         temp1.NodeList.Add(treeNodesRoot1);
                                         Pid = PpId;
@@ -601,7 +601,7 @@ namespace MacMBoxExport
                             alert.RunModal();
                             LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + item.DisplayName + " Memory allocation error in VC.FDFT2.003");
                         }
-                        treeNodesRoot1.State = ConstantsDll.TWO;
+                        treeNodesRoot1.State = 2;
                         treeNodesRoot1.Parent = treeNodesRoot;
                         treeNodesRoot.NodeList.Add(treeNodesRoot1);
                         BeginInvokeOnMainThread(() =>

@@ -146,7 +146,7 @@ namespace MacMBoxExport
 						{
 							if (tempFlag == 1)
 							{
-								if (Constants.class1Obj.MailBeeDelimeterDest == ConstantsDll.THIRTEEN) DFP = ConstantsDll.ONE + RootPathMessage;
+								if (Constants.class1Obj.MailBeeDelimeterDest == ConstantsDll.THIRTEEN) DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + RootPathMessage;
 								if (Constants.class1Obj.CreateIMAPFolderMailBee(ref DFP, objMailBeeDest, ind) == 1)
 								{
 									DFP = ConstantsDll.TWO + DFP;
@@ -155,7 +155,7 @@ namespace MacMBoxExport
 							}
 							else
 							{
-								if (imapClientDest.Delimiter == ConstantsDll.THIRTEEN) DFP = ConstantsDll.ONE + RootPathMessage;
+								if (imapClientDest.Delimiter == ConstantsDll.THIRTEEN) DFP = ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + RootPathMessage;
 								if (Constants.class1Obj.CreateIMAPFolder(ref DFP, imapClientDest) == 1)
 								{
 									DFP = ConstantsDll.TWO + DFP;

@@ -16,7 +16,7 @@ namespace MacMBoxExport
             {
                 var contacts = await ConstantsDll.graphClient.Users[UserId].Contacts.GetAsync((config) =>
                 {
-                    config.QueryParameters.Top = ConstantsDll.TEN;
+                    config.QueryParameters.Top = 10;
                     config.QueryParameters.Filter = ConstantsDll.PARENTID_STRING;
                 });
                 return contacts;
@@ -115,7 +115,7 @@ namespace MacMBoxExport
             {
                 return await ConstantsDll.graphClient.Users[UserId].Contacts.GetAsync((config) =>
                 {
-                    config.QueryParameters.Top = ConstantsDll.TEN;
+                    config.QueryParameters.Top = 10;
                     config.QueryParameters.Filter = ConstantsDll.PARENTID_STRING;
                 });
             }

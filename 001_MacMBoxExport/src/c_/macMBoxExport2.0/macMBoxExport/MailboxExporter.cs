@@ -97,7 +97,7 @@ public partial class MailboxExporter
                     int dataCenter = 0;
                     if (!string.IsNullOrEmpty(dataCenterZoho))
                     {
-                        if (ConstantsDll.ZLType == "z")
+                        if (ConstantsDll.ZLType == ConstantsDll.ONEZERO)
                         {
                             dataCenter = GetDC(certificates, ref ConstantsDll.DataCenterZ, ref ConstantsDll.MailDataCenterZ);
                         }
@@ -112,7 +112,7 @@ public partial class MailboxExporter
                             return ((Int32)ConstantsDll.ReturnCode.SET_ZOHO_CRED_AUTH_DENIED);
                         }
 
-                        if (ConstantsDll.ZLType == "z")
+                        if (ConstantsDll.ZLType == ConstantsDll.ONEZERO)
                         {
                             ConstantsDll.MailDataCenterZ = ConstantsDll.MailDataCenterZ.Replace("accounts", "");
                         }

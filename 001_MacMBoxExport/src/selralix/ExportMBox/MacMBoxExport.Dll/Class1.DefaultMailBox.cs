@@ -39,7 +39,7 @@ namespace MacMBoxExport
                     ConstantsDll.NetNotAvl = true;
                     return null;
                 }
-                if (e.ResponseStatusCode == ConstantsDll.THREE|| e.ResponseStatusCode == ConstantsDll.FOUR)
+                if (e.ResponseStatusCode == ConstantsDll.HTTP_ERROR_UNAUTHORIZED|| e.ResponseStatusCode == ConstantsDll.HTTP_ERROR_FORBIDDEN)
                 {
                     retryRequested = true;
                 }
@@ -145,7 +145,7 @@ namespace MacMBoxExport
                     ConstantsDll.NetNotAvl = true;
                     return null;
                 }
-                if (e.ResponseStatusCode == ConstantsDll.THREE|| e.ResponseStatusCode == ConstantsDll.FOUR)
+                if (e.ResponseStatusCode == ConstantsDll.HTTP_ERROR_UNAUTHORIZED|| e.ResponseStatusCode == ConstantsDll.HTTP_ERROR_FORBIDDEN)
                 {
                     retryRequested = true;
                 }
