@@ -4,9 +4,10 @@ using System.Text;
 
 namespace MailBee
 {
-    /// <summary>Licence holder of the product; nothing to hold here.</summary>
+    /// <summary>Licence holder of the product: the stand-in keeps the key it is given and needs none.</summary>
     public class Global
     {
+        public static string LicenseKey { get; set; }
     }
 
     public enum AuthenticationMethods

@@ -78,7 +78,7 @@ namespace MacMBoxExport
             {
                 var requestInfo = ConstantsDll.graphClient.Me.Messages[messID].ToGetRequestInformation(  I=>
                 {
-                    I.Options.Add(CoreRedirectHandler.OptionsName, disableRedirect);
+                    I.Options.Add(disableRedirect);
                 });
                 return await ConstantsDll.graphClient.RequestAdapter.SendPrimitiveAsync<Stream>(requestInfo);          
             }
@@ -159,7 +159,7 @@ namespace MacMBoxExport
 
                 var requestInfo2 = ConstantsDll.graphClient.Users[uID].Messages[messID].ToGetRequestInformation(r =>
                 {
-                    r.Options.Add(CoreRedirectHandler.OptionsName, disableRedirect);
+                    r.Options.Add(disableRedirect);
                 });
                 return await ConstantsDll.graphClient.RequestAdapter.SendPrimitiveAsync<Stream>(requestInfo2);
                 

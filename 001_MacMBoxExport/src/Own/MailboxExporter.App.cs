@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -41,6 +42,81 @@ namespace MacMBoxExport
                 LogDll.WriteErrorLog(string.Format(ConstantsDll.TWELVE, ex) + " in GetSafariTabUrls1");
                 return null;
             }
+        }
+
+        // Incremental backup: finds (or adds) the run's RootTable row in the local database, creating the database and its
+        // tables on first use, and sets ConstantsDll.RootTableIndex. Returns 1 when the same backup ran before.
+        public int FourOne(RootTableRecord obj)
+        {
+            string szdir = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + ConstantsDll.PATHSEP + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.PATHSEP + ConstantsDll.PRODUCTNAMEDIR;
+            Mono.Data.Sqlite.SqliteConnection con = null;
+            try
+            {
+                Directory.CreateDirectory(szdir);
+                con = new Mono.Data.Sqlite.SqliteConnection(ConstantsDll.SQLITECONNECTIONSTRING + szdir + ConstantsDll.PATHSEP + ConstantsDll.DBNAME);
+                con.Open();
+                if (con.State != ConnectionState.Open)
+                {
+                    LogDll.WriteErrorLog(ConstantsDll.LOGDBNOTOPENED);
+                    return 0;
+                }
+                Mono.Data.Sqlite.SqliteCommand c = con.CreateCommand();
+                c.CommandText = "CREATE TABLE IF NOT EXISTS RootTable (rid INTEGER PRIMARY KEY, licemail TEXT, source TEXT, sourceemail TEXT, exporttype TEXT, destemail TEXT, ipaddr TEXT);"
+                    + "CREATE TABLE IF NOT EXISTS FolderTable (fid INTEGER PRIMARY KEY, fkey INTEGER, fname TEXT, totmess INTEGER, messsaved INTEGER, cmesssaved INTEGER, messfailed INTEGER, uidnext INTEGER, status INTEGER);";
+                c.ExecuteNonQuery();
+                c.Dispose();
+
+                c = con.CreateCommand();
+                c.CommandText = "SELECT rid FROM RootTable WHERE licemail=@licemail AND source=@source AND sourceemail=@sourceemail AND exporttype=@exporttype AND destemail=@destemail;";
+                AddRootParams(c, obj);
+                object rid = c.ExecuteScalar();
+                c.Dispose();
+                if (rid != null && rid != DBNull.Value)
+                {
+                    ConstantsDll.RootTableIndex = Convert.ToInt32(rid);
+                    return 1;
+                }
+
+                c = con.CreateCommand();
+                c.CommandText = "INSERT INTO RootTable (licemail, source, sourceemail, exporttype, destemail, ipaddr) VALUES (@licemail, @source, @sourceemail, @exporttype, @destemail, @ipaddr);";
+                AddRootParams(c, obj);
+                c.ExecuteNonQuery();
+                c.CommandText = ConstantsDll.SELECTLASTINSERTROWID;
+                ConstantsDll.RootTableIndex = Convert.ToInt32(c.ExecuteScalar());
+                c.Dispose();
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                LogDll.WriteErrorLog(ConstantsDll.HASH + string.Format(ConstantsDll.TWELVE, ex) + " in FourOne");
+                return 0;
+            }
+            finally
+            {
+                try { con.Close(); } catch { }
+            }
+        }
+
+        private static void AddRootParams(Mono.Data.Sqlite.SqliteCommand c, RootTableRecord obj)
+        {
+            c.Parameters.Add("@licemail", DbType.String).Value = obj.licEmail ?? string.Empty;
+            c.Parameters.Add("@source", DbType.String).Value = obj.source ?? string.Empty;
+            c.Parameters.Add("@sourceemail", DbType.String).Value = obj.sourceEmail ?? string.Empty;
+            c.Parameters.Add("@exporttype", DbType.String).Value = obj.exportType ?? string.Empty;
+            c.Parameters.Add("@destemail", DbType.String).Value = obj.destEmail ?? string.Empty;
+            c.Parameters.Add("@ipaddr", DbType.String).Value = obj.ipAddress ?? string.Empty;
+        }
+
+        // At start-up: the licences of the document and mail libraries (the embedded licence data of ReadEncodedLic).
+        public void SynLic()
+        {
+            ReadEncodedLic();
+        }
+
+        // At start-up: the MailBee licence key (none is shipped with this build).
+        public void MBLic()
+        {
+            MailBee.Global.LicenseKey = ConstantsDll.MBLICKEY;
         }
 
         // Before a PDF export: the HTML to PDF converter that ExportMessage uses.

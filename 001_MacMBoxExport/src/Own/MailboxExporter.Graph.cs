@@ -17,6 +17,10 @@ namespace MacMBoxExport
         // Account whose token RefreshO/RefreshOTar renew when the silent renewal needs the user.
         public string emailNotifier1 = string.Empty;
 
+        // GetMessageContent(Admin) read the message itself, not where a redirect would lead.
+        private static readonly Microsoft.Kiota.Http.HttpClientLibrary.Middleware.Options.RedirectHandlerOption disableRedirect =
+            new Microsoft.Kiota.Http.HttpClientLibrary.Middleware.Options.RedirectHandlerOption { MaxRedirect = 0 };
+
         // Logs a Graph service error of the older Graph layer; the caller gets no result.
         public Task<dynamic> FormatOdataError(ServiceException ex)
         {

@@ -820,7 +820,7 @@ namespace MacMBoxExport
 									}
 
 									try {
-										messages1 = Task.Run (() => Constants.class1Obj.GetCalendarsFromFoldersNextPage (messages1, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
+										messages1 = Task.Run (() => Constants.class1Obj.CalendarFoldersNextPageAsync (Constants.inputListFinFID [iForIndex], messages1)).GetAwaiter ().GetResult ();
 										if (messages1 == null) {
 											if (ConstantsDll.NetNotAvl) {
 												if (RetryUntilNetworkRestoredAsync ().GetAwaiter ().GetResult ()) {
@@ -828,7 +828,7 @@ namespace MacMBoxExport
 													{
 														StopFlag = true;
 													} else {
-														messages1 = Task.Run (() => Constants.class1Obj.GetCalendarsFromFoldersNextPage (messages1, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
+														messages1 = Task.Run (() => Constants.class1Obj.CalendarFoldersNextPageAsync (Constants.inputListFinFID [iForIndex], messages1)).GetAwaiter ().GetResult ();
 													}
 												}
 											}

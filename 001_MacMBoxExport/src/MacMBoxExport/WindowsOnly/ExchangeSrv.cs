@@ -88,6 +88,41 @@ namespace MacMBoxExport
             }
         }
 
+        /// <summary>
+        /// Makes the admin's chosen mailbox the migration target (impersonation), as ExchangeSourceSrv.SelectMailbox
+        /// does for the source.
+        /// </summary>
+        public static bool SelectTargetMailbox(string smtpAddress)
+        {
+            try
+            {
+                if (_client == null)
+                {
+                    LastSignInError = "Exchange EWS session is not signed in.";
+                    return false;
+                }
+                ExchangeSettings.TargetMailbox = string.IsNullOrWhiteSpace(smtpAddress) ? null : smtpAddress.Trim();
+                try { _client.ResetImpersonation(); }
+                catch (Exception ex) { LogDll.WriteErrorLog(ex + Constants.vbCrLf); }
+
+                var info = GetMailboxInfoForTarget();
+                if (info == null || string.IsNullOrWhiteSpace(info.RootUri))
+                {
+                    LastSignInError = "Exchange EWS did not return mailbox information for '" + smtpAddress + "'.";
+                    return false;
+                }
+                _rootUri = info.RootUri;
+                _contactsUri = info.ContactsUri;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LastSignInError = DescribeSignInFailure(ex);
+                LogDll.WriteErrorLog(ex + Constants.vbCrLf);
+                return false;
+            }
+        }
+
         private static Aspose.Email.Clients.Exchange.WebService.IEWSClient CreateClient(string url)
         {
             if (ExchangeSettings.AuthMode == ExchangeAuthMode.OAuth)

@@ -14,7 +14,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
         List<Int64> lstFolderPtr = new List<Int64>();
         string[] strData = Directory.GetFileSystemEntries(strFolderPath, "*", SearchOption.AllDirectories);
         FileStream fs = File.Create(strOLMPath);
-        byte[] bcc = new byte[] { 0x0D, 0xC4, 0x93, 0x63, 0x00, 0x76, 0x30, 0x31 };
+        byte[] bcc = new byte[] { 0x50, 0x4B, 0x03, 0x04, 0x2D, 0x00, 0x00, 0x08 };
         for (int iFiles = 0; iFiles < strData.Length; iFiles++)
         {
             var path = strData[iFiles];
@@ -32,8 +32,8 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 fs.Write(bcc, 0, 8);
                 try
                 {
-                    byte[] bMagic = new byte[] { 0x64, 0xC4, 0x93, 0x63 };
-                    fs.Write(bMagic, 0, 4);
+                    byte[] bMagic = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x21, 0x00 };
+                    fs.Write(bMagic, 0, 6);
                 }
                 catch (Exception exPathEx)
                 {
@@ -70,7 +70,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                     bool bLogWritten = LogDll.WriteErrorLog("The files are not generated" + strError + "GenerateOlmFileLocallyReadFile");
                 }
                 byte[] b1 = new byte[] {
-                            0xA8, 0x17, 0xB7, 0x07, 0x10, 0x00, 0xE1
+                            (byte)iFileLength, (byte)(iFileLength >> 8), (byte)(iFileLength >> 16), (byte)(iFileLength >> 24), (byte)iFileLength, (byte)(iFileLength >> 8), (byte)(iFileLength >> 16), (byte)(iFileLength >> 24)
                         };
                 fs.Write(b1, 0, b1.Length);
                 string str = name;
@@ -79,12 +79,11 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 fs.WriteByte(c);
                 byte e = (byte)(nLen >> 8);
                 fs.WriteByte(e);
-                byte[] para08 = new byte[] { 0xB4, 0x76, 0xCC, 0x8B, 0x00, 0x00, 0x00, 0x00 };
-                fs.Write(para08, 0, 8);
+                byte[] para08 = new byte[] { 0x00, 0x00 };
+                fs.Write(para08, 0, 2);
                 byte[] bByte = System.Text.Encoding.UTF8.GetBytes(str);
                 fs.Write(bByte, 0, bByte.Length);
                 byte[] paraZero = new byte[] { 0x0D, 0xC4, 0x93, 0x63, 0x00, 0x20, 0x56, 0x00, 0x00, 0x00, 0x00, 0x00 };
-                fs.Write(paraZero, 0, 12);
 
                 byte[] bIlen = new byte[4]
                 {
@@ -93,15 +92,10 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                             (byte)(iFileLength >> 8 & 0xff),
                             (byte)(iFileLength >> 0 & 0xff)
                 };
-                fs.Write(bIlen, 0, 4);
-
                 byte[] paraZero34 = new byte[] {
                             0x00, 0x00, 0x00, 0x00, 0x00, 0x00
                         };
-                fs.Write(paraZero34, 0, 4);
-                fs.Write(bIlen, 0, 4);
 
-                fs.Write(paraZero34, 0, 4);
 
                 if ((fileReaded.Attributes & FileAttributes.Directory) != FileAttributes.Directory)
                 {
@@ -117,7 +111,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
         }
 
         Int64 iPostion2 = fs.Position;
-        byte[] bb = new byte[] { 0xDF, 0xC4, 0x93, 0x63, 0x00, 0x76, 0x31, 0x31, 0x05, 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        byte[] bb = new byte[] { 0x50, 0x4B, 0x01, 0x02 };
         int iPos = 0;
         for (int iIdx = 0; iIdx < strData.Length; iIdx++)
         {
@@ -131,7 +125,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 {
                     name += '/';
                 }
-                fs.Write(bb, 0, 16);
+                fs.Write(bb, 0, 4);
                 try
                 {
                     byte[] bEntryMagic = new byte[EmbeddedBlob.ReadInt32(2166)];
@@ -174,16 +168,16 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 }
 
                 byte[] bsomeData = new byte[] {
-                            0x03, 0x00, 0x00, 0x00
+                            0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF
                         };
-                fs.Write(bsomeData, 0, 4);
+                fs.Write(bsomeData, 0, 8);
                 string str = name;
                 short nLen = (short)System.Text.Encoding.UTF8.GetByteCount(str);
                 byte c = (byte)(nLen >> 0);
                 fs.WriteByte(c);
                 byte e = (byte)(nLen >> 8);
                 fs.WriteByte(e);
-                byte[] para08 = new byte[] { 0xB4, 0x76, 0xCC, 0x8B, 0x00, 0x00, 0x00, 0x00 };
+                byte[] para08 = new byte[] { 0x1C, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
                 fs.Write(para08, 0, 8);
                 byte[] bZeroName = new byte[EmbeddedBlob.ReadInt32(2304)];
                 fs.Write(bZeroName, 0, bZeroName.Length);
@@ -193,34 +187,34 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 byte[] bByte = System.Text.Encoding.UTF8.GetBytes(str);
                 fs.Write(bByte, 0, bByte.Length);
                 byte[] bByte2 = new byte[] {
-                            0x01, 0x00, 0x00, 0x00
+                            0x01, 0x00, 0x18, 0x00
                         };
                 fs.Write(bByte2, 0, 4);
                 byte[] bIlen = new byte[4]
                 {
-                            (byte)(iFileLen >> 24 & 0xff),
-                            (byte)(iFileLen >> 16 & 0xff),
+                            (byte)(iFileLen >> 0 & 0xff),
                             (byte)(iFileLen >> 8 & 0xff),
-                            (byte)(iFileLen >> 0 & 0xff)
+                            (byte)(iFileLen >> 16 & 0xff),
+                            (byte)(iFileLen >> 24 & 0xff)
                 };
                 fs.Write(bIlen, 0, 4);
 
                 byte[] bZero = new byte[] {
                             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
                         };
-                fs.Write(bZero, 0, 8);
+                fs.Write(bZero, 0, 4);
                 fs.Write(bIlen, 0, 4);
-                fs.Write(bZero, 0, 8);
+                fs.Write(bZero, 0, 4);
                 var Ptr = lstFolderPtr[iPos];
                 byte[] offSet = new byte[] {
-                            (byte)(Ptr >> 56 & 0xff),
-                            (byte)(Ptr >> 48 & 0xff),
-                            (byte)(Ptr >> 40 & 0xff),
-                            (byte)(Ptr >> 32 & 0xff),
-                            (byte)(Ptr >> 24 & 0xff),
-                            (byte)(Ptr >> 16 & 0xff),
+                            (byte)(Ptr >> 0 & 0xff),
                             (byte)(Ptr >> 8 & 0xff),
-                            (byte)(Ptr >> 0 & 0xff)
+                            (byte)(Ptr >> 16 & 0xff),
+                            (byte)(Ptr >> 24 & 0xff),
+                            (byte)(Ptr >> 32 & 0xff),
+                            (byte)(Ptr >> 40 & 0xff),
+                            (byte)(Ptr >> 48 & 0xff),
+                            (byte)(Ptr >> 56 & 0xff)
                         };
                 fs.Write(offSet, 0, 8);
                 iPos++;
@@ -234,12 +228,9 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
         Int64 iPostion3 = fs.Position;
         byte[] bChh = new byte[]
     {
-                    0x1F, 0x01, 0x00, 0x00, 0x00, 0x00, 0x10, 0x00,
-                    0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
-                    0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
-                    0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
-                    0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
-                    0x00, 0x00, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00
+                    0x50, 0x4B, 0x06, 0x06, 0x2C, 0x00, 0x00, 0x00,
+                    0x00, 0x00, 0x00, 0x00, 0x2D, 0x00, 0x2D, 0x00,
+                    0x00, 0x00, 0x00, 0x00
     };
         try
         {
@@ -250,39 +241,39 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
             string strErrorChh = string.Format("{0}", exChh);
             bool bLogWrittenChh = LogDll.WriteErrorLog("The files are not generated" + strErrorChh + "GenerateOlmFileLocallyChh");
         }
-        byte[] bDelimit = new byte[19];
-        fs.Write(bDelimit, 0, 19);
+        byte[] bDelimit = new byte[4];
+        fs.Write(bDelimit, 0, 4);
         int iCount = lstFolderPtr.Count;
         byte[] pCount = new byte[] {
-                    (byte)(iCount >> 24 & 0xff),
-                    (byte)(iCount >> 16 & 0xff),
+                    (byte)(iCount >> 0 & 0xff),
                     (byte)(iCount >> 8 & 0xff),
-                    (byte)(iCount >> 0 & 0xff)
+                    (byte)(iCount >> 16 & 0xff),
+                    (byte)(iCount >> 24 & 0xff)
         };
         fs.Write(pCount, 0, 4);
-        fs.Write(bDelimit, 0, 19);
+        fs.Write(bDelimit, 0, 4);
         fs.Write(pCount, 0, 4);
-        fs.Write(bDelimit, 0, 19);
+        fs.Write(bDelimit, 0, 4);
         byte[] pfs3 = new byte[] {
-                    (byte)(iPostion3 - iPostion2 >> 56 & 0xff),
-                    (byte)(iPostion3 - iPostion2 >> 48 & 0xff),
-                    (byte)(iPostion3 - iPostion2 >> 40 & 0xff),
-                    (byte)(iPostion3 - iPostion2 >> 32 & 0xff),
-                    (byte)(iPostion3 - iPostion2 >> 24 & 0xff),
-                    (byte)(iPostion3 - iPostion2 >> 16 & 0xff),
+                    (byte)(iPostion3 - iPostion2 >> 0 & 0xff),
                     (byte)(iPostion3 - iPostion2 >> 8 & 0xff),
-                    (byte)(iPostion3 - iPostion2 >> 0 & 0xff)
+                    (byte)(iPostion3 - iPostion2 >> 16 & 0xff),
+                    (byte)(iPostion3 - iPostion2 >> 24 & 0xff),
+                    (byte)(iPostion3 - iPostion2 >> 32 & 0xff),
+                    (byte)(iPostion3 - iPostion2 >> 40 & 0xff),
+                    (byte)(iPostion3 - iPostion2 >> 48 & 0xff),
+                    (byte)(iPostion3 - iPostion2 >> 56 & 0xff)
         };
         fs.Write(pfs3, 0, 8);
         byte[] l2 = new byte[] {
-                    (byte)(iPostion2 >> 56 & 0xff),
-                    (byte)(iPostion2 >> 48 & 0xff),
-                    (byte)(iPostion2 >> 40 & 0xff),
-                    (byte)(iPostion2 >> 32 & 0xff),
-                    (byte)(iPostion2 >> 24 & 0xff),
-                    (byte)(iPostion2 >> 16 & 0xff),
+                    (byte)(iPostion2 >> 0 & 0xff),
                     (byte)(iPostion2 >> 8 & 0xff),
-                    (byte)(iPostion2 >> 0 & 0xff)
+                    (byte)(iPostion2 >> 16 & 0xff),
+                    (byte)(iPostion2 >> 24 & 0xff),
+                    (byte)(iPostion2 >> 32 & 0xff),
+                    (byte)(iPostion2 >> 40 & 0xff),
+                    (byte)(iPostion2 >> 48 & 0xff),
+                    (byte)(iPostion2 >> 56 & 0xff)
         };
         fs.Write(l2, 0, 8);
         byte[] bEndRecord = new byte[EmbeddedBlob.ReadInt32(2888)];
@@ -296,20 +287,19 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
             string strErrorEnd = string.Format("{0}", exEnd);
             bool bLogWrittenEnd = LogDll.WriteErrorLog("The files are not generated" + strErrorEnd + EmbeddedStringReader.ReadString(6556));
         }
-        fs.Write(bDelimit, 0, 19);
+        fs.Write(bDelimit, 0, 4);
         l2 = new byte[] {
-                    (byte)(iPostion3 >> 56 & 0xff),
-                    (byte)(iPostion3 >> 48 & 0xff),
-                    (byte)(iPostion3 >> 40 & 0xff),
-                    (byte)(iPostion3 >> 32 & 0xff),
-                    (byte)(iPostion3 >> 24 & 0xff),
-                    (byte)(iPostion3 >> 16 & 0xff),
+                    (byte)(iPostion3 >> 0 & 0xff),
                     (byte)(iPostion3 >> 8 & 0xff),
-                    (byte)(iPostion3 >> 0 & 0xff)
+                    (byte)(iPostion3 >> 16 & 0xff),
+                    (byte)(iPostion3 >> 24 & 0xff),
+                    (byte)(iPostion3 >> 32 & 0xff),
+                    (byte)(iPostion3 >> 40 & 0xff),
+                    (byte)(iPostion3 >> 48 & 0xff),
+                    (byte)(iPostion3 >> 56 & 0xff)
         };
         fs.Write(l2, 0, 8);
         fs.WriteByte((byte)EmbeddedBlob.ReadInt32(3009));
-        fs.Write(bDelimit, 0, 19);
         byte[] bLocator = new byte[EmbeddedBlob.ReadInt32(3021)];
         EmbeddedBlob.CopyBlock(bLocator, 3025);
         try
