@@ -465,7 +465,7 @@ namespace MacMBoxExport
         /// <summary>
         /// Aspose MailMessage plus read state for the message at the 1-based position.
         /// </summary>
-        public static Aspose.Email.MailMessage DownloadMessageAspose(long sequenceNumber, out bool isRead)
+        public static Aspose.Email.MailMessage DownloadMessageAspose(long sequenceNumber, ref bool isRead)
         {
             EnsureConnected();
             string id = IdForSequence(sequenceNumber);

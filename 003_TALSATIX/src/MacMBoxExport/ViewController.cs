@@ -454,6 +454,12 @@ Service			: This method will execute when an application is loaded
 				LogDll.WriteErrorLog(" " + strError + " in VC.ViewDidLoad func");
 			}
 		}
+		public override void ViewWillAppear()
+		{
+			base.ViewWillAppear();
+			initFunc();
+			PostActivation();
+		}
 		/*-------------------------------------------------------------------------
 Function name	: SetWindowTitle
 Input variables	: strTitle => current Title

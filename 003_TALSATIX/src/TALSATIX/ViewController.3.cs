@@ -2211,7 +2211,7 @@ namespace MacMBoxExport
 								}
                                 catch (Exception exMarkFailedToConvertBad)
                                 {
-                                    string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvertBad);
+                                    strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvertBad);
                                     LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.188");
                                 }
 
