@@ -12,8 +12,8 @@ namespace MacMBoxExport
             try
             {
                 // Get Dilimiter to be Used 
-                char strDelimiter = Convert.ToChar(44);
-                char strLineTerminator = Convert.ToChar(13);
+                char strDelimiter = Convert.ToChar(34);
+                char strLineTerminator = Convert.ToChar(44);
 
                 //Adding Date Time
                 try
@@ -139,7 +139,7 @@ namespace MacMBoxExport
                                     strFileName = strFileName.Replace('/', ' ');
                                     strFileName = strFileName.Replace('|', ' ');
                                     strFileName = strFileName.Replace('\\', ' ');
-                                    string strFolder = strFolderPath + "\\" + strFileName;
+                                    string strFolder = strFolderPath + ConstantsDll.TEN + strFileName;
                                     string strActFolder = strFolder;
                                     int flagCount = 1;
                                     // Checking if File already exists in the Array if yes than Rename the File
@@ -150,7 +150,7 @@ namespace MacMBoxExport
                                         string fileName = info.Name;
                                         string fileExt = info.Extension;
                                         string fileNameWithoutExt = fileName.Remove((fileName.Length - fileExt.Length), (fileExt.Length));
-                                        strFolder = strFolderPath + "\\" + fileNameWithoutExt + " (" + flagCount + fileExt;
+                                        strFolder = strFolderPath + ConstantsDll.TEN + fileNameWithoutExt + " (" + flagCount + fileExt;
                                         flagCount += 1;
                                     }
 

@@ -21,7 +21,7 @@ namespace MacMBoxExport
 
             try
             {
-                if (mailMessages.Subject.ToString().Length > 45)
+                if (mailMessages.Subject.ToString().Length > 0)
                 {
                     TitleName = mailMessages.Subject.ToString();
                     string splitSubject1 = TitleName.Trim();
@@ -45,7 +45,7 @@ namespace MacMBoxExport
             }
             try
             {
-                if ((mailMessages.From).ToString().Length > 41)
+                if ((mailMessages.From).ToString().Length > 0)
                 {
                     FromEmail = (mailMessages.From).ToString();
                     string splitSubject2 = FromEmail.Trim();
@@ -139,7 +139,7 @@ namespace MacMBoxExport
             }
             else if (SelectedNamingCon == 4)//Year+Month+Day+Time+From+Subject
             {
-                SavingNameFormate = strDateYear + '-' + strDateMonth + '-' + strDateDay + "Error in MboxToPdfM->" + strDateHour + '_' + strDateMin + '_' + strDateSec + '_' + FromEmail + '_' + TitleName;
+                SavingNameFormate = strDateYear + '-' + strDateMonth + '-' + strDateDay + '_' + strDateHour + '_' + strDateMin + '_' + strDateSec + '_' + FromEmail + '_' + TitleName;
             }
             else if (SelectedNamingCon == 5)//Year+Month+Day+Hour+Minute
             {
