@@ -76,7 +76,7 @@ namespace MacMBoxExport
             Stream result1 = null;
             try
             {
-                var requestInfo = ConstantsDll.graphClient.Me.Messages[messID].ToGetRequestInformation(  I=>
+                var requestInfo = ConstantsDll.graphClient.Me.Messages[messID].Content.ToGetRequestInformation(  I=>
                 {
                     I.Options.Add(disableRedirect);
                 });
@@ -157,7 +157,7 @@ namespace MacMBoxExport
             try
             {
 
-                var requestInfo2 = ConstantsDll.graphClient.Users[uID].Messages[messID].ToGetRequestInformation(r =>
+                var requestInfo2 = ConstantsDll.graphClient.Users[uID].Messages[messID].Content.ToGetRequestInformation(r =>
                 {
                     r.Options.Add(disableRedirect);
                 });

@@ -66,7 +66,7 @@ namespace MacMBoxExport
 
 					await Task.Delay(2000);
 
-					var Tiraganino = await CreateContactFolderTask(parentFol);
+					var Tiraganino = await Constants.class1Obj.CreateContactFolder(parentFol);
 
 
 					if (Tiraganino.Equals(""))
@@ -78,20 +78,20 @@ namespace MacMBoxExport
 
 					iForIndex = x;
 					CurrentIndex = x;
-					for (int i = 0; i < Constants.inputListFinFID[x].Count; i++)
+					for (int i = 0; i < Constants.inputListFinFID.Skip(x).Take(1).Count(); i++)
 					{
 						foldernm = MigratorObj.ConvertToLegalFileName(leaf[x].Name);
 						await Task.Delay(2000);
-						await CreateContactFolderTask(parentFol);
+						await Constants.class1Obj.CreateContactFolder(parentFol);
 						AspNetContactListAllGlobal = new List<Microsoft.Graph.Models.Contact>();
-						var result1 = await GetContactsFromRootTask();
+						var result1 = await Constants.class1Obj.GetContactsFromRoot();
 
 
 						await Task.Delay(3000);
 
 						for (int j = 0; j < result1.Value.Count; j++)
 						{
-							await CreateContactFolderTask(parentFol);
+							await Constants.class1Obj.CreateContactFolder(parentFol);
 							await Task.Delay(2000);
 							list.Add(result1.Value[j]);
 						}
@@ -100,7 +100,7 @@ namespace MacMBoxExport
 						{
 
 							GenericHelpers.LogMessage("Call next page", "DEBUG");
-							result1 = await GetContactsFromRootTaskNextPage(result1);
+							result1 = await Constants.class1Obj.GetContactsFromRootNextPage(result1);
 							if (result1.Value.Count > 0)
 							{
 								for (int j = 0; j < result1.Value.Count; j++)
@@ -110,14 +110,14 @@ namespace MacMBoxExport
 							}
 							else if (result1.OdataNextLink is not null)
 							{
-								result1 = await GetContactsFromRootTaskNextPage(result1);
+								result1 = await Constants.class1Obj.GetContactsFromRootNextPage(result1);
 							}
 						}
 						if (list.Count > 0)
 						{
 							try
 							{
-								await CreateContactFolderTask(parentFol);
+								await Constants.class1Obj.CreateContactFolder(parentFol);
 							}
 							catch (Exception ex)
 							{
@@ -127,21 +127,21 @@ namespace MacMBoxExport
 							LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
 						}
 					}
-					for (int i = 0; i < Constants.inputListFinFID[x].Count; i++)
+					for (int i = 0; i < Constants.inputListFinFID.Skip(x).Take(1).Count(); i++)
 					{
 
 						foldernm = MigratorObj.ConvertToLegalFileName(leaf[x].Name);
-						await CreateContactFolderTask(parentFol);
+						await Constants.class1Obj.CreateContactFolder(parentFol);
 						await Task.Delay(2000);
 						AspNetContactListAllGlobal = new List<Microsoft.Graph.Models.Contact>();
 
 						await Task.Delay(3000);
-						var result1 = await GetContactsFromFoldersTask();
+						var result1 = await Constants.class1Obj.GetContactsFromFolders(Constants.inputListFinFID[x]);
 
 						for (int j = 0; j < result1.Value.Count; j++)
 						{
 							await Task.Delay(2000);
-							await CreateContactFolderTask(parentFol);
+							await Constants.class1Obj.CreateContactFolder(parentFol);
 							list.Add(result1.Value[j]);
 						}
 
@@ -149,7 +149,7 @@ namespace MacMBoxExport
 						{
 
 							GenericHelpers.LogMessage("Call next page", "DEBUG");
-							result1 = await GetContactsFromFoldersNextPageTask(result1);
+							result1 = await Constants.class1Obj.GetContactsFromFoldersNextPage(result1, Constants.inputListFinFID[x]);
 							if (result1.Value.Count > 0)
 							{
 								for (int j = 0; j < result1.Value.Count; j++)
@@ -159,7 +159,7 @@ namespace MacMBoxExport
 							}
 							else if (result1.OdataNextLink is not null)
 							{
-								result1 = await GetContactsFromFoldersNextPageTask(result1);
+								result1 = await Constants.class1Obj.GetContactsFromFoldersNextPage(result1, Constants.inputListFinFID[x]);
 							}
 						}
 
@@ -168,7 +168,7 @@ namespace MacMBoxExport
 
 							for (int j = 0; j < list.Count; j++)
 							{
-								await CreateContactFolderTask(parentFol);
+								await Constants.class1Obj.CreateContactFolder(parentFol);
 								await Task.Delay(2000);
 							}
 						}
@@ -216,7 +216,7 @@ namespace MacMBoxExport
 
 
 					await Task.Delay(2000);
-					var   al= await CreateCandendarFolderTask(parentFol);
+					var   al= await Constants.class1Obj.CreateCandendarFolder(parentFol);
 
 					if(al.Equals(""))
 					{
@@ -231,11 +231,11 @@ namespace MacMBoxExport
 					{
 						if (ToConsider == 1)
 						{
-							for (int i = 0; i < Constants.inputListFinFID[x].Count; i++)
+							for (int i = 0; i < Constants.inputListFinFID.Skip(x).Take(1).Count(); i++)
 							{
 								foldernm = MigratorObj.ConvertToLegalFileName(leaf[x].Name);
-								await CreateCandendarFolderTask(parentFol);
-								EventCollectionResponse eventCollectionResponse = await GetCalendarsFromFoldersTask();
+								await Constants.class1Obj.CreateCandendarFolder(parentFol);
+								EventCollectionResponse eventCollectionResponse = await Constants.class1Obj.GetCalendarsFromFolders(Constants.inputListFinFID[x]);
 								await Task.Delay(2000);
 								EventsAllGlobal = new List<Microsoft.Graph.Models.Event>();
 								for (int ev = 0; ev < eventCollectionResponse.Value.Count; ev++)
@@ -248,7 +248,7 @@ namespace MacMBoxExport
 								while (eventCollectionResponse.OdataNextLink != null)
 								{
 									await Task.Delay(2000);
-									eventCollectionResponse = await GetCalendarsFromFoldersNextPageTask(eventCollectionResponse);
+									eventCollectionResponse = await Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[x], eventCollectionResponse);
 									foreach (Microsoft.Graph.Models.Event value in eventCollectionResponse.Value)
 									{
 										await Task.Delay(2000);
@@ -289,18 +289,18 @@ namespace MacMBoxExport
 				ConstantsDll.destinationFolder = parentFol;
 
 				await Task.Delay(8000);
-				await FindContactFolderTask(parentFol);
+				await Constants.class1Obj.GetContactFolderId(parentFol);
 
-				for (int i = 0; i < Constants.inputListFinFID[x].Count; i++)
+				for (int i = 0; i < Constants.inputListFinFID.Skip(x).Take(1).Count(); i++)
 				{
 					string iDCt;
 					if (Constants.cmbSelectedIndex == 0)
 					{
 						try
 						{
-							await FindContactFolderTask(parentFol);
+							await Constants.class1Obj.GetContactFolderId(parentFol);
 							AspNetContactListAllGlobal = new List<Microsoft.Graph.Models.Contact>();
-							var result1 = await GetAllContactsFromFoldersTask("From inbox");
+							var result1 = await Constants.class1Obj.GetContactsFromRoot();
 							for (int j = 0; j < result1.Value.Count; j++)
 							{
 								iDCt = result1.Value[j].Id;
@@ -313,7 +313,7 @@ namespace MacMBoxExport
 							while (result1.OdataNextLink != null)
 							{
 								GenericHelpers.LogMessage("Call next page", "DEBUG");
-								result1 = await GetContactsFromRootNextPageTask(result1);
+								result1 = await Constants.class1Obj.GetContactsFromRootNextPage(result1);
 								for (int j = 0; j < result1.Value.Count; j++)
 								{
 									iDCt = result1.Value[j].Id;
@@ -337,9 +337,9 @@ namespace MacMBoxExport
 					{
 						try
 						{
-							await FindContactFolderTask(parentFol);
+							await Constants.class1Obj.GetContactFolderId(parentFol);
 							AspNetContactListAllGlobal = new List<Microsoft.Graph.Models.Contact>();
-							var result1 = await GetContactsFromFoldersTask();
+							var result1 = await Constants.class1Obj.GetContactsFromFolders(Constants.inputListFinFID[x]);
 							for (int j = 0; j < result1.Value.Count; j++)
 							{
 								iDCt = result1.Value[j].Id;
@@ -352,7 +352,7 @@ namespace MacMBoxExport
 							while (result1.OdataNextLink != null)
 							{
 								GenericHelpers.LogMessage("Call next page", "DEBUG");
-								result1 = await GetContactsFromFoldersNextPageTask(result1);
+								result1 = await Constants.class1Obj.GetContactsFromFoldersNextPage(result1, Constants.inputListFinFID[x]);
 								for (int j = 0; j < result1.Value.Count; j++)
 								{
 									iDCt = result1.Value[j].Id;
@@ -392,17 +392,17 @@ namespace MacMBoxExport
 
 
 				await Task.Delay(2000);
-				await FindCalendarFolderTask(parentFol);
+				await Task.Run(() => Constants.class1Obj.FindCalendarFolderAspose(parentFol));
 
-				for (int x2 = 0; x2 < Constants.inputListFinFID[x].Count; x2++)
+				for (int x2 = 0; x2 < Constants.inputListFinFID.Skip(x).Take(1).Count(); x2++)
 				{
 					try
 					{
 						if (ToConsider == 1)
 						{
-							await FindCalendarFolderTask(parentFol);
+							await Task.Run(() => Constants.class1Obj.FindCalendarFolderAspose(parentFol));
 							string id = "";
-							EventCollectionResponse eventCollectionResponse = await GetCalendarsFromFoldersTask();
+							EventCollectionResponse eventCollectionResponse = await Constants.class1Obj.GetCalendarsFromFolders(Constants.inputListFinFID[x]);
 							foreach (Event @event in eventCollectionResponse.Value)
 							{
 								id = @event.Id;
@@ -424,7 +424,7 @@ namespace MacMBoxExport
 							while (eventCollectionResponse.OdataNextLink != null)
 							{
 								await Task.Delay(2000);
-								eventCollectionResponse = await GetCalendarsFromFoldersNextPageTask(eventCollectionResponse);
+								eventCollectionResponse = await Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[x], eventCollectionResponse);
 								foreach (var value in eventCollectionResponse.Value)
 								{
 									id = value.Id;
@@ -478,7 +478,7 @@ namespace MacMBoxExport
 								try
 								{
 									Constants.MailEnumerator result;
-									Constants.class1Obj.GetItemsRequest(leaf[i].Fid, source: ConstantsDll.source, target: ConstantsDll.target, user: ConstantsDll.user1, total: leaf[i].countAll, MailEnumerator: out result);
+									Constants.class1Obj.GetItemsRequest(leaf[i].FItemID, source: ConstantsDll.source, target: ConstantsDll.target, user: ConstantsDll.user1, total: leaf[i].countAll, MailEnumerator: out result);
 									ProcessMailItems(result, leaf[i].Fid.ToString(), leaf[i].countAll, parentFol);	
 									sleepmin = 0;
 									sleepsec = 1;
@@ -518,13 +518,13 @@ namespace MacMBoxExport
 											Directory.CreateDirectory(ConstantsDll.destinationFolder);
 										}
 											string destinationFolderNew = this.parentFol;
-											var mailFolder = await GetChildrenMailFoldersTask(leaf[i].Fid);
+											var mailFolder = await Constants.class1Obj.GetMailFoldersChild(leaf[i].FItemID);
 											folders = mailFolder.Value;
 											try
 											{
 												while (mailFolder.OdataNextLink != null)
 												{
-													mailFolder = await GetChildrenMailNextPageFoldersTask(mailFolder);
+													mailFolder = await Constants.class1Obj.GetMailFoldersChildNextPage(mailFolder, leaf[i].FItemID);
 													foreach (var folder in mailFolder.Value)
 													{
 														folders.Add(folder);
@@ -572,7 +572,7 @@ namespace MacMBoxExport
 					try
 					{
                        
-						ReloadData();
+						Tab4Table.ReloadData();
                         ConstantsDll.flag_all_is_done = true;
 						if (radioFolderMigration.State == NSCellStateValue.On)
 						{
@@ -805,7 +805,7 @@ namespace MacMBoxExport
 					try
 					{
 						GenericHelpers.LogMessage("Before Movedroppy MessageBee.Mime " + destinationFolderNew, "DEBUG");
-						Class1.Movedroppy(enumerator.Current.fileEntity, blMailRead, destinationFolderNew);
+						Constants.class1Obj.Movedroppy(enumerator.Current.fileEntity, blMailRead, destinationFolderNew);
 					}
 					catch (Exception ex)
 					{

@@ -16,7 +16,8 @@ namespace MailBee.ImapMail
     /// </summary>
     public class Imap : IDisposable
     {
-        private readonly ImapClient client = new ImapClient();
+        // TLS as a plain SslStream does it: the certificate chain is checked, revocation lists are not fetched.
+        private readonly ImapClient client = new ImapClient { CheckCertificateRevocation = false };
         private IMailFolder selected;
 
         /// <summary>Milliseconds to wait for the server.</summary>

@@ -125,7 +125,8 @@ namespace Aspose.Email.Clients.Imap
                 return connection.Imap;
             }
             DropConnection();
-            var imap = new MailKit.Net.Imap.ImapClient();
+            // TLS as a plain SslStream does it: the certificate chain is checked, revocation lists are not fetched.
+            var imap = new MailKit.Net.Imap.ImapClient { CheckCertificateRevocation = false };
             try
             {
                 imap.Timeout = Timeout;
