@@ -222,12 +222,12 @@ namespace MacMBoxExport
         public const string SEVENEIGHT = "Aborted";
 
         // Report table and folder tree texts
-        public const string TWOSIX = "Total";
-        public const string TWOSEVEN = "Converted";
-        public const string THREETWO = "Total";
-        public const string THREETHREE = "Attachments Removed";
-        public const string FOURONE = "Email Addresses Extracted";
-        public const string ONEONEFOUR = "Attachments Extracted";
+        public const string TWOSIX = "Converted Counts";
+        public const string TWOSEVEN = "Failed Counts";
+        public const string THREETWO = "Processed Counts";
+        public const string THREETHREE = "Att Removed";
+        public const string FOURONE = "Email Id Extracted";
+        public const string ONEONEFOUR = "Att Extracted";
         public const string TENTWONINE = " (";
         public const string TENTWOEIGHT = ")";
         public const string TENTWOSIX = "Online Archive";

@@ -90,10 +90,10 @@ namespace MacMBoxExport
 
         // Export type ids (as GetSelectedExportType returns them)
         public const int CONVERT_IMAP = 13;
-        public const int CONVERT_OLM = 6;
-        public const int CONVERT_MBOX = 3;
-        public const int CONVERT_CSV = 4;
-        public const int CONVERT_THUNDERBIRD = 10;
+        public const int CONVERT_OLM = 9;
+        public const int CONVERT_MBOX = 4;
+        public const int CONVERT_CSV = 7;
+        public const int CONVERT_THUNDERBIRD = 8;
 
         // PST folder classes and the names of their "_M<type>_" folders
         public const string IpfStickyNote = "IPF.StickyNote";

@@ -75,21 +75,14 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 LogDll.WriteErrorLog(" " + string.Format(ConstantsDll.TWELVE, ex) + " in DBI.GDA.001");
-                var alert = new NSAlert()
-                {
-                    AlertStyle = NSAlertStyle.Warning,
-                    InformativeText = ConstantsDll.TENFOURTEEN,
-                    MessageText = ConstantsDll.SEVENNINE,
-                    Icon = NSImage.ImageNamed(NSImageName.InfoTemplate)
-                };
-                alert.RunModal();
+                new NSAlert { AlertStyle = NSAlertStyle.Warning, MessageText = ConstantsDll.SEVENNINE, InformativeText = ConstantsDll.TENFOURTEEN }.RunModal();
                 return false;
             }
         }
 
         // Uploads the saved files to /<product>/<saving folder>/... in Dropbox: while saving (iLastUpload 0) the
         // files the worker listed in lUploadFiles, at the end (iLastUpload 1) every file under PathForDropBox.
-        // An uploaded file is removed; one that failed is renamed *.upload, which the workers rename back.
+        // An uploaded file is removed here; one that failed stays where it is.
         public static bool StartDropBoxSaving()
         {
             bool allUploaded = true;
@@ -106,7 +99,7 @@ namespace MacMBoxExport
 
                 foreach (string file in files)
                 {
-                    if (!File.Exists(file) || file.EndsWith(ConstantsDll.SEVENSEVEN.Substring(1)))
+                    if (!File.Exists(file))
                     {
                         continue;
                     }
@@ -131,7 +124,6 @@ namespace MacMBoxExport
                     catch (Exception ex)
                     {
                         LogDll.WriteErrorLog(" " + string.Format(ConstantsDll.TWELVE, ex) + " in DBI.SDS.001 (" + file + ")");
-                        File.Move(file, file + ConstantsDll.SEVENSEVEN.Substring(1));
                         allUploaded = false;
                     }
                 }

@@ -131,7 +131,7 @@ namespace MacMBoxExport
 		}
 		private static string GetSavingLogPath()
 		{
-			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 			return string.Concat(new string[]
 			{
 				folderPath,

@@ -11,7 +11,7 @@ namespace MacMBoxExport
             string retDevUserName = string.Empty;
             try
             {
-                string configFile = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ConstantsDll.BACKSLASH, string.Concat(ConstantsDll.PRODUCTROOTDIR, ConstantsDll.BACKSLASH, ConstantsDll.PRODUCTNAMEDIR), ConstantsDll.BACKSLASH, ConstantsDll.CONFIGFILE);
+                string configFile = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ConstantsDll.BACKSLASH, string.Concat(ConstantsDll.PRODUCTROOTDIR, ConstantsDll.BACKSLASH, ConstantsDll.PRODUCTNAMEDIR), ConstantsDll.BACKSLASH, ConstantsDll.CONFIGFILE);
                 if (!System.IO.File.Exists(configFile))
                 {
                     return (ConstantsDll.TWOFIVE);
@@ -58,7 +58,7 @@ namespace MacMBoxExport
                 using (var sr = new StreamReader(new FileStream(configFile, FileMode.Open, FileAccess.Read)))
                 {
                     string line;
-                    int count = ConstantsDll.ZERO_INT;
+                    int count = ConstantsDll.ONE_INT;
                     while ((line = sr.ReadLine()) != null)
                     {
                         string decryptString = Security.Decrypt(line, ConstantsDll.ENC_DEC_KEY);

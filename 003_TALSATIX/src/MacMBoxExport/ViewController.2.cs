@@ -406,7 +406,7 @@ namespace MacMBoxExport
                 {
                     ConstantsDll.iAsyncThreadRet = ConstantsDll.ZEDL;
                     Task<int> task_process = Task.Run(() => Tab1ELogin1());
-                    while(ConstantsDll.iAsyncThreadRet == ConstantsDll.ZEDL)
+                    while(ConstantsDll.iAsyncThreadRet == ConstantsDll.ZEDL && !task_process.IsCompleted)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
@@ -422,7 +422,7 @@ namespace MacMBoxExport
                     }
                     else
                     {
-                        if(ConstantsDll.result.AccessToken != null)
+                        if(ConstantsDll.result != null && ConstantsDll.result.AccessToken != null)
                         {
                             Constants.class1Obj.CreateMSGraphObj();
                             return ConstantsDll.ZEDL;
@@ -436,7 +436,7 @@ namespace MacMBoxExport
             {
                 ConstantsDll.iAsyncThreadRet = ConstantsDll.ZEDL;
                 Task<int> task_process = Task.Run(() => Tab1ELogin1());
-                while(ConstantsDll.iAsyncThreadRet == ConstantsDll.ZEDL)
+                while(ConstantsDll.iAsyncThreadRet == ConstantsDll.ZEDL && !task_process.IsCompleted)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
@@ -452,7 +452,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    if(ConstantsDll.result.AccessToken != null)
+                    if(ConstantsDll.result != null && ConstantsDll.result.AccessToken != null)
                     {
                         Constants.class1Obj.CreateMSGraphObj();
                         return ConstantsDll.ZEDL;

@@ -226,7 +226,7 @@ namespace MacMBoxExport
 													SNode2 = new Node(folderID.Value[i].DisplayName + ConstantsDll.TENTWONINE
 																							 + CountFolder + ConstantsDll.TENTWOEIGHT, folderID.Value[i].DisplayName,
 																							 folderID.Value[i].DisplayName, UID, ParentID, 1, 0, CountFolder, 0, folderID.Value[i].DisplayName,
-																							 AccountUser, "", 0, "",user.Id);
+																							 AccountUser, "", 0, folderID.Value[i].Id,user.Id);
 													if (SNode2 == null) {
 														LogDll.WriteErrorLog("FileInfo1: " + nodeTree.Name + "FileInfo2: " + folderID.Value[i].DisplayName + " Memory allocation error in VC.FDFT2.003");
 														return 1;

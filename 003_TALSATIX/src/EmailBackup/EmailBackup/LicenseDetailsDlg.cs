@@ -120,7 +120,7 @@ namespace MacMBoxExport
                 string email = string.Empty;
                 string key = string.Empty;
                 string product = string.Empty;
-                Constants.class1Obj.ReadLicFromConfigFile(ref email, ref key, ref product);
+                Constants.class1Obj.ReadLicFromConfigFile(ref product, ref email, ref key);
 
                 email = (email ?? string.Empty).Trim();
                 key = (key ?? string.Empty).Trim();
