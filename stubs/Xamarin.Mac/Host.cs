@@ -4,7 +4,8 @@
 // app's assembly, creates the [Register("AppDelegate")] delegate and the initial controller, gives each
 // [Outlet] a control (set up from the storyboard where it connects one), runs AwakeFromNib, ViewDidLoad,
 // ViewWillAppear and DidFinishLaunching, then reads the user's actions from standard input, one a line:
-//   type <outlet> <text>        put text in a field (raises Changed); no text clears it
+//   type <outlet> <text>        put text in a field (raises Changed); no text clears it; #n for an outlet
+//                               types into the n-th (0-based) shown editable text view (one made in code too)
 //   check <outlet> on|off       set a check box; a change fires it like a click (see press)
 //   press <outlet|title>        click a button, an outlet or any shown button by its title (one made in
 //                               code too): a check box toggles, a radio button turns on; then Activated,
@@ -83,7 +84,7 @@ namespace AppKit
         static Thread mainThread;
         static volatile bool running;
         static bool inputEnded;
-        static int ownPoolThread;
+        static int busyAtStart;         // pool threads busy before the app started (the caller's own, a test runner's)
         static XDocument storyboard;
         static List<Assembly> assemblies;
 
@@ -105,7 +106,8 @@ namespace AppKit
             }
             stack.Clear();
             mainThread = Thread.CurrentThread;
-            ownPoolThread = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+            busyAtStart = 0;
+            busyAtStart = BusyWorkers();
             running = true;
             NSBundle.Reset();
             NSApplication app = NSApplication.SharedApplication = new NSApplication();
@@ -632,7 +634,7 @@ namespace AppKit
         {
             ThreadPool.GetAvailableThreads(out int available, out int io);
             ThreadPool.GetMaxThreads(out int max, out int maxIo);
-            return max - available - ownPoolThread;
+            return max - available - busyAtStart;
         }
 
         static void WaitIdle(double seconds)
@@ -685,7 +687,7 @@ namespace AppKit
             switch (verb)
             {
                 case "type":
-                    Type(Find(target), value);
+                    Type(target.StartsWith("#") ? EditableText(target) : Find(target), value);
                     break;
                 case "check":
                     var box = Find(target) as NSButton ?? throw new UserError(target + " is not a button");
@@ -798,10 +800,23 @@ namespace AppKit
                 yield break;
             }
             yield return view;
-            foreach (NSView sub in view.Subviews.SelectMany(Views))
+            foreach (NSView sub in view.Subviews.Concat(view is NSScrollView scroll && scroll.DocumentView != null ? new[] { scroll.DocumentView } : new NSView[0]).SelectMany(Views))
             {
                 yield return sub;
             }
+        }
+
+        // "#n": the n-th shown editable text view of the current window (none of its enclosing views hidden).
+        static NSText EditableText(string target)
+        {
+            int index = int.Parse(target.Substring(1));
+            return Views(Current.ViewField).OfType<NSTextView>().Where(t => t.Editable && !Hides(t)).ElementAtOrDefault(index)
+                ?? throw new UserError("no editable text view " + target);
+        }
+
+        static bool Hides(NSView view)
+        {
+            return Views(Current.ViewField).Any(v => v.Hidden && Views(v).Contains(view));
         }
 
         static void Type(object control, string text)

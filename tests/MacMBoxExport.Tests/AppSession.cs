@@ -14,8 +14,15 @@ namespace MacMBoxExport.Tests
 
         public static string Run(params string[] actions)
         {
+            return Run((Action)null, actions);
+        }
+
+        // The same, with what the user already has laid in the fresh HOME (Home, Desktop()) before the program starts.
+        public static string Run(Action prepareHome, params string[] actions)
+        {
             Home = Path.Combine(Path.GetTempPath(), "talsatix-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Home, "Desktop"));
+            prepareHome?.Invoke();
             string oldHome = Environment.GetEnvironmentVariable("HOME");
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;

@@ -242,7 +242,7 @@ namespace MacMBoxExport
 				}
 				else
 				{
-					result = mD5Hash;
+					result = mD5Hash.ToUpper();
 				}
 			}
 			catch (Exception ex)
@@ -364,7 +364,7 @@ namespace MacMBoxExport
 				}
 				else
 				{
-					string text = "";
+					string text = ConstantsDll.FORMAT1 + iLicType;
 					bool flag3 = iLicType == 0;
 					if (flag3)
 					{
