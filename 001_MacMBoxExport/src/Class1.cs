@@ -274,7 +274,7 @@ namespace MacMBoxExport
                     bool b8 = LogDll.WriteErrorLog("error" + err1 + ", did not update folder name");
                     return 1;
                 }
-                dir = sPathNew;
+                dir = GetMailBeeFolderName(sPathNew, ind);
                 return 0;
             }
         }

@@ -39,11 +39,13 @@ namespace MacMBoxExport
         }
 
         // Destination batch mode, started straight from Tab2StartBackupClickBatchMode: source account i goes to
-        // destination account i, which signs in when its source account's first folder comes up
+        // destination account i, which signs in when its source account's first folder comes up. The dialog's
+        // closing after Next clears ConstantsDll.bBatchModeFlagDest (OffTab1CheckBox); this run is that mode.
         void bkThreadTab4Next_DoWork_BatchModeDest(object sender, DoWorkEventArgs eArgs)
         {
-            BeginInvokeOnMainThread(() =>
+            InvokeOnMainThread(() =>
             {
+                ConstantsDll.bBatchModeFlagDest = true;
                 ChangeTab2StatusTextSuccess();
                 StopTab2ProgressBar();
                 ShowStopButton();
@@ -89,12 +91,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 LogDll.WriteErrorLog(" " + string.Format(ConstantsDll.TWELVE, ex) + " in VC.IW.001");
-                bMainThreadComplete = true;
-                BeginInvokeOnMainThread(() =>
-                {
-                    MainThreadCompleteProc();
-                    EnableStartBackupButton();
-                });
+                ImapJobComplete();
             }
         }
 
@@ -161,9 +158,9 @@ namespace MacMBoxExport
                 {
                     profile = DFP;
                 }
-                File.Create(profile + ConstantsDll.TEN + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + _imapRunName).Close();
                 TBPP = profile + ConstantsDll.TEN + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + _imapRunName + ConstantsDll.FOURTEEN;
                 Directory.CreateDirectory(TBPP);
+                File.Create(profile + ConstantsDll.TEN + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + _imapRunName).Close();
                 DFP = strDestFilePathForDisplay = TBPP;
             }
             if (!ConstantsDll.bBatchModeFlagDest)
@@ -368,6 +365,7 @@ namespace MacMBoxExport
                         Constants.class1Obj.Fourteen(ref mboxFile, name, DFP);
                         return Constants.class1Obj.Fifteen(ref writeStream, mboxFile, ref mboxrdStorageWriter) == 0;
                     case 7:
+                        Directory.CreateDirectory(DFP + ConstantsDll.TEN + name);
                         return Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, name, DFP) == 0;
                     case 8:
                         return ImapThunderbirdFolder(name);
@@ -511,6 +509,12 @@ namespace MacMBoxExport
             {
                 AspAtt24Commit(imapClient, item, null, false);
             }
+            if (iExportType == 4 || iExportType == 8)
+            {
+                // the folder's mbox file is complete
+                (iExportType == 4 ? mboxrdStorageWriter : mboxrdStorageWriterTB)?.Dispose();
+                writeStream?.Dispose();
+            }
             if (_imapIncRecord != null && !StopFlag)
             {
                 _imapIncRecord.totMess = _imapIncRecord.messSaved = count;
@@ -572,6 +576,11 @@ namespace MacMBoxExport
             {
                 LogDll.WriteErrorLog(" " + string.Format(ConstantsDll.TWELVE, ex) + " in VC.IW.005");
             }
+            ImapJobComplete();
+        }
+
+        void ImapJobComplete()
+        {
             bMainThreadComplete = true;
             BeginInvokeOnMainThread(() =>
             {

@@ -544,7 +544,7 @@ namespace MacMBoxExport
                 else if (node.HasChildren)
                 {
                     int ret = node.State;
-                    if (ret == 2 || ret == 3) // 2 or 3 ==> selected value
+                    if ((ret == 2 || ret == 3) && node.BatchModeUser != 1) // 2 or 3 ==> selected value
                     {
                         Constants.class1Obj.inputListFin.Add(node.UpdatedStr);
                         Constants.class1Obj.inputListFinArchFlag.Add(node.ArchFol);

@@ -94,6 +94,8 @@ namespace AppKit
 
         internal static void Run(Assembly caller)
         {
+            // A Mac user always has a Desktop folder; .NET reports none for a folder that doesn't exist.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Desktop"));
             Queue<string> input;
             lock (gate)
             {

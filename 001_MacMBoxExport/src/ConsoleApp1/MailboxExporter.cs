@@ -12,7 +12,7 @@ namespace MacMBoxExport
             switch (msg.BodyType)
             {
                 case BodyContentType.PlainText:
-                    return true;
+                    return false;
 
                 case BodyContentType.Html:
                     if (att.Properties.ContainsKey(0x3705))
@@ -59,7 +59,7 @@ namespace MacMBoxExport
 
         public void writeEmailAddr(string path, string file, MailAddress data)
         {
-            string fileName = path + @"\" + file;
+            string fileName = path + ConstantsDll.TEN + file;
             if (!System.IO.File.Exists(fileName))
             {
                 System.IO.File.WriteAllText(fileName, @"<html><head><meta charset=""utf-8"" /></head><body>", Encoding.UTF8);
@@ -95,7 +95,7 @@ namespace MacMBoxExport
             try
             {
                 MailAddress data = (MailAddress)email;
-                string fileName = path + @"\" + file;
+                string fileName = path + ConstantsDll.TEN + file;
                 if (!System.IO.File.Exists(fileName))
                 {
                     System.IO.File.WriteAllText(fileName, @"<html><head><meta charset=""utf-8"" /></head><body>", Encoding.UTF8);
@@ -123,7 +123,7 @@ namespace MacMBoxExport
 
             try
             {
-                string fileName = path + @"\" + file;
+                string fileName = path + ConstantsDll.TEN + file;
                 if (!System.IO.File.Exists(fileName))
                 {
                     System.IO.File.WriteAllText(fileName, @"<html><head><meta charset=""utf-8"" /></head><body>", Encoding.UTF8);

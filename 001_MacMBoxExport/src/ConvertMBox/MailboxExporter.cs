@@ -35,11 +35,11 @@ namespace MacMBoxExport
                                 j = j + ConstantsDll.ONE;
                             }
 
-                            if (i == j)
+                            if (i != j)
                             {
                                 ind = 2;
                             }
-                            return 2;
+                            return 0;
                         }
                         else
                         {
@@ -61,7 +61,7 @@ namespace MacMBoxExport
                         {
                             if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                             {
-                                return 3;
+                                return 1;
                             }
                         }
 
@@ -101,11 +101,11 @@ namespace MacMBoxExport
                                             j = j + ConstantsDll.ONE;
                                         }
 
-                                        if (i == j)
+                                        if (i != j)
                                         {
                                             ind = 2;
                                         }
-                                        return 4;
+                                        return 0;
                                     }
                                     else
                                     {
@@ -124,7 +124,7 @@ namespace MacMBoxExport
 
                                 if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                                 {
-                                    return 5;
+                                    return 1;
                                 }
                             }
                         }
@@ -133,7 +133,7 @@ namespace MacMBoxExport
 
 
             }
-            return 3;
+            return 1;
         }
 
         public int Tab2MailBeeLoginReDLL(ref MailBee.ImapMail.Imap objMailBeeDest, string IMAPEmailDest, string IMAPPassDest, string IMAPHostDest, string IMAPPortDest, ref int ind)
@@ -164,11 +164,11 @@ namespace MacMBoxExport
                             j = j + ConstantsDll.ONE;
                         }
 
-                        if (i == j)
+                        if (i != j)
                         {
                             ind = 2;
                         }
-                        return 2;
+                        return 0;
                     }
                     else
                     {
@@ -187,7 +187,7 @@ namespace MacMBoxExport
 
                     if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                     {
-                        return 3;
+                        return 1;
                     }
                 }
 
@@ -227,11 +227,11 @@ namespace MacMBoxExport
                                     j = j + ConstantsDll.ONE;
                                 }
 
-                                if (i == j)
+                                if (i != j)
                                 {
                                     ind = 2;
                                 }
-                                return 4;
+                                return 0;
                             }
                             else
                             {
@@ -249,13 +249,13 @@ namespace MacMBoxExport
                     {
                         if (exss.IndexOf(ConstantsDll.LIT["800D0000A10E1341C8BC5C467AF9DEBE811ECC0D7F1D8A39"]) != ConstantsDll.MINUS_ONE)
                         {
-                            return 5;
+                            return 1;
                         }
                     }
                 }
             }
 
-            return 3;
+            return 1;
         }
 
         public int makeL()

@@ -446,6 +446,8 @@ Service			: This method will execute when an application is loaded
 				nodeTreeRoot = nodeTree;
 				nodeTree.Parent = null;
 				nodeTree.State = 2;
+				Tab2OutlineView.DataSource = new Tab2TableDataSource(nodeTree);
+				Tab2OutlineView.Delegate = new Tab2TableDelegate((Tab2TableDataSource)Tab2OutlineView.DataSource);
 				base.ViewDidLoad();
 			}
 			catch (Exception TControlExcep)

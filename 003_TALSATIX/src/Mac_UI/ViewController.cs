@@ -121,7 +121,7 @@ namespace MacMBoxExport
                                 {
                                     imapClientObjMailBee.SelectFolder(item);
 
-                                    EnvelopeCollection envelopes = imapClientObjMailBee.DownloadEnvelopes(i.ToString(), true);
+                                    EnvelopeCollection envelopes = imapClientObjMailBee.DownloadEnvelopes(i.ToString(), false);
 
                                     MessageFlagSet msgflags = envelopes[0].Flags;
 
@@ -218,7 +218,7 @@ namespace MacMBoxExport
 
                                 try
                                 {
-                                    cm = imapClientObjMailBee.DownloadEntireMessage(i, true);
+                                    cm = imapClientObjMailBee.DownloadEntireMessage(i, false);
                                     if (cm == null)
                                     {
                                         iTotFailedEmailsCount++;
@@ -1181,7 +1181,7 @@ namespace MacMBoxExport
                                             #endregion
 
                                         }
-                                        else if (iExportType == 14 || iExportType == 15 || iExportType == 16 || iExportType == 17 || iExportType == 18 || iExportType == 19 || iExportType == 23)
+                                        else if (iExportType == 14 || iExportType == 15 || iExportType == 16 || iExportType == 17 || iExportType == 18 || iExportType == 19 || iExportType == 23 || iExportType == 22 || iExportType == 26 || iExportType == 28)
                                         {
                                             #region iExportType 14, 15, 16, 17, 18, 19, 23
                                             try

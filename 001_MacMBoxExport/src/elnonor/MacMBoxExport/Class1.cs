@@ -273,7 +273,7 @@ namespace MacMBoxExport
                     mailMessage.Save(stream, Aspose.Email.SaveOptions.DefaultEml);
                     System.Int64 streamLenght = stream.Length;
 
-                    double dSize = dTab3Check1SizeCheckDouble;
+                    double dSize = dTab3Check1SizeCheckDouble * 1024;
 
                     if (iTab3Check1SizeCheckType == 1)
                     {

@@ -722,7 +722,7 @@ namespace MacMBoxExport
                     });
                     return;
                 }
-                if (Tab1Port.StringValue.Length == ConstantsDll.ZEDL)
+                if (Tab1Port.StringValue.Length == ConstantsDll.ZEDL && selectedSource != ConstantsDll.NINETEEN && selectedSource != ConstantsDll.TWENTY)
                 {
                     NSAlert _alert = new NSAlert()
                     {

@@ -101,6 +101,16 @@ namespace Aspose.Email.Clients.Exchange.WebService
             if (hostDir == null || !Directory.Exists(hostDir))
                 throw new WebException("The remote name could not be resolved: '" + host + "'", WebExceptionStatus.NameResolutionFailure);
 
+            loginMailbox = SignIn(hostDir, username, password, token);
+            if (loginMailbox == null)
+                throw new WebException("The request failed with HTTP status 401: Unauthorized.", WebExceptionStatus.ProtocolError);
+            OpenMailbox(loginMailbox);
+            LocalExchangeEndpoint.Serve(host);
+        }
+
+        // The mailbox of the host's folder that the credentials open, or null.
+        internal static string SignIn(string hostDir, string username, string password, string token)
+        {
             string user = username ?? string.Empty;
             if (user.IndexOf('\\') >= 0)
                 user = user.Substring(user.IndexOf('\\') + 1);
@@ -114,14 +124,9 @@ namespace Aspose.Email.Clients.Exchange.WebService
                        || (user.IndexOf('@') < 0 && name.StartsWith(user + "@", StringComparison.OrdinalIgnoreCase)))
                       && account.Contains("password=" + password);
                 if (signedIn)
-                {
-                    loginMailbox = name;
-                    break;
-                }
+                    return name;
             }
-            if (loginMailbox == null)
-                throw new WebException("The request failed with HTTP status 401: Unauthorized.", WebExceptionStatus.ProtocolError);
-            OpenMailbox(loginMailbox);
+            return null;
         }
 
         public int Timeout { get; set; } = 100000;
@@ -393,9 +398,28 @@ namespace Aspose.Email.Clients.Exchange.WebService
             return file;
         }
 
+        // Any item comes as a message, as EWS hands out an item's MIME content: an appointment with its iCalendar, a
+        // contact with its vCard, a task with its subject and body.
         public MailMessage FetchMessage(string uniqueUri)
         {
-            var mime = MimeMessage.Load(ItemFile(uniqueUri, MessageInfoType.EMail));
+            string file = ItemFile(uniqueUri);
+            switch (ItemType(file))
+            {
+                case MessageInfoType.Appointment:
+                    var appointment = Appointment.Load(file);
+                    var invitation = new MailMessage { Subject = appointment.Summary ?? string.Empty, Body = appointment.Description, From = appointment.Organizer };
+                    invitation.AddAlternateView(appointment.RequestApointment());
+                    return invitation;
+                case MessageInfoType.Contact:
+                    var contact = ReadPlain<MapiContact>(file);
+                    var card = new MailMessage { Subject = contact.Subject ?? contact.NameInfo.DisplayName ?? string.Empty };
+                    card.AddAttachment(new Attachment(card.Subject + ".vcf", Encoding.UTF8.GetBytes(contact.ToVCard()), "text/vcard"));
+                    return card;
+                case MessageInfoType.Task:
+                    var task = ReadPlain<MapiTask>(file);
+                    return new MailMessage { Subject = task.Subject ?? string.Empty, Body = task.Body ?? string.Empty };
+            }
+            var mime = MimeMessage.Load(file);
             mime.Headers.Remove("Status");
             using (var stream = new MemoryStream())
             {
