@@ -19,6 +19,11 @@ USERS = {
     "bob@example.test": [
         ("INBOX", "Alice Example <alice@example.test>", "Welcome Bob", "2024-05-01 08:00", "plain", False),
     ],
+    "carol@example.test": [
+        ("INBOX", "Dave Miller <dave@example.net>", "Carol's schedule", "2024-08-12 10:00", "plain", False),
+        ("INBOX", "Erin Smith <erin@example.org>", "Design review", "2025-04-02 15:30", "html", True),
+        ("Sent", "Carol Jones <carol@example.test>", "Travel booking", "2024-10-20 18:45", "plain", False),
+    ],
 }
 
 def message(sender, to, subject, date, kind, attach, n):
@@ -61,6 +66,8 @@ for user, items in USERS.items():
         to = "Alice Example <alice@example.test>" if folder != "Sent" else "Bob Sender <bob@example.test>"
         if user.startswith("bob"):
             to = "Bob Sender <bob@example.test>"
+        if user.startswith("carol"):
+            to = "Carol Jones <carol@example.test>" if folder != "Sent" else "Alice Example <alice@example.test>"
         d = base if folder == "INBOX" else os.path.join(base, "." + folder)
         ts = int(time.mktime(time.strptime(date, "%Y-%m-%d %H:%M")))
         name = "%d.seed%d.localhost:2,S" % (ts, n)

@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # Starts the local servers the program's jobs and tests use (DESIGN.md, "Servers"):
-#  - dovecot (IMAP 143/993, POP3 110/995) on 127.0.0.1 with two test accounts and seeded folders:
+#  - dovecot (IMAP 143/993, POP3 110/995) on 127.0.0.1 with three test accounts and seeded folders:
 #      alice@example.test / alice-pass   (INBOX, Sent, Projects, Projects/2024, Newsletters (30), Drafts, Trash)
 #      bob@example.test   / bob-pass     (INBOX, ...)
+#      carol@example.test / carol-pass   (INBOX 2, Sent 1, ...)
 #  - answers for the internet probes: www.google.com and login.microsoftonline.com point at 127.0.0.1,
 #    where probe.py answers HTTP (80) and HTTPS (443) with a certificate of a local CA that this script trusts.
 # Run it again to put the mailboxes back as seeded. Needs root (apt-get, /etc/hosts, the CA store).
@@ -32,7 +33,7 @@ update-ca-certificates >/dev/null 2>&1
 grep -q "www.google.com" /etc/hosts || echo "127.0.0.1 www.google.com login.microsoftonline.com" >> /etc/hosts
 
 # Mailboxes, seeded anew.
-printf "alice@example.test:{PLAIN}alice-pass\nbob@example.test:{PLAIN}bob-pass\n" > "$dir/users"
+printf "alice@example.test:{PLAIN}alice-pass\nbob@example.test:{PLAIN}bob-pass\ncarol@example.test:{PLAIN}carol-pass\n" > "$dir/users"
 rm -rf "$dir/mail"
 python3 "$here/seed.py" "$dir/mail" >/dev/null
 chown -R vmail:vmail "$dir/mail"
@@ -57,6 +58,15 @@ userdb {
   args = uid=vmail gid=vmail home=$dir/mail/%u
 }
 mail_location = maildir:~
+# the test runs start the program many times in one process; its connections close only when collected
+mail_max_userip_connections = 100
+# tests sign in with wrong passwords: no growing delay for the next sign-ins from 127.0.0.1
+auth_failure_delay = 0
+service anvil {
+  unix_listener anvil-auth-penalty {
+    mode = 0
+  }
+}
 namespace inbox {
   inbox = yes
   separator = /

@@ -103,12 +103,12 @@ namespace MacMBoxExport
                 bool Bl = LogDll.WriteErrorLog("ABS_Exectables." + ".Class1()..." + strEx + "...Temp folder is not created or if already exists not clean up.");
             }
 
-            strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + "\\" + ".pdf";
+            strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".html";
             int suffix = 1;
             while (File.Exists(strActualName) == true)
             {
                 strActualName = string.Empty;
-                strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ConstantsDll.NINE + suffix.ToString() + "\\" + ".pdf";
+                strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ConstantsDll.NINE + suffix.ToString() + ".html";
                 suffix++;
             }
 
@@ -120,12 +120,12 @@ namespace MacMBoxExport
                     string strTempName = "";
                     strTempName = strActualName.Remove(255, strActualName.Length - 255);
                     strActualName = strTempName;
-                    strActualName = strActualName + "\\" + ".pdf";
+                    strActualName = strActualName + ".html";
 
                     int i = 5;
                     while (File.Exists(strActualName) == true)
                     {
-                        strActualName = strTempName + ConstantsDll.NINE + i.ToString() + "\\" + ".pdf";
+                        strActualName = strTempName + ConstantsDll.NINE + i.ToString() + ".html";
                         i = i + 5;
                     }
                     
@@ -143,14 +143,14 @@ namespace MacMBoxExport
             }
             else
             {
-                strActualName = DFP + ConstantsDll.TEN + strFileSavingName + "\\" + ".pdf";
+                strActualName = DFP + ConstantsDll.TEN + strFileSavingName + ".html";
             }
 
-            strActualPDFName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + "\\" + ".pdf";
+            strActualPDFName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".pdf";
             if (File.Exists(strActualPDFName) == true)
             {
                 strActualPDFName = string.Empty;
-                strActualPDFName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName +ConstantsDll.NINE + ConvertedEMailsPerFolderCountList[index].ToString() + "\\" + ".pdf";
+                strActualPDFName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName +ConstantsDll.NINE + ConvertedEMailsPerFolderCountList[index].ToString() + ".pdf";
             }
             try
             {
@@ -160,12 +160,12 @@ namespace MacMBoxExport
                     string strTempName = "";
                     strTempName = strActualPDFName.Remove(255, strActualPDFName.Length - 255);
                     strActualPDFName = strTempName;
-                    strActualPDFName = strActualPDFName + "\\" + ".pdf";
+                    strActualPDFName = strActualPDFName + ".pdf";
 
                     int i = 5;
                     while (File.Exists(strActualPDFName) == true)
                     {
-                        strActualPDFName = strTempName + ConstantsDll.NINE + i.ToString() + "\\" + ".pdf";
+                        strActualPDFName = strTempName + ConstantsDll.NINE + i.ToString() + ".pdf";
                         i = i + 5;
                     }
                 }
@@ -184,7 +184,7 @@ namespace MacMBoxExport
             }
             else
             {
-                strActualPDFName = DFP + ConstantsDll.TEN + ConvertedEMailsPerFolderCountList[index].ToString() + "\\" + ".pdf";
+                strActualPDFName = DFP + ConstantsDll.TEN + ConvertedEMailsPerFolderCountList[index].ToString() + ".pdf";
             }
 
             return 0;

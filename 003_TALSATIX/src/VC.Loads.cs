@@ -735,7 +735,7 @@ namespace MacMBoxExport
                         if (Directory.Exists(tokPath))
                         {
                             var files = Directory.EnumerateFiles(tokPath, "*.*", SearchOption.TopDirectoryOnly);
-                            if (bProfileExists == true)
+                            if (strGDProfile.Length > 0) // the profile's saved token, picked or typed
                             {
                                 foreach (string file in files)
                                 {

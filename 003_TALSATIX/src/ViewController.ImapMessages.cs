@@ -13,6 +13,21 @@ namespace MacMBoxExport
     public partial class ViewController : NSViewController
     {
         List<Aspose.Email.Clients.Imap.ImapMessageInfo> _imapAtt24Infos;
+        string _imapSourceFlags = string.Empty;
+
+        // The flags a copied message is uploaded with: the read state the saving routine chose, and the source
+        // message's answered, flagged and draft flags (_imapSourceFlags, read with its envelope)
+        string ImapKeptFlags(string readFlags)
+        {
+            foreach (string flag in new[] { "\\Answered", "\\Flagged", "\\Draft" })
+            {
+                if ((_imapSourceFlags ?? string.Empty).IndexOf(flag, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    readFlags = (readFlags + " " + flag).Trim();
+                }
+            }
+            return readFlags;
+        }
 
         // The saving types go through bkThreadTab4Next_DoWork_retry, for all the messages and once more for the ones
         // that failed; Graph uploads (16, 17, 23), attachment removal (24), address (25) and attachment (27)

@@ -19,6 +19,8 @@ namespace MacMBoxExport
         bool _imapIncRun;
         bool _imapIncRepeat;
         FolderTableRecord _imapIncRecord;
+        // Batch mode: the CSV rows whose sign-in failed while their folders were listed (BatchMode_Thread), and why
+        readonly List<KeyValuePair<string, string>> _batchListFailed = new List<KeyValuePair<string, string>>();
 
         // IMAP source to files, IMAP/Gmail/Yahoo/Rediffmail/Zoho accounts or Exchange
         void bkThreadTab4Next_DoWork(object sender, DoWorkEventArgs eArgs)
@@ -110,6 +112,7 @@ namespace MacMBoxExport
             {
             }
             BeginSavingLogReport(model, appleSilicon);
+            ImapBatchListFailures();
             LogDll.WriteLog(ConstantsDll.THREE + Constants.class1Obj.GetExportTypeString(iExportType) + ConstantsDll.FOUR);
             ThreadInitializaion();
             iForIndex = iCurMsgFilesCount = iUploadCount = ConstantsDll.iFileIndexForProgress = ConstantsDll.iLastUpload = 0;
@@ -175,6 +178,36 @@ namespace MacMBoxExport
                 _imapIncRepeat = Constants.class1Obj.FourOne(run) == 1;
             }
             return true;
+        }
+
+        // Batch mode: each CSV row whose sign-in failed when the folders were listed gets its mailbox section in the
+        // saving log and a "Sign-in failed" row, with the reason, in the mailbox summary CSV
+        void BatchListFailed(string email)
+        {
+            _batchListFailed.Add(new KeyValuePair<string, string>(email, TakeLoginFailReason("the server did not accept the sign-in")));
+        }
+
+        void ImapBatchListFailures()
+        {
+            if (!ConstantsDll.bBatchModeFlag)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, string> failed in _batchListFailed)
+            {
+                string reason = "mailbox could not be opened (sign-in failed: " + failed.Value + ")";
+                LogDll.WriteSection("Mailbox: " + failed.Key, '=');
+                LogDll.WriteLog("Status: Skipped - " + reason);
+                LogDll.WriteLog(ConstantsDll.FOUR);
+                _adminUserLogStats.Add(new AdminUserLogStats { Email = failed.Key, OpenFailed = true });
+                if (_mbCsvRoot != null)
+                {
+                    lock (_mbCsvGate)
+                    {
+                        MailboxCsvStateFor(failed.Key).FirstReason = reason;
+                    }
+                }
+            }
         }
 
         // The run's root folder in the destination account (none when the messages go to its default folders)

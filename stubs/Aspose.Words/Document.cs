@@ -1,7 +1,7 @@
 // Stand-in for Aspose.Words (Document, DocumentBuilder, License, SaveOutputParameters, Shape): own code over PDFsharp 6.2.4; not Aspose's code.
 // No served package renders HTML or writes Word files. A document here is its plain text and images (PdfText.cs):
-// PDF gets them as simple pages of text; DOC is written as RTF (Word opens it) and DOCX as a minimal
-// WordprocessingML package, both holding the text only.
+// PDF gets them as simple pages of text; DOC is written as RTF (Word opens it), DOCX as a minimal
+// WordprocessingML package and Text as UTF-8 lines, all holding the text only.
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -26,7 +26,8 @@ namespace Aspose.Words
     {
         Doc,
         Docx,
-        Pdf
+        Pdf,
+        Text
     }
 
     public class License
@@ -82,7 +83,8 @@ namespace Aspose.Words
                 return new SaveOutputParameters();
             }
             string[] lines = string.Join("\n", Blocks.Where(b => b.Text != null).Select(b => b.Text)).Split('\n');
-            File.WriteAllBytes(fileName, saveFormat == SaveFormat.Doc ? Rtf(lines) : Docx(lines));
+            File.WriteAllBytes(fileName, saveFormat == SaveFormat.Text ? Encoding.UTF8.GetBytes(string.Join("\n", lines) + "\n")
+                : saveFormat == SaveFormat.Doc ? Rtf(lines) : Docx(lines));
             return new SaveOutputParameters();
         }
 

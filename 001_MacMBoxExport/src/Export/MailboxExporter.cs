@@ -54,7 +54,7 @@ namespace MacMBoxExport
         public string MailBeeDelimeterDest;
         public bool sourceLoginFlag;
 
-        private static readonly Regex BodyEmailRegex = new Regex("^.+(\\d{1,3}\\.\\d{1,3}\\.\\d{1,3}\\.\\d{1,3})(.*)$", RegexOptions.Singleline);
+        private static readonly Regex BodyEmailRegex = new Regex("[A-Za-z0-9._%+-]+@[A-Za-z0-9.-]+\\.[A-Za-z]{2,}");
 
         private static readonly Dictionary<string, string> folderIdCache = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private static readonly object folderIdCacheLock = new object();

@@ -10,7 +10,7 @@ namespace MacMBoxExport
     {
         public async Task<Microsoft.Graph.Models.Message> CreateMessageMSGraph(MailMessage mailMessage, bool flag, string folderID)
         {
-            return await this.CreateMessageMSGraphCore(mailMessage, flag, folderID, true, "Mac_CreateMessageMSGraph:");
+            return await this.CreateMessageMSGraphCore(mailMessage, false, folderID, flag, "Mac_CreateMessageMSGraph:"); // a copied message, read or not as flag says
         }
         private async Task<Microsoft.Graph.Models.Message> CreateMessageMSGraphCore(MailMessage mailMessage, bool draft, string folderID, bool flag, string tag)
         {

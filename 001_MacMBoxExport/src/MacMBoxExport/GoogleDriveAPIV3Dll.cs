@@ -71,19 +71,21 @@ namespace MacMBoxExport
         {
             try
             {
-                String secretDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + ConstantsDll.PRODUCTNAMEDIR + "\\" + ConstantsDll.CredFile;
+                String secretDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + ConstantsDll.TEN + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.TEN + ConstantsDll.CredFile;
+                // The app's own Google client (as the Gmail sign-ins use) when no credentials file is there
+                ClientSecrets secrets = File.Exists(secretDir) ? GoogleClientSecrets.FromFile(secretDir).Secrets : new ClientSecrets { ClientId = ConstantsDll.GCID, ClientSecret = ConstantsDll.GCS };
 
-                if (File.Exists(secretDir))
+                if (secrets != null)
                 {
                     try
                     {
-                        using (var stream = new FileStream(secretDir, FileMode.Open, FileAccess.Read))
                         {
-                            String dir1 = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + ConstantsDll.PRODUCTNAMEDIR + "\\" + ConstantsDll.TokFile;
+                            // the token folder whose files DestPopupAuthClick keeps per profile
+                            String dir1 = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + ConstantsDll.TEN + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.TEN + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.TEN + ConstantsDll.TokFile;
 
                             var cts = new CancellationTokenSource(new TimeSpan(0, 1, 0));
                             credential = GoogleWebAuthorizationBroker.AuthorizeAsync(
-                                                           GoogleClientSecrets.FromStream(stream).Secrets,
+                                                           secrets,
                                                            Scopes,
                                                            "user",
                                                            cts.Token,
@@ -148,7 +150,8 @@ namespace MacMBoxExport
         {
             string strDestPathToDrive = "";
             string fileId = "";
-            if (ConstantsDll.iLastUpload == 0)
+            string strFileDir = "";   // the saved folder whose Drive folder fileId is
+            if (ConstantsDll.iLastUpload == 0 || ConstantsDll.lUploadFiles.Count == 0) // no list of files: all the saved ones
             {
                 var MultiFilesToUploadPath = System.IO.Directory.EnumerateFiles(ConstantsDll.PathForDropBox, "*.*", System.IO.SearchOption.AllDirectories);
                 iIndexFile = 0;
@@ -163,11 +166,12 @@ namespace MacMBoxExport
                     }
                     try
                     {
-                        if (iIndexFile == 0)
+                        if (iIndexFile == 0 || Path.GetDirectoryName(currentFile) != strFileDir)
                         {
                             try
                             {
                                 FileInfo fi = new FileInfo(currentFile);
+                                strFileDir = fi.DirectoryName;
                                 strDestPathToDrive = fi.DirectoryName.Remove(0, ConstantsDll.strDestRoot.Length);
 
                                 if (ConstantsDll.PRODUCTROOTDIR == "22222")
@@ -250,11 +254,12 @@ namespace MacMBoxExport
                     ConstantsDll.iFileIndexForProgress = ConstantsDll.iFileIndexForProgress + 1;
                     try
                     {
-                        if (iIndexFile == 0)
+                        if (iIndexFile == 0 || Path.GetDirectoryName(currentFile) != strFileDir)
                         {
                             try
                             {
                                 FileInfo fi = new FileInfo(currentFile);
+                                strFileDir = fi.DirectoryName;
                                 strDestPathToDrive = fi.DirectoryName.Remove(0, ConstantsDll.strDestRoot.Length);
                                 if (ConstantsDll.PRODUCTROOTDIR == "22222")
                                 {
@@ -342,13 +347,13 @@ namespace MacMBoxExport
                 string folderId = ConstantsDll.BaseFolder;
 
                 string folderNameDrive = folderName;
-                folderNameDrive = folderNameDrive.Remove(0, 1);
+                folderNameDrive = folderNameDrive.TrimStart(ConstantsDll.TEN[0]);
 
 
                 int index = 54;
                 while (index != 0)
                 {
-                    index = folderNameDrive.IndexOf('\\');
+                    index = folderNameDrive.IndexOf(ConstantsDll.TEN[0]);
 
                     if (index == -1)
                     {

@@ -79,6 +79,7 @@ namespace MacMBoxExport
                             strAttachmentName = strAttDir + ConstantsDll.TEN + filenameWithoutExtension + ConstantsDll.NINE + iCount.ToString() + extension;
                             iCount = iCount + 1;
                         }
+                        Directory.CreateDirectory(strAttDir);
                         att.Save(strAttachmentName);
                     }
 
@@ -241,7 +242,7 @@ namespace MacMBoxExport
                 string strException;
                 strException = string.Format(ConstantsDll.TWELVE, e);
                 LogDll.WriteErrorLog(ConstantsDll.SIX + strException + ConstantsDll.FIVETWO);
-                return 0;
+                return (int)EnumDll.enumMbox.eCONVFAILURE;
             }
 
             try
@@ -257,9 +258,9 @@ namespace MacMBoxExport
                 string strException;
                 strException = string.Format(ConstantsDll.TWELVE, e);
                 LogDll.WriteErrorLog(ConstantsDll.SIX + strException + ConstantsDll.FIVETWO);
-                return 0;
+                return (int)EnumDll.enumMbox.eCONVFAILURE;
             }
-            return 1;
+            return (int)EnumDll.enumMbox.eSUCCESS;
         }
 
         #endregion Function creates htm

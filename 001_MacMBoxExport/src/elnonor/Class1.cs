@@ -164,7 +164,7 @@ namespace MacMBoxExport
 												</table>
 											</p>";
                                     var strfolpath = string.Empty;
-                                    strfolpath = strfilepath.Remove(28, DFP.Length + 1);
+                                    strfolpath = strfilepath.Remove(0, DFP.Length + 1);
                                     strfolpath = strfolpath.Replace(@"\", "/");
 
                                     strattachfilepath = strattachfilepath + @"<p>
@@ -255,7 +255,7 @@ namespace MacMBoxExport
 												</table>
 											</p>";
                                 var strfolpath = string.Empty;
-                                strfolpath = strfilepath.Remove(28, DFP.Length + 1);
+                                strfolpath = strfilepath.Remove(0, DFP.Length + 1);
                                 strfolpath = strfolpath.Replace(@"\", "/");
                                 strattachMailfilepath = strattachMailfilepath + @"<p>
 												<table border=""0"" cellspacing=""0"" cellpadding=""0"" width=""610"" style=""border-collapse: collapse; border: medium none;"">

@@ -69,6 +69,7 @@ namespace MacMBoxExport
                             su = su + 1;
                         }
 
+                        Directory.CreateDirectory(strAttDir);
                         att.Save(fileName_test);
                     }
                     catch(Exception ex1)
@@ -224,7 +225,7 @@ namespace MacMBoxExport
                 Aspose.Words.Document doc2 = new Aspose.Words.Document(ms, htmllo);
                 doc2.ResourceLoadingCallback = new HTMLCallBack();
 
-                Aspose.Words.Saving.SaveOutputParameters saveOutputParams = doc2.Save(strDOCFileName, Aspose.Words.SaveFormat.Doc);
+                Aspose.Words.Saving.SaveOutputParameters saveOutputParams = doc2.Save(strDOCFileName, Aspose.Words.SaveFormat.Text);
 
 
             }
@@ -248,12 +249,12 @@ namespace MacMBoxExport
             {
                 strDOCFileName = strActualName.Substring(0, (i8) - 4);
                 strDOCFileName = strDOCFileName + ".doc";
-                if (strDOCFileName.Length > 55)
+                if (strDOCFileName.Length > 250)
                 {
-                    int ji1 = 92;
-                    int ji2 = ji1 - 37;
+                    int ji1 = 250;
+                    int ji2 = ji1 - 10;
                     string ji3 = "";
-                    ji3 = strActualName.Remove(ji2, strActualName.Length - ji1);
+                    ji3 = strActualName.Remove(ji2, strActualName.Length - ji2);
                     strDOCFileName = ji3;
                     strDOCFileName = strDOCFileName + ".doc";
                     int k9 = 1;

@@ -548,6 +548,7 @@ namespace MacMBoxExport
             nodeTree.FullName = selectedSource;
 
             Tab1LoginProcBatchMode();
+            _batchListFailed.Clear();
     
             for(int i=ConstantsDll.ZEDL;i<ConstantsDll.BatchModeEmailList.Count;i++)
             {
@@ -567,6 +568,7 @@ namespace MacMBoxExport
                     if (IMAPLogin() != ConstantsDll.ZEDL)
                     {
                         LogDll.WriteLog("Login failed for email id: " + Tab1SourceEmail);
+                        BatchListFailed(Tab1SourceEmail);
                         this.BeginInvokeOnMainThread(new System.Action(() =>
                         {
                             ChangeTab1StatusTextFailed();

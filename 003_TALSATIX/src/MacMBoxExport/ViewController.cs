@@ -525,7 +525,7 @@ Service			: This method is to unhide Tab2 elements
 				{
 					string one = ExtMsg.Substring(noOfranges + 1);
 					UserExtList.Add(one);
-					FilterExt.Add(ExtMsg);
+					FilterExt.Add(one);
 					ExtMsg = ExtMsg.Remove(noOfranges);
 					noOfranges = ExtMsg.LastIndexOf(ConstantsDll.TWOFOUR);
 				}

@@ -124,6 +124,7 @@ namespace MacMBoxExport
                                     EnvelopeCollection envelopes = imapClientObjMailBee.DownloadEnvelopes(i.ToString(), false);
 
                                     MessageFlagSet msgflags = envelopes[0].Flags;
+                                    _imapSourceFlags = msgflags.ToString();
 
                                     if (msgflags.ToString().IndexOf(ConstantsDll.FOURTHREE, 0) == -1)
                                         readflag = false;
@@ -1194,6 +1195,7 @@ namespace MacMBoxExport
                                                     string sMessageFlags = MessageFlagSet.SystemFlagsToString(SystemMessageFlags.Seen);
                                                     if (readflag == false)
                                                         sMessageFlags = "";
+                                                    sMessageFlags = ImapKeptFlags(sMessageFlags);
                                                     try
                                                     {
                                                         UploadDestMessage(cm, this.IMAPDestPath, sMessageFlags, cm.Date);
@@ -1419,6 +1421,7 @@ namespace MacMBoxExport
 
                                                     if (readflag == false)
                                                         sMessageFlags = "";
+                                                    sMessageFlags = ImapKeptFlags(sMessageFlags);
                                                     try
                                                     {
                                                         UploadDestMessage(cm, strDestPath, sMessageFlags, cm.Date);

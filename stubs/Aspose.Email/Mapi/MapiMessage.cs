@@ -194,7 +194,9 @@ namespace Aspose.Email.Mapi
 
         public string Subject { get; set; } = string.Empty;
         public string Body { get; set; } = string.Empty;
-        public string BodyHtml { get; set; }
+        // Aspose gives an empty string, not null, for a message without an HTML body
+        string bodyHtml;
+        public string BodyHtml { get => bodyHtml ?? string.Empty; set => bodyHtml = value; }
         public BodyContentType BodyType => !string.IsNullOrEmpty(BodyHtml) ? BodyContentType.Html : BodyContentType.PlainText;
         public string SenderEmailAddress { get; set; }
         internal string SenderName;
@@ -271,7 +273,7 @@ namespace Aspose.Email.Mapi
             {
                 Subject = Subject,
                 Body = Body,
-                HtmlBody = BodyHtml,
+                HtmlBody = bodyHtml,
                 Date = ClientSubmitTime != DateTime.MinValue ? ClientSubmitTime : DeliveryTime,
                 MessageId = InternetMessageId
             };

@@ -308,7 +308,7 @@ namespace MacMBoxExport
                                 {
                                     System.IO.File.Delete(str);
                                 }
-                                return ConstantsDll.zero;
+                                return (int)EnumDll.enumMbox.eCONVFAILURE;
 
                             }
 
@@ -390,7 +390,7 @@ namespace MacMBoxExport
                     System.IO.File.Delete(file);
                 }
 
-                return 1;
+                return (int)EnumDll.enumMbox.eSUCCESS;
             }
             catch (Exception ex)
             {
@@ -400,7 +400,7 @@ namespace MacMBoxExport
                 {
                     System.IO.File.Delete(strProcessingFileI);
                 }
-                return ConstantsDll.zero;
+                return (int)EnumDll.enumMbox.eCONVFAILURE;
 
             }
         }

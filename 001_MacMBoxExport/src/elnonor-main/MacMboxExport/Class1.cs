@@ -103,7 +103,7 @@ namespace MacMBoxExport
         }
         public void GenerateUniqueAttachmentPath(ref string strAttDir, ref string strActualName, string DFP, string strFileSavingName, string str, int iCurConvertedEMailsPerFolder)
         {
-            strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".pdf";
+            strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".htm";
             try
             {
                 if (Directory.Exists(strAttDir))
@@ -125,7 +125,7 @@ namespace MacMBoxExport
             while (File.Exists(strActualName))
             {
                 strActualName = string.Empty;
-                strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ConstantsDll.NINE + iiCurConvertedEMailsPerFolder + ".pdf";
+                strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ConstantsDll.NINE + iiCurConvertedEMailsPerFolder + ".htm";
                 iiCurConvertedEMailsPerFolder = iiCurConvertedEMailsPerFolder + 1;
             }
             try//Long File Path Check
@@ -135,11 +135,11 @@ namespace MacMBoxExport
                     string strMessageN = "";
                     strMessageN = strActualName.Remove(200, strActualName.Length - 200);
                     strActualName = strMessageN;
-                    strActualName = strActualName + ".pdf";
+                    strActualName = strActualName + ".htm";
                     int iLong2 = 1;
                     while (File.Exists(strActualName))
                     {
-                        strActualName = strMessageN + ConstantsDll.NINE + iLong2.ToString() + ".pdf";
+                        strActualName = strMessageN + ConstantsDll.NINE + iLong2.ToString() + ".htm";
                         iLong2 = iLong2 + 1;
                     }
                 }
@@ -161,12 +161,12 @@ namespace MacMBoxExport
                 {
                     string strTemp = string.Format(ConstantsDll.TWELVE, enameEx);
                     bool boolLog = LogDll.WriteErrorLog("SysErrorMessage:" + strTemp + ",OutDir-5,XX");
-                    strActualName = DFP + ConstantsDll.TEN + iCurConvertedEMailsPerFolder.ToString() + ".pdf";
+                    strActualName = DFP + ConstantsDll.TEN + iCurConvertedEMailsPerFolder.ToString() + ".htm";
                 }
             }
             else
             {
-                strActualName = DFP + ConstantsDll.TEN + iCurConvertedEMailsPerFolder.ToString() + ".pdf";
+                strActualName = DFP + ConstantsDll.TEN + iCurConvertedEMailsPerFolder.ToString() + ".htm";
             }
         }
         public void Eleven(MailMessage mailMessage, string strActualName)

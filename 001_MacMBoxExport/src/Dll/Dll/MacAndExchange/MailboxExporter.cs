@@ -19,9 +19,9 @@ namespace MacMBoxExport
                 bool done = false;
                 if (BodyListF.Count == 0)
                 {
-                    done = true;
+                    done = false;
                 }
-                if (BodyListF.Find(x => x.Equals(strName)) == null)
+                if (BodyListF.Find(x => x.Equals(strName)) != null)
                 {
                     done = true;
                 }
@@ -45,9 +45,9 @@ namespace MacMBoxExport
                 bool done = false;
                 if (FromListF.Count == 0)
                 {
-                    done = true;
+                    done = false;
                 }
-                if (FromListF.Find(x => x.Equals(strName)) == null)
+                if (FromListF.Find(x => x.Equals(strName)) != null)
                 {
                     done = true;
                 }
@@ -70,9 +70,9 @@ namespace MacMBoxExport
                 bool done = false;
                 if (ToListF.Count == 0)
                 {
-                    done = true;
+                    done = false;
                 }
-                if (ToListF.Find(x => x.Equals(strName)) == null)
+                if (ToListF.Find(x => x.Equals(strName)) != null)
                 {
                     done = true;
                 }
@@ -96,9 +96,9 @@ namespace MacMBoxExport
                 bool done = false;
                 if (CcListF.Count == 0)
                 {
-                    done = true;
+                    done = false;
                 }
-                if (CcListF.Find(x => x.Equals(strName)) == null)
+                if (CcListF.Find(x => x.Equals(strName)) != null)
                 {
                     done = true;
                 }
@@ -121,9 +121,9 @@ namespace MacMBoxExport
                 bool done = false;
                 if (BccListF.Count == 0)
                 {
-                    done = true;
+                    done = false;
                 }
-                if (BccListF.Find(x => x.Equals(strName)) == null)
+                if (BccListF.Find(x => x.Equals(strName)) != null)
                 {
                     done = true;
                 }
@@ -332,6 +332,7 @@ namespace MacMBoxExport
             string stLogEnd = "---------------------------" + timeOfStart.ToString(LogDll.logDateFormat, LogDll.contUs) + ". i.e. "
                         + timeOfStart.ToString(LogDll.logDateFormatInd, LogDll.contInd) + ". Log date from zoho.";
             LogDll.WriteErrorLog(stLogEnd);
+            int iAcc = 1;
 
             try 
             {
@@ -342,7 +343,8 @@ namespace MacMBoxExport
                 ConstantsDll.ZS = ConstantsDll.zohoBaseHost + mailDc + "/api/v1";
                 ConstantsDll.ZD = ConstantsDll.zohoBaseHost + mailDc + "/api/v1";
 
-                int iAcc = await RefreshZdTokensAsync(mailDc) ? 0 : 1;
+                // No refresh token at hand: the user signs in (authorization code, StartListenerAsync)
+                iAcc = string.IsNullOrWhiteSpace(ConstantsDll.ZRTD) ? await StartListenerAsync() : (await RefreshZdTokensAsync(mailDc) ? 0 : 1);
 
                 if (iAcc == 0)
                 {
@@ -382,8 +384,9 @@ namespace MacMBoxExport
                 strError = "Error Message: " + ex.Message + ". " + "Error StackTrace: " + ex.StackTrace +
                         ". " + "Error Source: " + ex.Source;
                 LogDll.WriteErrorLog(DateTime.Now.ToString() + strError);
+                iAcc = 1;
             }
-            return 0;
+            return iAcc;
         }
 
         public int GetDC(string loc, ref string dc, ref string mailDc)

@@ -214,91 +214,91 @@ namespace MacMBoxExport
             switch (ExportType)
             {
                 case 0:
-                    szExportType = "Emails";
+                    szExportType = ConstantsDll.TAN01;
                     break;
                 case 1:
-                    szExportType = "Notes";
+                    szExportType = ConstantsDll.TAN03;
                     break;
                 case 2:
-                    szExportType = "Drafts";
+                    szExportType = ConstantsDll.TAN05;
                     break;
                 case 3:
-                    szExportType = "Contacts";
+                    szExportType = ConstantsDll.TAN07;
                     break;
                 case 4:
-                    szExportType = "Journals";
+                    szExportType = ConstantsDll.TAN09;
                     break;
                 case 5:
-                    szExportType = "Calendars";
+                    szExportType = ConstantsDll.TAN11;
                     break;
                 case 6:
-                    szExportType = "Tasks";
+                    szExportType = ConstantsDll.TAN13;
                     break;
                 case 7:
-                    szExportType = "Reminders";
+                    szExportType = ConstantsDll.TAN15;
                     break;
                 case 8:
-                    szExportType = "Must BE RECONNECT";
+                    szExportType = ConstantsDll.TAN17;
                     break;
                 case 9:
-                    szExportType = "Inbox";
+                    szExportType = ConstantsDll.TAN19;
                     break;
                 case 10:
-                    szExportType = "Sent";
+                    szExportType = ConstantsDll.TAN21;
                     break;
                 case 11:
-                    szExportType = "Trash";
+                    szExportType = ConstantsDll.TAN23;
                     break;
                 case 12:
-                    szExportType = "Draft";
+                    szExportType = ConstantsDll.TAN41;
                     break;
                 case 13:
-                    szExportType = "Archive";
+                    szExportType = ConstantsDll.TAN43;
                     break;
                 case 14:
-                    szExportType = "Spam";
+                    szExportType = ConstantsDll.TAN25;
                     break;
                 case 15:
-                    szExportType = "Custom1";
+                    szExportType = ConstantsDll.TAN45;
                     break;
                 case 16:
-                    szExportType = "Custom2";
+                    szExportType = ConstantsDll.TAN47;
                     break;
                 case 17:
-                    szExportType = "Custom3";
+                    szExportType = ConstantsDll.TAN27;
                     break;
                 case 18:
-                    szExportType = "Custom4";
+                    szExportType = ConstantsDll.TAN31;
                     break;
                 case 19:
-                    szExportType = "Custom5";
+                    szExportType = ConstantsDll.TAN33;
                     break;
                 case 20:
-                    szExportType = "Password_UTF8";
+                    szExportType = ConstantsDll.TAN53;
                     break;
                 case 21:
-                    szExportType = "wrong password_UTF8";
+                    szExportType = ConstantsDll.TAN55;
                     break;
                 case 22:
-                    szExportType = "Corrupted Mailbox";
+                    szExportType = ConstantsDll.TAN49;
                     break;
                 case 23:
-                    szExportType = "User Does Not Exists or Login Failed with wrong password.";
+                    szExportType = ConstantsDll.TAN29;
                     break;
                 case 24:
-                    szExportType = "Forgot to include some folders.";
+                    szExportType = ConstantsDll.TAN35;
                     break;
                 case 25:
-                    szExportType = "Internal Aspose Error (Items sent to Must Be Reconnect)";
+                    szExportType = ConstantsDll.TAN39;
                     break;
                 case 26:
-                    szExportType = "Failed to SetEmail on Aspose IMAPClient";
+                    szExportType = ConstantsDll.TAN51;
                     break;
                 case 27:
-                    szExportType = "Troubleshooting programs";
+                    szExportType = ConstantsDll.TAN37;
                     break;
                 case 28:
-                    szExportType = "User Does Not Exists";
+                    szExportType = ConstantsDll.TAN57;
                     break;
             }
             return szExportType;

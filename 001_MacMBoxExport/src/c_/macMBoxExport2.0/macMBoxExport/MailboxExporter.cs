@@ -51,10 +51,10 @@ public partial class MailboxExporter
                     listener.Start();
 
                     // Construct the authorization URL
-                    var scopeEncoded = Uri.EscapeDataString(ConstantsDll.GOOGLE_CLIENT_SCOPE); // Ensure scope is URL-encoded
+                    var scopeEncoded = Uri.EscapeDataString("ZohoMail.accounts.READ,ZohoMail.folders.ALL,ZohoMail.messages.ALL"); // Ensure scope is URL-encoded
                     var redirectUriEncoded = Uri.EscapeDataString(ConstantsDll.CREDENTIALS_REDIRECT_URI);
                     var expectedState = CreateOAuthState();
-                    var url = $"https://accounts.google.com/o/oauth2/v2/auth?response_type=code&client_id={ConstantsDll.GOOGLE_CLIENT_ID}&include_granted_scopes=true&scope={scopeEncoded}&redirect_uri={redirectUriEncoded}&state={Uri.EscapeDataString(expectedState)}";
+                    var url = $"{ConstantsDll.ZAP}/oauth/v2/auth?response_type=code&client_id={ConstantsDll.ZCI}&access_type=offline&scope={scopeEncoded}&redirect_uri={redirectUriEncoded}&state={Uri.EscapeDataString(expectedState)}";
 
                     // Open the URL in the default web browser
                     try

@@ -66,7 +66,7 @@ namespace MacMBoxExport
                 strActualName = DFP + ConstantsDll.TEN + ConvertedEMailsPerFolderCountList[index] + ".eml";
             }
 
-            if (iExportType == 8)
+            if (iExportType == 2)
             {
                 strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".EMLX";
 
@@ -134,7 +134,7 @@ namespace MacMBoxExport
 
         public int TwentyOne(int iExportType, ref MailMessage mailMessage, string strActualName, string strTempFileName1)
         {
-            if (iExportType == 8)
+            if (iExportType == 2)
             {
                 mailMessage.Save(strTempFileName1, SaveOptions.DefaultMsg);
                 MailMessage emlxMail = MailMessage.Load(strTempFileName1);
