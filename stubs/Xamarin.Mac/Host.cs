@@ -110,6 +110,7 @@ namespace AppKit
             mainThread = Thread.CurrentThread;
             busyAtStart = 0;
             busyAtStart = BusyWorkers();
+            operations = 0;
             running = true;
             NSBundle.Reset();
             NSApplication app = NSApplication.SharedApplication = new NSApplication();
@@ -652,7 +653,7 @@ namespace AppKit
                 }
                 lock (gate)
                 {
-                    quiet = posted.Count == 0 && BusyWorkers() <= 0 && ThreadPool.PendingWorkItemCount == 0 ? quiet + 1 : 0;
+                    quiet = posted.Count == 0 && Volatile.Read(ref operations) <= 0 && BusyWorkers() <= 0 && ThreadPool.PendingWorkItemCount == 0 ? quiet + 1 : 0;
                 }
                 if (quiet >= 5)
                 {
@@ -1058,8 +1059,21 @@ namespace AppKit
             }
         }
 
+        // BackgroundWorkers started from the main thread report their work to this context until it completes.
+        static int operations;
+
         sealed class MainContext : SynchronizationContext
         {
+            public override void OperationStarted()
+            {
+                Interlocked.Increment(ref operations);
+            }
+
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref operations);
+            }
+
             public override void Post(SendOrPostCallback d, object state)
             {
                 MacHost.Post(() => d(state));
