@@ -163,7 +163,7 @@ namespace MacMBoxExport
         public const string Cc_HELP = "Only messages whose Cc addresses contain the text you type are saved.";
         public const string Bcc_HELP = "Only messages whose Bcc addresses contain the text you type are saved.";
         public const string Sub_HELP = "Only messages whose subject contains the text you type are saved.";
-        public const string Body_HELP = "Only messages whose body contains the text you type are saved.";
+        public const string Body_HELP = "Only messages whose body holds an e-mail address that contains the text you type are saved.";
         public const string Size_HELP = "Only messages up to the size you enter are saved.";
         public const string Att_HELP = "Type the file extensions to use, separated by commas, for example: .txt,.zip";
         public const string TAB2_AUTH_HELP_TEXT = "Click Authenticate and sign in to your account in the browser. The app then saves the backup there.";
@@ -179,9 +179,9 @@ namespace MacMBoxExport
         public const string TENFIFTEEN = "Please select a profile to use.";
         public const string TENSIXTEEN = "No Profile Selected";
         public const string TENTWENTY = "Authenticate";
-        public const string TENFOURONE = "Please select at least one destination account.";
-        public const string TENFOURTWO = "Please select a CSV file with the email addresses and passwords.";
-        public const string TENFOURTHREE = "Please select at least one account.";
+        public const string TENFOURONE = "Please select a CSV file with the email addresses and passwords.";
+        public const string TENFOURTWO = "Please enter the IMAP host.";
+        public const string TENFOURTHREE = "Please enter the IMAP port.";
         public const string TENTHREESIX = "Your product has been activated successfully.";
         public const string TENTHREESEVEN = "Activation Successful";
         public const string TENTHREEEIGHT = "The licence key is not valid for this email address.";
@@ -247,7 +247,7 @@ namespace MacMBoxExport
         public const string TWOFOUR = ",";
         public const string TWOTHREE = "";
         public const string TWONINE = "INBOX.";
-        public const string THREEONE = "/";
+        public const string THREEONE = "/Local/";
         public const string FOURTEEN = ".sbd";
         public const string FOURSEVEN = "*.*";
         public const string SEVENSEVEN = "*.upload";
@@ -382,6 +382,18 @@ namespace MacMBoxExport
         // Hosts and ports of the sources
         public const string PROTON_HOST = "127.0.0.1";
         public const string IMAP_PORT_PROTON = "1143";
+
+        // The names Tab1LoginProcDll knows these source list rows by (the other rows by their titles). Bell, Cogeco, Rogers
+        // and Sympatico have no entry there: like the hosted mail rows (Roundcube Webmail, ...) they hide the host box, and
+        // so take the host from the e-mail address's domain as those rows do.
+        public static Dictionary<string, string> LOGINPROC_SOURCE = new Dictionary<string, string>
+        {
+            { "AOL", "aol" }, { "Comcast", "comcast" }, { "EarthLink", "earthlink" }, { "FastMail", "fastmail" }, { "GMX", "gmx" },
+            { "iCloud", "icloud" }, { "Proton Mail", "proton" }, { "Rediffmail", "rediff" }, { "Shaw", "shaw" }, { "Telus", "telus" },
+            { "Verizon", "vaol" }, { "Videotron", "videotron" }, { "Yahoo Mail", "yahoo" }, { "Yahoo Small Business Mail", "yahoo" },
+            { "Yandex", "yandex" }, { "Yeah", "yeah" }, { "Bell", "Roundcube Webmail" }, { "Cogeco", "Roundcube Webmail" },
+            { "Rogers", "Roundcube Webmail" }, { "Sympatico", "Roundcube Webmail" }
+        };
 
         // Batch mode (CSV of accounts)
         public static List<string> BatchModeEmailList = new List<string>();

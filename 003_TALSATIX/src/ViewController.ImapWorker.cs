@@ -398,7 +398,6 @@ namespace MacMBoxExport
                         Constants.class1Obj.Fourteen(ref mboxFile, name, DFP);
                         return Constants.class1Obj.Fifteen(ref writeStream, mboxFile, ref mboxrdStorageWriter) == 0;
                     case 7:
-                        Directory.CreateDirectory(DFP + ConstantsDll.TEN + name);
                         return Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, name, DFP) == 0;
                     case 8:
                         return ImapThunderbirdFolder(name);

@@ -23,7 +23,8 @@
 //   choose [<path>]             queue what the next open panel returns (no path: Cancel; none: Cancel)
 //   wait [<seconds>]            run posted work until the main queue and the thread pool (BackgroundWorker,
 //                               Task.Run) are idle, or the seconds (600) pass; new Thread()s are not seen
-//   show [<outlet>]             print a control's state, a table's rows (no outlet: the current window)
+//   show [<outlet>]             print a control's state (hidden also inside a hidden box), a table's rows
+//                               (no outlet: the current window)
 //   quit                        ask ApplicationShouldTerminate; Main returns once the app agrees
 // Lines starting with # are ignored; at the end of input the app ends without asking. Output: "> " echoes a
 // command, "[alert ...]", "[sheet ...]", "[closed ...]", "[open panel ...]" show what the user sees,
@@ -417,7 +418,9 @@ namespace AppKit
                 property.SetValue(controller, value);
                 if (value is NSView view && view.Superview == null)
                 {
-                    controller.ViewField.AddSubview(view);
+                    // in the box that holds it in the storyboard, else in the controller's view
+                    XElement box = connection == null ? null : ById((string)connection.Attribute("destination")).Ancestors().FirstOrDefault(a => kinds.ContainsKey(a.Name.LocalName));
+                    (box == null ? controller.ViewField : (NSView)Make(box, kinds[box.Name.LocalName], made)).AddSubview(view);
                 }
             }
             foreach (XElement element in scene.Elements("view").Descendants().Where(e => kinds.ContainsKey(e.Name.LocalName)))
@@ -1024,7 +1027,7 @@ namespace AppKit
 
         static string Describe(object control)
         {
-            string flags = (control is NSView view && view.Hidden ? " [hidden]" : "") + (control is NSControl c && !c.Enabled ? " [disabled]" : "");
+            string flags = (control is NSView view && (view.Hidden || Hides(view)) ? " [hidden]" : "") + (control is NSControl c && !c.Enabled ? " [disabled]" : "");
             switch (control)
             {
                 case NSPopUpButton popup:

@@ -90,20 +90,27 @@ namespace MacMBoxExport.Tests
                 + "  3: Contacts (0)\n  4: Deleted Items (0)\n  5: Inbox (1)\n  6: Tasks (0)", output);
         }
 
-        [Fact]
-        public void BacksUpMailboxToEmlFilesWithContactsCalendarAndTasks()
+        // Signs alice in to Exchange Server and saves her mailbox as the type; the run's folder is returned in run.
+        string Backup(string type, out string run)
         {
             string dest = Path.Combine(root, "backup");
             Directory.CreateDirectory(dest);
             string output = AppSession.Run(SourceLogin("Exchange Server", "alice@ex.example.test", "alice-ex", Host)
-                .Concat(new[] { "click Tab1LoginClick:", "wait", "pick Tab2Combo EML", "choose " + dest, "click BrowseButtonClick:",
+                .Concat(new[] { "click Tab1LoginClick:", "wait", "pick Tab2Combo " + type, "choose " + dest, "click BrowseButtonClick:",
                     "click Tab2StartBackupClick:", "wait", "show Tab4Table" }).ToArray());
+            run = Directory.GetDirectories(dest).Single();
+            return output;
+        }
+
+        [Fact]
+        public void BacksUpMailboxToEmlFilesWithContactsCalendarAndTasks()
+        {
+            string output = Backup("EML", out string run);
             Assert.Contains("[alert Informational] Conversion Complete", output);
             foreach (string row in new[] { "Calendar | 1 | 1 | 0", "Contacts | 1 | 1 | 0", "Inbox | 3 | 3 | 0", "Projects/2024 | 1 | 1 | 0", "Tasks | 1 | 1 | 0" })
             {
                 Assert.Contains("alice@ex.example.test/" + row, output);
             }
-            string run = Directory.GetDirectories(dest).Single();
             Assert.Equal(new[] { "Inbox note 1", "Inbox note 2", "Inbox note 3" },
                 Directory.GetFiles(Path.Combine(run, "Inbox"), "*.eml").Select(f => MimeKit.MimeMessage.Load(f).Subject).OrderBy(s => s));
             Assert.Equal("Plan 2024", MimeKit.MimeMessage.Load(Directory.GetFiles(Path.Combine(run, "Projects", "2024")).Single()).Subject);
@@ -113,6 +120,25 @@ namespace MacMBoxExport.Tests
             var task = MimeKit.MimeMessage.Load(Directory.GetFiles(Path.Combine(run, "Tasks")).Single());
             Assert.Equal("File report", task.Subject);
             Assert.Equal("by Friday", task.TextBody.Trim());
+        }
+
+        // CSV: one file a folder, its header line and a row a message
+        [Fact]
+        public void BacksUpMailboxToCsvFiles()
+        {
+            Assert.Contains("alice@ex.example.test/Inbox | 3 | 3 | 0", Backup("CSV", out string run));
+            foreach (var (folder, subjects) in new[] { ("Inbox", new[] { "Inbox note 1", "Inbox note 2", "Inbox note 3" }), ("Projects/2024", new[] { "Plan 2024" }) })
+            {
+                using (var csv = new Microsoft.VisualBasic.FileIO.TextFieldParser(Path.Combine(run, folder, Path.GetFileName(folder) + ".csv")) { HasFieldsEnclosedInQuotes = true })
+                {
+                    csv.SetDelimiters(",");
+                    Assert.Equal("Subject", csv.ReadFields()[1]);
+                    var rows = new System.Collections.Generic.List<string>();
+                    while (!csv.EndOfData)
+                        rows.Add(csv.ReadFields()[1]);
+                    Assert.Equal(subjects, rows.OrderBy(s => s));
+                }
+            }
         }
 
         // IMAP Server (alice@example.test) into bob's mailbox as Exchange Server (22), the first try with a wrong

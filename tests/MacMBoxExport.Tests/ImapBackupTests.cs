@@ -78,6 +78,32 @@ namespace MacMBoxExport.Tests
             Assert.Contains("> cell Tab2OutlineView alice@example.test\npressed button: Off\n> cell Tab2OutlineView INBOX (4)\npressed button: On", output);
         }
 
+        // Provider rows sign in to the server the library names for them: a fixed host, Yahoo's for its Small Business row,
+        // EarthLink's port 143, and for Bell the address's domain. None can be reached from here.
+        [Fact]
+        public void PresetProviderRowsTryTheirProvidersServer()
+        {
+            var logged = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            Action<string> old = LogDll.ErrorLogged;
+            LogDll.ErrorLogged = message => logged.Enqueue(message);
+            try
+            {
+                foreach (var (row, server) in new[] { ("AOL", "imap.aol.com:993"), ("Yahoo Small Business Mail", "imap.mail.yahoo.com:993"),
+                    ("EarthLink", "imap.earthlink.net:143"), ("Bell", "imap.bell.net:993") })
+                {
+                    logged.Clear();
+                    string output = Run(new[] { "row SourceList " + row, "type Tab1Email user@bell.net", "type Tab1Pass secret", "click Tab1LoginClick:",
+                        "wait", "show Tab1ConnectionStatusText" });
+                    Assert.Contains("Tab1ConnectionStatusText: \"Unable to connect.\"", output);
+                    Assert.Contains(logged, m => m.Contains("(" + server + ")"));
+                }
+            }
+            finally
+            {
+                LogDll.ErrorLogged = old;
+            }
+        }
+
         // Each saving type, INBOX and Projects/2024 ticked: the files hold the folders' messages, read back by a reader of the format.
         [Theory]
         [InlineData("PST")]
@@ -108,6 +134,8 @@ namespace MacMBoxExport.Tests
                         Assert.Equal(new[] { "notes-1.txt", "report-1.pdf" }, msg.Attachments.Cast<MsgReader.Outlook.Storage.Attachment>().Select(a => a.FileName));
                     break;
                 case "CSV":
+                    Assert.Equal("Date,Subject,Body,From,To,Cc,Attachments,Path", File.ReadLines(Path.Combine(run, "INBOX", "INBOX.csv")).First().TrimStart('\uFEFF'));
+                    goto case "DOC";
                 case "TXT":
                 case "DOC":
                     string attachments = Path.Combine(run, type == "CSV" ? "INBOX_Attachments" : "INBOXAttachments");
@@ -116,7 +144,19 @@ namespace MacMBoxExport.Tests
                     break;
                 case "OLM":
                     using (ZipArchive olm = ZipFile.OpenRead(Directory.GetFiles(run, "*.olm").Single()))
-                        Assert.Contains(olm.Entries, e => e.FullName == "INBOX/Attachments/report-3.pdf");
+                        Assert.Contains(olm.Entries, e => e.FullName == "Local/INBOX/Attachments/report-3.pdf");
+                    Assert.Single(Directory.GetFileSystemEntries(run));
+                    break;
+                case "HTML":
+                    string page = File.ReadAllText(Path.Combine(run, "INBOX", "Team lunch on Friday_21-06-2024.htm"));
+                    Assert.Equal(new[] { 1, 1, 1 }, new[] { "Subject:", "<html", "<body" }.Select(s => Regex.Matches(page, s).Count));
+                    break;
+                case "PDF":
+                    using (PdfDocument pdf = PdfReader.Open(Path.Combine(run, "INBOX", "Quarterly report_05-03-2024.pdf"), PdfDocumentOpenMode.Import))
+                    {
+                        PdfArray names = pdf.Internals.Catalog.Elements.GetDictionary("/Names").Elements.GetDictionary("/EmbeddedFiles").Elements.GetArray("/Names");
+                        Assert.Equal(new[] { "notes-1.txt", "report-1.pdf" }, Sorted(names.Elements.OfType<PdfString>().Select(s => s.Value)));
+                    }
                     break;
             }
         }
@@ -170,7 +210,7 @@ namespace MacMBoxExport.Tests
                     }
                 case "OLM":
                     using (ZipArchive olm = ZipFile.OpenRead(Directory.GetFiles(run, "*.olm").Single()))
-                        return Sorted(olm.Entries.Where(e => Regex.IsMatch(e.FullName, "^" + Regex.Escape(folder) + "/Message_\\d+\\.xml$"))
+                        return Sorted(olm.Entries.Where(e => Regex.IsMatch(e.FullName, "^Local/" + Regex.Escape(folder) + "/Message_\\d+\\.xml$"))
                             .Select(e => First(new StreamReader(e.Open()).ReadToEnd(), "WIDTH: 23px;[^>]*>\\s*(.*?)<div")));
                 case "TXT":
                     return Sorted(Files("*.txt").Select(f => First(File.ReadAllText(f), "Subject:(.*)")));
@@ -229,8 +269,8 @@ namespace MacMBoxExport.Tests
         {
             new object[] { new[] { "check Tab3Check1DateRangeCheck on", "pick SYear 2024", "pick EYear 2024", "check Tab3Check1SubCheck on",
                 "type Tab3Check1SubText Quarterly" }, new[] { "Quarterly report" } },
-            new object[] { new[] { "check Tab3Check1FromCheck on", "type Tab3Check1FromText bob@example.test", "check Tab3Check1ToCheck on", "type Tab3Check1ToText alice",
-                "check Tab3Check1CcCheck on", "type Tab3Check1CcText grace", "check Tab3Check1BodyCheck on", "type Tab3Check1BodyText support@example.com" },
+            new object[] { new[] { "check Tab3Check1FromCheck on", "type Tab3Check1FromText bob@example.test", "check Tab3Check1ToCheck on", "type Tab3Check1ToText alice@example.test",
+                "check Tab3Check1CcCheck on", "type Tab3Check1CcText grace@example.org", "check Tab3Check1BodyCheck on", "type Tab3Check1BodyText support@example.com" },
                 new[] { "Quarterly report" } },
             new object[] { new[] { "check Tab3Check1BccCheck on", "type Tab3Check1BccText grace" }, new string[0] },
             new object[] { new[] { "check Tab3Check1SizeCheck on", "type Tab3Check1SizeText 1", "pick Tab3Check1SizePopup KB" },

@@ -153,6 +153,30 @@ namespace MacMBoxExport.Tests
             Assert.StartsWith("Attachment of message 3\n", File.ReadAllText(Path.Combine(run, "INBOX", "dave@example.net_notes-3.txt")));
         }
 
+        // Pictures that an HTML body shows (cid:) are no attachments: neither extracted nor removed
+        [Fact]
+        public void InlinePicturesAreNeitherExtractedNorRemoved()
+        {
+            changed = true;
+            using (ImapClient bob = Open("bob@example.test", "bob-pass"))
+            {
+                foreach (bool withFile in new[] { true, false })
+                {
+                    var body = new BodyBuilder { HtmlBody = "<p>Logo: <img src=\"cid:logo@example.test\"></p>" };
+                    MimeEntity picture = body.LinkedResources.Add("logo.png", new byte[300], new ContentType("image", "png"));
+                    picture.ContentId = "logo@example.test";
+                    if (withFile)
+                        body.Attachments.Add("plan.txt", System.Text.Encoding.ASCII.GetBytes(new string('p', 400)));
+                    bob.Inbox.Append(new MimeMessage(new[] { new MailboxAddress("Dan", "dan@example.net") }, new[] { new MailboxAddress("Bob", "bob@example.test") },
+                        withFile ? "Plan with logo" : "Logo only", body.ToMessageBody()), MessageFlags.Seen);
+                }
+            }
+            Job("Extract Email Attachments", new string[0], "bob@example.test", "bob-pass");
+            Assert.Equal(new[] { "INBOX/Plan with logo_plan.txt" }, Files(Directory.GetDirectories(dest).Single()));
+            string output = Job("Delete Email Attachments", new string[0], "bob@example.test", "bob-pass");
+            Assert.Contains("bob@example.test/INBOX | 3 | 3 | 1", output);
+        }
+
         // The attachments are saved first (asked for), then the source messages keep everything but them
         [Fact]
         public void DeletesAttachmentsInTheSourceMailboxAfterSavingThem()
@@ -313,9 +337,12 @@ namespace MacMBoxExport.Tests
             string output = Run(SourceBatch(sources, "check BatchModeSelectAllCheck on").Concat(new[] { "pick Tab2Combo IMAP Server",
                 "check Tab2BatchModeCheck on", "click BatchModeNextClick:", "choose " + targets, "click BatchModeBrowseClick:",
                 "cell UserTable carol@example.test", "cell UserTable alice@example.test", "cell UserTable bob@example.test",
-                "type IMAPHostValue 127.0.0.1", "type IMAPPortValue 143", "click BatchModeNextClick:", "wait" }));
+                "type IMAPHostValue", "type IMAPPortValue", "click BatchModeNextClick:", "type IMAPHostValue 127.0.0.1", "click BatchModeNextClick:",
+                "type IMAPPortValue 143", "click BatchModeNextClick:", "wait" }));
             Assert.Contains("[sheet DestBatchModeDlg]", output);
-            Assert.Contains("[alert Critical] No Input\n  Please select at least one destination account.", output);
+            Assert.Contains("[alert Critical] No Input\n  Please select a CSV file with the email addresses and passwords.", output);
+            Assert.Contains("[alert Critical] No Input\n  Please enter the IMAP host.", output);
+            Assert.Contains("[alert Critical] No Input\n  Please enter the IMAP port.", output);
             Assert.Contains("Email backup is completed successfully.", output);
             string summary = File.ReadAllText(Directory.GetFiles(AppSession.Desktop("TalsaTix"), "MailboxSummary.csv", SearchOption.AllDirectories).Single());
             Assert.Contains("alice@example.test,carol@example.test,7,2,38,33,0,Completed,", summary);

@@ -118,7 +118,7 @@ namespace MacMBoxExport.Tests
             Assert.Contains("[alert Warning] Cc Help", output);
             Assert.Contains("[alert Warning] Bcc Help", output);
             Assert.Contains("[alert Warning] Subject Help", output);
-            Assert.Contains("[alert Warning] Body Help", output);
+            Assert.Contains("[alert Warning] Body Help\n  Only messages whose body holds an e-mail address that contains the text you type are saved.", output);
             Assert.Contains("[alert Warning] Size Help\n  Only messages up to the size you enter are saved.", output);
             Assert.Contains("Type the file extensions to use, separated by commas, for example: .txt,.zip", output);
         }

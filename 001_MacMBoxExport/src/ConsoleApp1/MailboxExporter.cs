@@ -17,7 +17,7 @@ namespace MacMBoxExport
                 case BodyContentType.Html:
                     if (att.Properties.ContainsKey(0x3705))
                     {
-                        if (att.GetPropertyLong(0x3703) is long value && (value & 0x00000004) == 0x00000004)
+                        if (att.GetPropertyLong(0x3714) is long value && (value & 0x00000004) == 0x00000004)
                         {
                             if (att.Properties.ContainsKey(MapiPropertyTag.PR_ATTACH_CONTENT_ID) || att.Properties.ContainsKey(MapiPropertyTag.PR_ATTACH_CONTENT_ID_W))
                             {

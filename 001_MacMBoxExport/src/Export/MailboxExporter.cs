@@ -46,7 +46,7 @@ namespace MacMBoxExport
         public List<string> inputListFinCSVFolderInfo = new List<string>();
         public List<string> inputListFinCSVAttFolderInfo = new List<string>();
         public List<MboxrdStorageWriter> inputListFinTBFileInfo = new List<MboxrdStorageWriter>();
-        public string strContentsDll = "- <b>Matching Content - Include</b> (Check to include documents that contain this text in the document or attachment. Separate multiple entries by semicolon) | YES";
+        public string strContentsDll = "Date,Subject,Body,From,To,Cc,Attachments,Path";
         public string bdyDll = "- <b>Matching Content - Exclude</b> (Check to exclude documents that contain this text in the document or attachment. Separate multiple entries by semicolon) | YES";
         public string strContentsCalDll = "- <b>Matching Attachment Content - Include</b> (Check to include documents that contain this text in the attachment. Additional file type filtering may be required. Separate multiple entries by semicolon) | YES";
         public string strContentsConDll = "- <b>Matching Attachment Content - Exclude</b> (Check to exclude documents that contain this text in the attachment. Additional file type filtering may be required. Separate multiple entries by semicolon) | YES";

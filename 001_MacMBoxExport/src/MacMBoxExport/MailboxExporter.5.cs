@@ -28,6 +28,7 @@ namespace MacMBoxExport
 
           try {
             strCsvAttDir = DFP + ConstantsDll.TEN + strTempItem + ConstantsDll.FINAL_EXP;
+            Directory.CreateDirectory(Path.GetDirectoryName(strCsvFileName));
             DirectoryInfo durseInfo = Directory.CreateDirectory(strCsvAttDir);
           } catch (System.Exception exx) {
             string exStr = string.Format(ConstantsDll.TWELVE, exx);

@@ -46,7 +46,15 @@ namespace MailBee.ImapMail
         /// <summary>Port 993 is SSL from the start; other ports use STARTTLS when the server offers it.</summary>
         public bool Connect(string serverName, int port)
         {
-            client.Connect(serverName, port, SecureSocketOptions.Auto);
+            try
+            {
+                client.Connect(serverName, port, SecureSocketOptions.Auto);
+            }
+            catch (System.Net.Sockets.SocketException ex)
+            {
+                // The error names the server that could not be reached.
+                throw new System.Net.Sockets.SocketException((int)ex.SocketErrorCode, ex.Message + " (" + serverName + ":" + port + ")");
+            }
             return true;
         }
 

@@ -60,7 +60,7 @@ namespace MacMBoxExport
 
                             }
                         }
-                        if (attachmentFile.Length > (250))
+                        if (attachmentFile.Length > (0))
                         {
                             strAttachmentList += attachmentFile;
                             strAttachmentList += ConstantsDll.CommaSeparator;

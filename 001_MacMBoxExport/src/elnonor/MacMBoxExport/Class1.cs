@@ -97,7 +97,7 @@ namespace MacMBoxExport
                                 strToAdd = strToAdd.Replace(Convert.ToChar(0x26), ' ');
                                 strToAdd = strToAdd.Replace(Convert.ToChar(0x7C), ' ');
                             }
-                            if (FilterContains(strToAdd, item))
+                            if (FilterContains(item1.ToString(), item))
                             {
                                 iFlag = 1;
                             }
@@ -179,7 +179,7 @@ namespace MacMBoxExport
                                 strCcAdd = strCcAdd.Replace(Convert.ToChar(0x7C), ' ');
                             }
 
-                            if (FilterContains(strCcAdd, item))
+                            if (FilterContains(item1.ToString(), item))
                             {
                                 iFlag = 1;
                             }
@@ -223,7 +223,7 @@ namespace MacMBoxExport
                                 strBccAdd = strBccAdd.Replace(Convert.ToChar(0x7C), ' ');
                             }
 
-                            if (FilterContains(strBccAdd, item))
+                            if (FilterContains(item1.ToString(), item))
                             {
                                 iFlag = 1;
                             }

@@ -63,8 +63,8 @@ namespace Aspose.Email.Clients.Imap
         public ImapMessageInfoCollection Items { get; } = new ImapMessageInfoCollection();
     }
 
-    // An IMAP client: it connects and signs in on first use (or when CurrentConnection is read)
-    // and then works on the server through MailKit. Folder operations take full folder names.
+    // An IMAP client: it connects and signs in when made (its callers catch a failed sign-in around the constructor),
+    // again on use after the connection dropped, and then works on the server through MailKit. Folder operations take full folder names.
     public class ImapClient : IDisposable
     {
         private sealed class Connection : IConnection
@@ -85,6 +85,7 @@ namespace Aspose.Email.Clients.Imap
             this.port = port;
             this.username = username;
             this.password = password;
+            Open();
         }
 
         // Milliseconds a network operation may take.
