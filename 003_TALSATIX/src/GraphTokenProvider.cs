@@ -29,7 +29,7 @@ namespace MacMBoxExport
             AuthenticationResult result = app.AcquireTokenForClient(ConstantsDll.scopes)
                 .WithForceRefresh(ignoreExistingToken)
                 .ExecuteAsync().GetAwaiter().GetResult();
-            return new OAuthToken(result.AccessToken, result.ExpiresOn.UtcDateTime);
+            return new OAuthToken(result.AccessToken);
         }
 
         public void Dispose()

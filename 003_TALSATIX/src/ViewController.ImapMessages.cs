@@ -9,7 +9,7 @@ using MailBee.ImapMail;
 
 namespace MacMBoxExport
 {
-    // The messages of one folder of the IMAP source (ViewController.ImapWorker.cs), by message number.
+    // The messages of one folder of the IMAP source (ViewController.ImapWorker.cs), by UID.
     public partial class ViewController : NSViewController
     {
         List<Aspose.Email.Clients.Imap.ImapMessageInfo> _imapAtt24Infos;
@@ -34,9 +34,12 @@ namespace MacMBoxExport
         // extraction, which that routine has no branch for, go one by one through ImapMessage.
         void ImapMessages(int index, string item, string name, int first, int count)
         {
-            for (int n = first; n <= count; n++)
+            if (first <= count)
             {
-                FailedList.Add(n);
+                foreach (Envelope envelope in objMailBee.DownloadEnvelopes(first + ":" + count, false))
+                {
+                    FailedList.Add((int)envelope.Uid);
+                }
             }
             if (iExportType == 16 || iExportType == 17 || iExportType == 23 || IsCheckCountType())
             {
@@ -75,7 +78,7 @@ namespace MacMBoxExport
                 // per-mailbox CSV: the messages that failed twice
                 try
                 {
-                    MailboxCsvMessageMailBee(n, objMailBee.DownloadEnvelopes(n.ToString(), false));
+                    MailboxCsvMessageMailBee(n, objMailBee.DownloadEnvelopes(n.ToString(), true));
                 }
                 catch
                 {
@@ -101,10 +104,10 @@ namespace MacMBoxExport
             bool read = true;
             try
             {
-                EnvelopeCollection envelopes = objMailBee.DownloadEnvelopes(n.ToString(), false);
+                EnvelopeCollection envelopes = objMailBee.DownloadEnvelopes(n.ToString(), true);
                 read = envelopes[0].Flags.ToString().IndexOf(ConstantsDll.FOURTHREE) != -1;
                 MailboxCsvMessageMailBee(n, envelopes);
-                MailBee.Mime.MailMessage cm = objMailBee.DownloadEntireMessage(n, false);
+                MailBee.Mime.MailMessage cm = objMailBee.DownloadEntireMessage(n, true);
                 MemoryStream content = new MemoryStream();
                 Constants.class1Obj.NINETEEN(ref cm, ref am, ref content);
                 mapi = MapiMessage.FromMailMessage(am, MapiConversionOptions.UnicodeFormat);
@@ -289,7 +292,7 @@ namespace MacMBoxExport
             }
             try
             {
-                AspAtt24ReplaceMessage(imapClient, item, _imapAtt24Infos[n - 1], am);
+                AspAtt24ReplaceMessage(imapClient, item, _imapAtt24Infos.Find(info => info.UniqueId == n.ToString()), am);
                 iTotAttDeletedEmailsCount++;
             }
             catch (Exception ex)
@@ -299,7 +302,7 @@ namespace MacMBoxExport
             }
         }
 
-        // 24: the folder's messages in the other IMAP library's connection, in message-number order, for the
+        // 24: the folder's messages in the other IMAP library's connection, found by UID, for the
         // replacement of the originals (AspAtt24ReplaceMessage, AspAtt24Commit)
         void ImapAtt24List(string item, int count)
         {

@@ -1,7 +1,7 @@
 // Stand-in for Aspose.Words (Document, DocumentBuilder, License, SaveOutputParameters, Shape): own code over PDFsharp 6.2.4; not Aspose's code.
 // No served package renders HTML or writes Word files. A document here is its plain text and images (PdfText.cs):
-// PDF gets them as simple pages of text; DOC is written as RTF (Word opens it), DOCX as a minimal
-// WordprocessingML package and Text as UTF-8 lines, all holding the text only.
+// PDF gets them as simple pages of text, DOCX as a minimal WordprocessingML package and Text as UTF-8 lines,
+// all holding the text only.
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -24,7 +24,6 @@ namespace Aspose.Words
 
     public enum SaveFormat
     {
-        Doc,
         Docx,
         Pdf,
         Text
@@ -84,33 +83,8 @@ namespace Aspose.Words
             }
             string[] lines = string.Join("\n", Blocks.Where(b => b.Text != null).Select(b => b.Text)).Split('\n');
             File.WriteAllBytes(fileName, saveFormat == SaveFormat.Text ? Encoding.UTF8.GetBytes(string.Join("\n", lines) + "\n")
-                : saveFormat == SaveFormat.Doc ? Rtf(lines) : Docx(lines));
+                : Docx(lines));
             return new SaveOutputParameters();
-        }
-
-        static byte[] Rtf(string[] lines)
-        {
-            StringBuilder rtf = new StringBuilder("{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Calibri;}}\\f0\\fs22\r\n");
-            foreach (string line in lines)
-            {
-                foreach (char c in line)
-                {
-                    if (c == '\\' || c == '{' || c == '}')
-                    {
-                        rtf.Append('\\').Append(c);
-                    }
-                    else if (c > 127)
-                    {
-                        rtf.Append("\\u").Append((short)c).Append('?');
-                    }
-                    else
-                    {
-                        rtf.Append(c);
-                    }
-                }
-                rtf.Append("\\par\r\n");
-            }
-            return Encoding.ASCII.GetBytes(rtf.Append('}').ToString());
         }
 
         static byte[] Docx(string[] lines)

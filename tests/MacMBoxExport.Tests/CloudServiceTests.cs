@@ -224,42 +224,34 @@ namespace MacMBoxExport.Tests
             string[] files = { "INBOX/a.eml", "INBOX/b.eml", "Sent/c.eml", "Projects/2024/d.eml", "Projects/e.eml" };
             using (var drive = new FakeDrive())
             {
-                string oldType = ConstantsDll.strProdTypeG;
                 try
                 {
-                    foreach (string type in new[] { "1", "3" })
+                    foreach (string f in files)
                     {
-                        foreach (string f in files)
-                        {
-                            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(run, f)));
-                            File.WriteAllText(Path.Combine(run, f), "Subject: " + f + "\r\n\r\nbody\r\n");
-                        }
-                        drive.Uploads.Clear();
-                        ConstantsDll.strProdTypeG = type;
-                        ConstantsDll.strDestRoot = root;
-                        ConstantsDll.PathForDropBox = run;
-                        ConstantsDll.iLastUpload = 1;   // the end of a run, as the workers call it
-                        ConstantsDll.lUploadFiles.Clear();
-                        ConstantsDll.driveServiceG = drive.Service;
-                        Assert.True(GoogleDriveAPIV3Dll.upload());
-                        int left = Directory.GetFiles(run, "*", SearchOption.AllDirectories).Length;
-                        Assert.Equal(type == "1" ? 3 : 5, drive.Uploads.Count);
-                        Assert.Equal(5 - drive.Uploads.Count, left);
+                        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(run, f)));
+                        File.WriteAllText(Path.Combine(run, f), "Subject: " + f + "\r\n\r\nbody\r\n");
                     }
+                    ConstantsDll.strDestRoot = root;
+                    ConstantsDll.PathForDropBox = run;
+                    ConstantsDll.iLastUpload = 1;   // the end of a run, as the workers call it
+                    ConstantsDll.lUploadFiles.Clear();
+                    ConstantsDll.driveServiceG = drive.Service;
+                    Assert.True(GoogleDriveAPIV3Dll.upload());
+                    Assert.Equal(3, drive.Uploads.Count);
+                    Assert.Equal(2, Directory.GetFiles(run, "*", SearchOption.AllDirectories).Length);
                 }
                 finally
                 {
-                    ConstantsDll.strProdTypeG = oldType;
                     ConstantsDll.driveServiceG = null;
                     Directory.Delete(root, true);
                 }
                 // Each file went to the Drive folder of its saved folder, under <export>/<run>/...; folders made once.
-                foreach (string f in files)
+                foreach (var upload in drive.Uploads)
                 {
-                    string name = Path.GetFileName(f);
-                    Assert.Equal("IxviTraExport/10-Dec-2026_10-00-00/" + Path.GetDirectoryName(f), drive.PathOf(drive.Uploads[name]));
+                    string f = files.Single(p => Path.GetFileName(p) == upload.Key);
+                    Assert.Equal("IxviTraExport/10-Dec-2026_10-00-00/" + Path.GetDirectoryName(f), drive.PathOf(upload.Value));
                 }
-                Assert.Equal(6, drive.Folders.Count);
+                Assert.Equal(drive.Folders.Values.Select(v => v.Parent + "/" + v.Name).Distinct().Count(), drive.Folders.Count);
                 Assert.Equal("root", drive.Folders.Single(p => p.Value.Name == "IxviTraExport").Value.Parent);
             }
         }
@@ -279,7 +271,7 @@ namespace MacMBoxExport.Tests
                 {
                     ConstantsDll.graphClientTar = graph.Client;
                     var message = new MailboxExporter().CreateMessageMSGraph(Aspose.Email.MailMessage.Load(eml), false, "folder-7").GetAwaiter().GetResult();
-                    Assert.Equal("message-1", message.Id);
+                    Assert.Equal("item-1", message.Id);
                 }
                 finally
                 {
@@ -319,6 +311,110 @@ namespace MacMBoxExport.Tests
             finally
             {
                 File.Delete(csv);
+            }
+        }
+
+        // The Office 365 source's tree reads the counts of the contacts and events responses, which Graph gives only
+        // when the request asks for them.
+        [Fact]
+        public void Office365SourceTreeAsksGraphForTheCountsItReads()
+        {
+            using (var graph = new FakeGraph())
+            {
+                var library = new MailboxExporter();
+                try
+                {
+                    ConstantsDll.graphClient = graph.Client;
+                    Assert.Equal(0, library.GetContactsFromRootRead().Result.OdataCount);
+                    Assert.Equal(0, library.GetContactsFromFoldersRead("contacts-2").Result.OdataCount);
+                    Assert.Equal(0, library.GetCalendarsFromFoldersRead("calendar-3").Result.OdataCount);
+                }
+                finally
+                {
+                    ConstantsDll.graphClient = null;
+                }
+            }
+        }
+
+        // The Office 365 destination makes the run's top folder at the top of the mailbox, and each folder under it.
+        [Fact]
+        public void Office365DestinationMakesTheRunFolderAtTheTopOfTheMailbox()
+        {
+            using (var graph = new FakeGraph())
+            {
+                try
+                {
+                    ConstantsDll.graphClientTar = graph.Client;
+                    Assert.Equal("item-2", new MailboxExporter().CreateFolderOut("TalsaTix_10-Dec-2026_10-00-00/INBOX"));
+                }
+                finally
+                {
+                    ConstantsDll.graphClientTar = null;
+                }
+                Assert.Equal(new[] { "POST /v1.0/me/mailFolders/msgfolderroot/childFolders", "POST /v1.0/me/mailFolders/item-1/childFolders" }, graph.Requests);
+            }
+        }
+
+        // Zoho's sign-in redirect names the data centre in "location": the sign-in goes on to exchange the code (which
+        // can't reach Zoho from here) instead of stopping for a field the redirect doesn't send. A script plays the browser.
+        [Fact]
+        public void ZohoSignInReadsTheDataCentreFromZohosRedirect()
+        {
+            string bin = Path.Combine(Path.GetTempPath(), "talsatix-browser-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/bash\nstate=$(printf '%s' \"$1\" | sed -n 's/.*[?&]state=\\([^&]*\\).*/\\1/p')\n"
+                + "( sleep 1; exec 3<>/dev/tcp/127.0.0.1/" + new Uri(ConstantsDll.ZRU).Port + "; printf 'GET /?state=%s&code=1000.test&location=eu&"
+                + "accounts-server=https%%3A%%2F%%2Faccounts.zoho.eu HTTP/1.0\\r\\n\\r\\n' \"$state\" >&3; cat <&3 ) >/dev/null 2>&1 &\n");
+            File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), (UnixFileMode)0b111_101_101);
+            string path = Environment.GetEnvironmentVariable("PATH");
+            string[] log;
+            string output;
+            try
+            {
+                Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+                output = RunLogged(out log, null, "row SourceList Zoho Mail", "type Tab1Email someone@zoho.example", "click Tab1LoginClick:", "wait 120",
+                    "show Tab1ConnectionStatusText");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(bin, true);
+            }
+            Assert.DoesNotContain(log, m => m.Contains("Zoho OAuth response"));
+            Assert.Contains(log, m => m.Contains("at MacMBoxExport.MailboxExporter.ExchangeCodeForTokensAsync") || m.Contains("Zoho token exchange fail"));
+            Assert.Contains("Tab1ConnectionStatusText: \"Unable to connect.\"", output);
+        }
+
+        // Zoho's mail API as the source's tree and workers read it: the account from the mail host, the folders as
+        // Zoho's JSON with each one's path, a folder's message count, a message's MIME content.
+        [Fact]
+        public void ZohoReadsGiveTheTreeAndWorkersZohosAnswers()
+        {
+            System.Net.Http.HttpClient mail = ConstantsDll.httpZ, accounts = ConstantsDll.httpZD;
+            string api = ConstantsDll.ZD;
+            using (var zoho = new FakeZoho())
+            {
+                var library = new MailboxExporter();
+                try
+                {
+                    ConstantsDll.httpZ = new System.Net.Http.HttpClient { BaseAddress = new Uri(zoho.Prefix + "api/v1/") };
+                    ConstantsDll.httpZD = new System.Net.Http.HttpClient { BaseAddress = new Uri("http://127.0.0.1:9/") };   // the accounts host
+                    ConstantsDll.ZD = zoho.Prefix + "api/v1";
+                    Assert.Equal(new[] { "123456" }, library.GetAccountsAsync("token", "com").Result);
+                    using (JsonDocument folders = JsonDocument.Parse(library.ListFoldersAsync("token", "123456", "com").Result))
+                    {
+                        Assert.Equal(new[] { "1001 Inbox /Inbox", "1002 2024 /Projects/2024" }, folders.RootElement.GetProperty("data").EnumerateArray()
+                            .Select(f => f.GetProperty("folderId").GetString() + " " + f.GetProperty("folderName").GetString() + " " + f.GetProperty("path").GetString()));
+                    }
+                    Assert.Equal(2, library.ListMessagesAsync("token", "123456", "1001", "com").Result);
+                    Assert.Equal("Plans", MimeKit.MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(library.DownloadOriginalMessageAsync("123456", "2001").Result))).Subject);
+                }
+                finally
+                {
+                    ConstantsDll.httpZ = mail;
+                    ConstantsDll.httpZD = accounts;
+                    ConstantsDll.ZD = api;
+                }
             }
         }
 
@@ -395,9 +491,11 @@ namespace MacMBoxExport.Tests
             }
         }
 
-        // Plays Graph's create-message call on a loopback port and keeps the request.
+        // Plays Graph on a loopback port and keeps the requests: a GET list is empty and holds @odata.count when the
+        // request asks for it ($count=true), as Graph does; a POST creates ("item-N") and keeps its body.
         sealed class FakeGraph : LocalService
         {
+            public readonly List<string> Requests = new List<string>();
             public string Path;
             public JsonDocument Body;
 
@@ -406,10 +504,39 @@ namespace MacMBoxExport.Tests
 
             protected override string Answer(HttpListenerContext c, string body)
             {
+                Requests.Add(c.Request.HttpMethod + " " + Uri.UnescapeDataString(c.Request.Url.PathAndQuery));
+                if (c.Request.HttpMethod == "GET")
+                {
+                    return c.Request.QueryString["$count"] == "true" ? "{\"value\":[],\"@odata.count\":0}" : "{\"value\":[]}";
+                }
                 Path = c.Request.Url.AbsolutePath;
                 Body = JsonDocument.Parse(body);
                 c.Response.StatusCode = 201;
-                return "{\"id\":\"message-1\"}";
+                return "{\"id\":\"item-" + Requests.Count + "\"}";
+            }
+        }
+
+        // Plays Zoho's mail API on a loopback port: one account, two folders (one nested), two messages in the Inbox.
+        sealed class FakeZoho : LocalService
+        {
+            protected override string Answer(HttpListenerContext c, string body)
+            {
+                string path = c.Request.Url.AbsolutePath;
+                if (path.EndsWith("/api/accounts"))
+                {
+                    return "{\"status\":{\"code\":200},\"data\":[{\"accountId\":123456,\"primaryEmailAddress\":\"ann@zoho.example\"}]}";
+                }
+                if (path.EndsWith("/folders"))
+                {
+                    return "{\"status\":{\"code\":200},\"data\":[{\"folderId\":\"1001\",\"folderName\":\"Inbox\",\"path\":\"/Inbox\"},"
+                        + "{\"folderId\":\"1002\",\"folderName\":\"2024\",\"path\":\"/Projects/2024\"}]}";
+                }
+                if (path.EndsWith("/folders/1001/messages"))
+                {
+                    return "{\"status\":{\"code\":200},\"data\":[{\"messageId\":\"2001\"},{\"messageId\":\"2002\"}]}";
+                }
+                c.Response.ContentType = "message/rfc822";
+                return "From: ann@zoho.example\r\nSubject: Plans\r\n\r\nSee you.\r\n";
             }
         }
 

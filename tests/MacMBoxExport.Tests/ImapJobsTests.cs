@@ -153,6 +153,25 @@ namespace MacMBoxExport.Tests
             Assert.StartsWith("Attachment of message 3\n", File.ReadAllText(Path.Combine(run, "INBOX", "dave@example.net_notes-3.txt")));
         }
 
+        // A folder whose UIDs are not its message numbers (the first message moved back in gets UID 5): each message is
+        // fetched by its UID and saved once
+        [Fact]
+        public void SavesEachMessageOfAFolderByItsUid()
+        {
+            changed = true;
+            using (ImapClient client = Open("alice@example.test", "alice-pass"))
+            {
+                client.Inbox.Open(FolderAccess.ReadWrite);
+                client.Inbox.CopyTo(0, client.Inbox);
+                client.Inbox.AddFlags(0, MessageFlags.Deleted, true);
+                client.Inbox.Expunge();
+                client.Disconnect(true);
+            }
+            Job("EML", new[] { "cell Tab2OutlineView alice@example.test", "cell Tab2OutlineView INBOX (4)" });
+            Assert.Equal(new[] { "Invoice 2291", "Quarterly report", "Re: Quarterly report", "Team lunch on Friday" },
+                Directory.GetFiles(dest, "*.eml", SearchOption.AllDirectories).Select(f => MimeMessage.Load(f).Subject).OrderBy(t => t, StringComparer.Ordinal));
+        }
+
         // Pictures that an HTML body shows (cid:) are no attachments: neither extracted nor removed
         [Fact]
         public void InlinePicturesAreNeitherExtractedNorRemoved()

@@ -342,7 +342,7 @@ namespace MacMBoxExport
 
         public string CreateFolderOut(String dir)
         {
-            return CreateFolderPathUnder(string.Empty, string.Empty, dir);
+            return CreateFolderPathUnder("msgfolderroot", string.Empty, dir);
         }
 
         public string CreateDefaultFolderOut(string folderPath)

@@ -236,7 +236,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.Contacts.GetAsync(config => config.QueryParameters.Count = true);
                  
             }
             catch (ServiceException ex2)
@@ -368,7 +368,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.Contacts.GetAsync(config => config.QueryParameters.Count = true);
                  
             }
             catch (ServiceException ex2)
@@ -504,7 +504,7 @@ namespace MacMBoxExport
             try
             {
 
-                return await ConstantsDll.graphClient.Me.Events.GetAsync();
+                return await ConstantsDll.graphClient.Me.Events.GetAsync(config => config.QueryParameters.Count = true);
                  
             }
             catch (ServiceException ex2)

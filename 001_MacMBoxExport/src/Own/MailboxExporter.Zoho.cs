@@ -7,7 +7,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        // Folders of the Zoho account last listed (folder id -> folder name).
+        // Folders of the Zoho account last listed (folder path -> folder id).
         private readonly ZohoFolderPoll accountsPoll = new ZohoFolderPoll();
 
         // Zoho mailbox types that the folder listing asks for.

@@ -113,6 +113,7 @@ namespace MacMBoxExport
                 ConstantsDll.result = await ConstantsDll.clientApp.AcquireTokenInteractive(ConstantsDll.scopes).WithLoginHint(Tab1SourceEmail).ExecuteAsync();
                 ConstantsDll.iAsyncThreadRet = ConstantsDll.ZEDL;
                 ConstantsDll.bisAlreadySignedIn = true;
+                await WebApiCallAwaitAPI1ConnectOA1_Graph();
 
             }
             catch (MsalClientException e)
@@ -470,6 +471,7 @@ namespace MacMBoxExport
             {
                 ConstantsDll.ZLType = "0";
                 iRet = Constants.class1Obj.ZAuth();
+                ConstantsDll.ZAT = ConstantsDll.ZATD;
                 if (iRet != ConstantsDll.ZEDL)
                 {
                     this.BeginInvokeOnMainThread(new System.Action(() =>

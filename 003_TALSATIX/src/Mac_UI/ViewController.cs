@@ -121,7 +121,7 @@ namespace MacMBoxExport
                                 {
                                     imapClientObjMailBee.SelectFolder(item);
 
-                                    EnvelopeCollection envelopes = imapClientObjMailBee.DownloadEnvelopes(i.ToString(), false);
+                                    EnvelopeCollection envelopes = imapClientObjMailBee.DownloadEnvelopes(i.ToString(), true);
 
                                     MessageFlagSet msgflags = envelopes[0].Flags;
                                     _imapSourceFlags = msgflags.ToString();
@@ -219,7 +219,7 @@ namespace MacMBoxExport
 
                                 try
                                 {
-                                    cm = imapClientObjMailBee.DownloadEntireMessage(i, false);
+                                    cm = imapClientObjMailBee.DownloadEntireMessage(i, true);
                                     if (cm == null)
                                     {
                                         iTotFailedEmailsCount++;

@@ -29,17 +29,15 @@ namespace Aspose.Email.Clients
         public string AccessToken { get; }
     }
 
-    // An access token and when it runs out.
+    // An access token.
     public class OAuthToken
     {
-        public OAuthToken(string token, DateTime expirationDate)
+        public OAuthToken(string token)
         {
             Token = token;
-            ExpirationDate = expirationDate;
         }
 
         public string Token { get; }
-        public DateTime ExpirationDate { get; }
     }
 
     // Supplies the access tokens a client signs in with (implemented by the caller).

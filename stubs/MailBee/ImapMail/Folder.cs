@@ -104,17 +104,20 @@ namespace MailBee.ImapMail
     {
     }
 
-    /// <summary>Flags and envelope (subject, sender, date) of one message.</summary>
+    /// <summary>UID, flags and envelope (subject, sender, date) of one message.</summary>
     public class Envelope
     {
         internal Envelope(IMessageSummary summary)
         {
+            Uid = summary.UniqueId.Id;
             Flags = new MessageFlagSet(summary.Flags ?? MessageFlags.None);
             MimeKit.MailboxAddress from = summary.Envelope == null ? null : summary.Envelope.From.Mailboxes.FirstOrDefault();
             From = new MailBee.Mime.EmailAddress(from);
             Subject = (summary.Envelope == null ? null : summary.Envelope.Subject) ?? string.Empty;
             Date = summary.Envelope == null || summary.Envelope.Date == null ? DateTime.MinValue : summary.Envelope.Date.Value.LocalDateTime;
         }
+
+        public long Uid { get; private set; }
 
         public MessageFlagSet Flags { get; private set; }
 

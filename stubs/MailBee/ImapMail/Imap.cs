@@ -178,7 +178,7 @@ namespace MailBee.ImapMail
             {
                 throw new ArgumentException("Not a message set: " + messageIndexSet, "messageIndexSet");
             }
-            FetchRequest request = new FetchRequest(MessageSummaryItems.Flags | MessageSummaryItems.Envelope);
+            FetchRequest request = new FetchRequest(MessageSummaryItems.UniqueId | MessageSummaryItems.Flags | MessageSummaryItems.Envelope);
             IList<IMessageSummary> summaries;
             if (indexIsUid)
             {

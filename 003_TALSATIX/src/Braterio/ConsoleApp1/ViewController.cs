@@ -498,6 +498,10 @@ namespace MacMBoxExport
                     {
                         bAutoDiscover.DoWork += Tab2_EWSLoginThread;
                     }
+                    else if (selectedSource == "Zoho Mail" && Tab2Combo.SelectedItem.Title == "Zoho Mail")
+                    {
+                        bAutoDiscover.DoWork += Tab2_ZohoLoginThread;
+                    }
                     else
                     {
                         bAutoDiscover.DoWork += Tab2_IMAPLoginThread;

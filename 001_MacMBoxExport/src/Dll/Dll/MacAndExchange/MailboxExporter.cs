@@ -162,7 +162,7 @@ namespace MacMBoxExport
             // Basic sanitization
             foreach (var ch in Path.GetInvalidFileNameChars()) fileName = fileName.Replace(ch, '_');
 
-            return fileName;
+            return Encoding.UTF8.GetString(bytes);
         }
 
         public async Task<string> ListMessagesDAsync(string accountId, string folderId)
@@ -247,13 +247,14 @@ namespace MacMBoxExport
                 {
                     var strErrorA = "Success" + ".In class1 ZD.";
                     LogDll.WriteErrorLog(strErrorA);
+                    fetched = System.Text.Json.JsonDocument.Parse(txt).RootElement.GetProperty("data").GetArrayLength();
                 }
                 Console.WriteLine();
                 break;
 
             }
 
-            return 0;
+            return fetched;
         }
         public async Task<string> ListFoldersAsync(string accesstoken, string accountId, string server)
         {
@@ -267,7 +268,7 @@ namespace MacMBoxExport
             {
 
                 accountsPoll.SetPollFolder(res, null);
-                return string.Join(",", res.Select(kv => $"{kv.Key} = {kv.Value}"));
+                return System.Text.Json.JsonSerializer.Serialize(new { data = res.Select(kv => new { folderId = kv.Value, folderName = kv.Key.Substring(kv.Key.LastIndexOf('/') + 1), path = kv.Key }) });
 
             }
             return "";
@@ -284,7 +285,7 @@ namespace MacMBoxExport
 
 
             using var message = new HttpRequestMessage(HttpMethod.Get, path);
-            var res = await ConstantsDll.httpZD.SendAsync(message);
+            var res = await ConstantsDll.httpZ.SendAsync(message);
             var txt = await res.Content.ReadAsStringAsync();
 
             if (!res.IsSuccessStatusCode)
@@ -635,7 +636,7 @@ namespace MacMBoxExport
                 {
                     string folderId = "";
                     string folderName = "";
-                    if (f.TryGetProperty("folderId", out var fid) && fid.ValueKind == System.Text.Json.JsonValueKind.Number)
+                    if (f.TryGetProperty("folderId", out var fid))
                     {
                         folderId = fid.ToString();
                     }
@@ -643,7 +644,7 @@ namespace MacMBoxExport
                     {
                         folderName = fname.GetString();
                     }
-                    result[folderId] = folderName;
+                    result[f.TryGetProperty("path", out var fpath) ? fpath.GetString() : "/" + folderName] = folderId;
 
                 }
             }

@@ -78,7 +78,7 @@ public partial class MailboxExporter
                     var authCode = request.QueryString[ConstantsDll.OAUTH_CODE_KEY_NAME_GMAIL]; // Authorization code
                     var returnedState = request.QueryString["state"];
                     var dataCenterZoho = request.QueryString["accounts-server"]; // Zoho acounts server
-                    var certificates = request.QueryString["certificates"]; // Zoho certificates
+                    var certificates = request.QueryString["location"]?.ToUpperInvariant(); // Zoho data centre (location)
                                                                             
                     if (!string.Equals(returnedState, expectedState, StringComparison.Ordinal))
                     {
