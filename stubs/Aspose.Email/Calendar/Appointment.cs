@@ -1,11 +1,13 @@
-// Stand-in for Aspose.Email.Calendar (Appointment): own code that writes and reads iCalendar (RFC 5545) text; not Aspose's code.
+// Stand-in for Aspose.Email.Calendar (Appointment): own code that hands the iCalendar (RFC 5545) text on to Ical.Net; not Aspose's code.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Ical.Net.CalendarComponents;
+using Ical.Net.DataTypes;
+using Ical.Net.Serialization;
 
 namespace Aspose.Email.Calendar
 {
@@ -78,11 +80,10 @@ namespace Aspose.Email.Calendar
         public List<MailAddress> Attendees = new List<MailAddress>();
     }
 
+    // The iCalendar text is written and read by Ical.Net; Escape and Line serve the vCard text of MapiContact.
     internal static class Ics
     {
         public static string Escape(string s) => (s ?? string.Empty).Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n");
-
-        static string Unescape(string s) => Regex.Replace(s, @"\\([\\;,nN])", m => m.Groups[1].Value == "n" || m.Groups[1].Value == "N" ? "\n" : m.Groups[1].Value);
 
         // Writes "NAME:value" folded at 75 characters; nothing when the value is empty.
         public static void Line(StringBuilder sb, string name, string value, bool escape = true)
@@ -98,99 +99,60 @@ namespace Aspose.Email.Calendar
             }
         }
 
-        static string Date(DateTime d, bool allDay) => allDay ? d.ToString("yyyyMMdd") : d.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'");
+        static string Text(string s) => string.IsNullOrEmpty(s) ? null : s;
+
+        static CalDateTime Date(DateTime d, bool allDay) => allDay ? new CalDateTime(DateOnly.FromDateTime(d)) : new CalDateTime(d.ToUniversalTime(), true);
 
         public static string Write(IcsEvent e, string method)
         {
-            var sb = new StringBuilder("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//MacMBoxExport//Aspose.Email stand-in//EN\r\n");
-            Line(sb, "METHOD", method, false);
-            sb.Append("BEGIN:VEVENT\r\n");
-            Line(sb, "UID", e.Uid ?? Guid.NewGuid().ToString(), false);
-            Line(sb, "DTSTAMP", Date(DateTime.UtcNow, false), false);
-            Line(sb, e.AllDay ? "DTSTART;VALUE=DATE" : "DTSTART", Date(e.Start, e.AllDay), false);
-            Line(sb, e.AllDay ? "DTEND;VALUE=DATE" : "DTEND", Date(e.End, e.AllDay), false);
-            Line(sb, "SUMMARY", e.Summary);
-            Line(sb, "LOCATION", e.Location);
-            Line(sb, "DESCRIPTION", e.Description);
+            var ev = new CalendarEvent
+            {
+                Uid = e.Uid ?? Guid.NewGuid().ToString(), DtStart = Date(e.Start, e.AllDay), DtEnd = Date(e.End, e.AllDay),
+                Summary = Text(e.Summary), Location = Text(e.Location), Description = Text(e.Description)
+            };
             if (e.Categories != null && e.Categories.Length > 0)
             {
-                Line(sb, "CATEGORIES", string.Join(",", e.Categories.Select(Escape)), false);
+                ev.Categories = e.Categories;
             }
             if (e.Organizer != null && !string.IsNullOrEmpty(e.Organizer.Address))
             {
-                Line(sb, "ORGANIZER;CN=\"" + e.Organizer.DisplayName + "\"", "mailto:" + e.Organizer.Address, false);
+                ev.Organizer = new Organizer("mailto:" + e.Organizer.Address) { CommonName = e.Organizer.DisplayName };
             }
             foreach (var a in e.Attendees.Where(a => a != null && !string.IsNullOrEmpty(a.Address)))
             {
-                Line(sb, "ATTENDEE;CN=\"" + a.DisplayName + "\";ROLE=REQ-PARTICIPANT;RSVP=TRUE", "mailto:" + a.Address, false);
+                ev.Attendees.Add(new Attendee("mailto:" + a.Address) { CommonName = a.DisplayName, Role = "REQ-PARTICIPANT", Rsvp = true });
             }
-            Line(sb, "RRULE", e.RRule, false);
-            sb.Append("END:VEVENT\r\nEND:VCALENDAR\r\n");
-            return sb.ToString();
+            // A .msg item's recurrence pattern is a description ("every Monday ..."), not a rule: it is left out.
+            try
+            {
+                if (!string.IsNullOrEmpty(e.RRule))
+                {
+                    ev.RecurrenceRule = new RecurrenceRule(e.RRule);
+                }
+            }
+            catch (ArgumentException)
+            {
+            }
+            var calendar = new Ical.Net.Calendar { ProductId = "-//MacMBoxExport//Aspose.Email stand-in//EN", Method = method };
+            calendar.Events.Add(ev);
+            return new CalendarSerializer().SerializeToString(calendar);
         }
 
         public static IcsEvent Read(string text)
         {
-            var e = new IcsEvent();
-            var lines = Regex.Replace(text, @"\r?\n[ \t]", string.Empty).Split('\n').Select(l => l.TrimEnd('\r'));
-            bool inEvent = false;
-            foreach (var line in lines)
+            var ev = Ical.Net.Calendar.Load(text).Events.First();
+            return new IcsEvent
             {
-                if (line == "BEGIN:VEVENT") { inEvent = true; continue; }
-                if (line == "END:VEVENT") break;
-                int colon = QuotedIndexOf(line, ':');
-                if (!inEvent || colon < 0) continue;
-                var head = line.Substring(0, colon);
-                var value = line.Substring(colon + 1);
-                var name = head.Split(';')[0].ToUpperInvariant();
-                switch (name)
-                {
-                    case "UID": e.Uid = value; break;
-                    case "SUMMARY": e.Summary = Unescape(value); break;
-                    case "LOCATION": e.Location = Unescape(value); break;
-                    case "DESCRIPTION": e.Description = Unescape(value); break;
-                    case "RRULE": e.RRule = value; break;
-                    case "CATEGORIES": e.Categories = Regex.Split(value, @"(?<!\\),").Select(Unescape).ToArray(); break;
-                    case "DTSTART": e.Start = ParseDate(value, out e.AllDay); break;
-                    case "DTEND": e.End = ParseDate(value, out _); break;
-                    case "ORGANIZER": e.Organizer = Person(head, value); break;
-                    case "ATTENDEE": e.Attendees.Add(Person(head, value)); break;
-                }
-            }
-            return e;
+                Uid = ev.Uid, Summary = ev.Summary, Location = ev.Location, Description = ev.Description, Start = Time(ev.DtStart), End = Time(ev.DtEnd),
+                AllDay = ev.DtStart?.HasTime == false, RRule = ev.RecurrenceRule?.ToString(), Categories = ev.Categories.Count > 0 ? ev.Categories.ToArray() : null,
+                Organizer = ev.Organizer == null ? null : Person(ev.Organizer.Value, ev.Organizer.CommonName),
+                Attendees = ev.Attendees.Select(a => Person(a.Value, a.CommonName)).ToList()
+            };
         }
 
-        static int QuotedIndexOf(string s, char c)
-        {
-            bool quoted = false;
-            for (int i = 0; i < s.Length; i++)
-            {
-                if (s[i] == '"') quoted = !quoted;
-                else if (s[i] == c && !quoted) return i;
-            }
-            return -1;
-        }
+        // UTC times are turned into local time, floating and TZID times are taken as written; a bare date is an all-day date.
+        static DateTime Time(CalDateTime d) => d == null ? default : d.IsUtc ? d.AsUtc.ToLocalTime() : d.Value;
 
-        static MailAddress Person(string head, string value)
-        {
-            var cn = Regex.Match(head, "(?i);CN=(\"[^\"]*\"|[^;:]*)");
-            var address = Regex.Replace(value, "(?i)^mailto:", string.Empty);
-            return new MailAddress(address, cn.Success ? cn.Groups[1].Value.Trim('"') : string.Empty);
-        }
-
-        // UTC ("...Z") and floating or TZID times (taken as local time); a bare date is an all-day date.
-        static DateTime ParseDate(string value, out bool allDay)
-        {
-            allDay = value.Length == 8;
-            if (allDay)
-            {
-                return DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture);
-            }
-            if (value.EndsWith("Z"))
-            {
-                return DateTime.ParseExact(value, "yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal).ToLocalTime();
-            }
-            return DateTime.ParseExact(value, "yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
-        }
+        static MailAddress Person(Uri value, string cn) => new MailAddress(Regex.Replace(value.OriginalString, "(?i)^mailto:", string.Empty), cn);
     }
 }

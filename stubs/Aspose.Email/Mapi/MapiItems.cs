@@ -1,4 +1,4 @@
-// Stand-in for Aspose.Email.Mapi (MapiContact, MapiCalendar, MapiTask): own code; vCard and ICS text written here, .msg written with MsgKit and read with MsgReader; not Aspose's code.
+// Stand-in for Aspose.Email.Mapi (MapiContact, MapiCalendar, MapiTask): own code; vCard text written here, ICS text with Ical.Net, .msg written with MsgKit and read with MsgReader; not Aspose's code.
 using System;
 using System.Collections.Generic;
 using System.IO;
