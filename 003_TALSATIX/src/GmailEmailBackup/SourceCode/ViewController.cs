@@ -196,7 +196,7 @@ namespace MacMBoxExport
                 #region  MBOX destination creation
                 MboxrdStorageWriter mboxrdStorageWriter1 = null;
                 //  destination is a mbox file
-                if (iExportType == ConstantsDll.IEXPORTTYPE_MBOX)
+                if (iExportType == ConstantsDll.IEXPORTTYPE_MBOXTB)
                 {
                     string fNowForMBOX = now;
                     string tbPath = Constants.class1Obj.FindThunderbirdPath();
@@ -3446,6 +3446,10 @@ namespace MacMBoxExport
                                                         }
                                                     }
 
+                                                    if (System.IO.File.Exists(strDTemp))
+                                                    {
+                                                        System.IO.File.Delete(strDTemp);
+                                                    }
                                                 }
                                                 catch (Exception ex)
                                                 {

@@ -385,7 +385,7 @@ namespace MacMBoxExport
 							else
 								iVal = Constants.class1Obj.Two(sForDestrootFile, ref folderInfo_Write);
 
-							if (iVal != 0)
+							if (iVal == 4)
 							{
 								SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
 								iForIndex++;
@@ -3818,6 +3818,11 @@ namespace MacMBoxExport
 																string tstr001L = string.Format(TWELVE, ex1);
 																LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.145");
 															}
+														}
+
+														if (System.IO.File.Exists(strDestTemp2))
+														{
+															System.IO.File.Delete(strDestTemp2);
 														}
 													}
 													catch (Exception ex)
