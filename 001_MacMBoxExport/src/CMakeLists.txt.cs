@@ -30,7 +30,7 @@ namespace MacMBoxExport
                     if (pos != -1)
                     {
                         string sNode = String1.Substring(0, pos);
-                        if (dynFolderPath.Length <= 1)
+                        if (dynFolderPath.Length == 0)
                         {
                             dynFolderPath = sNode;
                         }
@@ -39,7 +39,7 @@ namespace MacMBoxExport
                             dynFolderPath = dynFolderPath + "/" + sNode;
                         }
 
-                        if (dynFolderPath.Length > 1)
+                        if (dynFolderPath.Length > 0)
                         {
                             if (lstFolders.ContainsKey("/" + dynFolderPath))
                             {
@@ -116,7 +116,7 @@ namespace MacMBoxExport
                     }
                     else
                     { // if reached the last node:
-                        if (dynFolderPath.Length <= 1)
+                        if (dynFolderPath.Length == 0)
                         {
                             dynFolderPath = String1;
                         }
