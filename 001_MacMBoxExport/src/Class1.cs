@@ -152,11 +152,12 @@ namespace MacMBoxExport
                                         if (err1.IndexOf("backup") != -1)
                                         {
                                             sPathNew += "~";
-                                            bSelected = imapClient.CreateFolder(sPathNew);
+                                            bSelected = imapClient.CreateFolder(GetMailBeeFolderName(sPathNew, ind));
 
                                         }
                                     }
-                                    return 1;
+                                    if (bSelected == false)
+                                        return 1;
                                 }
 
                             }//end of if bselected
@@ -256,7 +257,7 @@ namespace MacMBoxExport
                                     if (err1.IndexOf("backup") != -1)
                                     {
                                         sPathNew += "~";
-                                        bSelected = imapClient.CreateFolder(sPathNew);
+                                        bSelected = imapClient.CreateFolder(GetMailBeeFolderName(sPathNew, ind));
 
                                     }
                                 }
