@@ -70,7 +70,7 @@ namespace MacMBoxExport
             // Gmail system-label folders: the recognised '#label:' path components
             // are removed and the rest is kept.
             int removed = components.RemoveAll(s => s.Equals("#label:Inbox", StringComparison.OrdinalIgnoreCase)
-                || s.Equals("#label:[Imap]/Sent", StringComparison.OrdinalIgnoreCase));
+                || s.Equals("#label:[Imap]", StringComparison.OrdinalIgnoreCase));
             relativePath = string.Join("/", components);
 
             if (components.Count == 0) return DefaultMailFolder.None;
