@@ -115,7 +115,7 @@ public partial class MailboxExporter
 		}
 		try
 		{
-			if (contactFolderCollectionResponse != null)
+			while (contactFolderCollectionResponse != null)
 			{
 				foreach (ContactFolder item in contactFolderCollectionResponse.Value)
 				{
@@ -125,6 +125,7 @@ public partial class MailboxExporter
 						return item.Id;
 					}
 				}
+				contactFolderCollectionResponse = string.IsNullOrEmpty(contactFolderCollectionResponse.OdataNextLink) ? null : await ConstantsDll.graphClientTar.Me.ContactFolders.WithUrl(contactFolderCollectionResponse.OdataNextLink).GetAsync();
 			}
 		}
 		catch (Exception ex10)
@@ -250,7 +251,7 @@ public partial class MailboxExporter
 			bool found = false;
 			try
 			{
-				if (mailFolderCollectionResponse != null)
+				while (mailFolderCollectionResponse != null)
 				{
 					foreach (Microsoft.Graph.Models.MailFolder item in mailFolderCollectionResponse.Value)
 					{
@@ -265,6 +266,7 @@ public partial class MailboxExporter
 							}
 						}
 					}
+					mailFolderCollectionResponse = (found || string.IsNullOrEmpty(mailFolderCollectionResponse.OdataNextLink)) ? null : await ConstantsDll.graphClientTar.Users[Uid].MailFolders.WithUrl(mailFolderCollectionResponse.OdataNextLink).GetAsync();
 				}
 			}
 			catch (Exception ex11)
