@@ -143,7 +143,7 @@ namespace MacMBoxExport
         {
             // Download Original (raw MIME)
             // GET {Base}/api/accounts/{accountId}/messages/{messageId}/content?type=original
-            var url = $"{ConstantsDll.ZD}/api/accounts/{accountId}/messages/{messageId}/content?type=original";
+            var url = $"{ConstantsDll.ZD}/accounts/{accountId}/messages/{messageId}/content?type=original";
             using var req = new HttpRequestMessage(HttpMethod.Get, url);
             // The endpoint returns raw MIME; avoid forcing JSON header here.
             var res = await ConstantsDll.httpZD.SendAsync(req);
@@ -171,7 +171,7 @@ namespace MacMBoxExport
 
             while (true)
             {
-                var url = $"{ZD}/api/accounts/{accountId}/folders/{folderId}/messages?page={page}&perPage={perPage}";
+                var url = $"{ZD}/accounts/{accountId}/folders/{folderId}/messages?page={page}&perPage={perPage}";
                 using var req = new HttpRequestMessage(HttpMethod.Get, url);
                 var res = await ConstantsDll.httpZD.SendAsync(req);
                 var txt = await res.Content.ReadAsStringAsync();
@@ -182,6 +182,7 @@ namespace MacMBoxExport
                     var refreshed = await RefreshZdTokensAsync(null);
                     if (refreshed)
                     {
+                        InitializeZD();
                         res.Dispose();
                         continue; // retry same page
                     }
@@ -214,7 +215,7 @@ namespace MacMBoxExport
                 facetName = MapMailboxTypeToFolderId(folderId);
 
                 var encodedFacet = Uri.EscapeDataString(facetName);
-                var url = $"{ZD}/api/accounts/{accountId}/folders/{folderId}/messages?page=" +
+                var url = $"{ZD}/accounts/{accountId}/folders/{folderId}/messages?page=" +
                           $"{page}&perPage={perPage}";
                 using var req = new HttpRequestMessage(HttpMethod.Get, url);
 
@@ -227,6 +228,7 @@ namespace MacMBoxExport
                     var refreshed = await RefreshZdTokensAsync(server);
                     if (refreshed)
                     {
+                        InitializeZD();
                         res.Dispose();
                         continue; // retry same page
                     }
