@@ -25,7 +25,7 @@ namespace MacMBoxExport
                     try
                     {
                         imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost, Port, Tab1SourceEmail, Tab1SourcePass);
-                        imapClientObj.Timeout = 45;
+                        imapClientObj.Timeout = 45 * 1000;
                     }
                     catch (Exception Tab1ImapEx)
                     {
@@ -34,9 +34,9 @@ namespace MacMBoxExport
 
                         try
                         {
-                            imapClientObj.Dispose();
+                            imapClientObj?.Dispose();
                             imapClientObj = new Aspose.Email.Clients.Imap.ImapClient("imap.gmail.com", Port, Tab1SourceEmail, Tab1SourcePass);
-                            imapClientObj.Timeout = 50;
+                            imapClientObj.Timeout = 50 * 1000;
                         }
                         catch (Exception Tab1ImapEx1)
                         {
@@ -45,15 +45,15 @@ namespace MacMBoxExport
 
                             try
                             {
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
                                 imapClientObj = new Aspose.Email.Clients.Imap.ImapClient("mail.fallback-host.example", Port, Tab1SourceEmail, Tab1SourcePass);
-                                imapClientObj.Timeout = 53;
+                                imapClientObj.Timeout = 53 * 1000;
                             }
                             catch (Exception Tab1ImapEx2)
                             {
                                 string Tab1ImapExStr2 = string.Format("{0}", Tab1ImapEx2);
                                 bool blReqQuoat2 = LogDll.WriteErrorLog("IMAP Exception (2): " + Tab1ImapExStr2 + ", new IMAP Exception (2) ");
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
 
                                 if (Tab1ImapExStr.IndexOf("An existing connection was forcibly closed by the remote host", StringComparison.CurrentCultureIgnoreCase) != -1)
                                 {
@@ -81,7 +81,7 @@ namespace MacMBoxExport
                     try
                     {
                         imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost, Port, Tab1SourceEmail, Tab1SourcePass);
-                        imapClientObj.Timeout = 55;
+                        imapClientObj.Timeout = 55 * 1000;
                     }
                     catch (Exception Tab1ImapSSLEx)
                     {
@@ -90,9 +90,9 @@ namespace MacMBoxExport
 
                         try
                         {
-                            imapClientObj.Dispose();
+                            imapClientObj?.Dispose();
                             imapClientObj = new Aspose.Email.Clients.Imap.ImapClient("imap.gmail.com", Port, Tab1SourceEmail, Tab1SourcePass);
-                            imapClientObj.Timeout = 57;
+                            imapClientObj.Timeout = 57 * 1000;
                         }
                         catch (Exception Tab1ImapSSLEx1)
                         {
@@ -101,15 +101,15 @@ namespace MacMBoxExport
 
                             try
                             {
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
                                 imapClientObj = new Aspose.Email.Clients.Imap.ImapClient("mail.fallback-host.example", Port, Tab1SourceEmail, Tab1SourcePass);
-                                imapClientObj.Timeout = 59;
+                                imapClientObj.Timeout = 59 * 1000;
                             }
                             catch (Exception Tab1ImapSSLEx2)
                             {
                                 string Tab1ImapSSLExStr2 = string.Format("{0}", Tab1ImapSSLEx2);
                                 LogDll.WriteErrorLog("IMAP/SSL Exception(2): " + Tab1ImapSSLExStr2 + ", new IMAP/SSL Exception(2) ");
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
 
                                 if (Tab1ImapSSLExStr.IndexOf("An existing connection was forcibly closed by the remote host", StringComparison.CurrentCultureIgnoreCase) != -1)
                                 {
@@ -138,7 +138,7 @@ namespace MacMBoxExport
                     try
                     {
                         imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost, Port, Tab1SourceEmail, Tab1SourcePass);
-                        imapClientObj.Timeout = 60;
+                        imapClientObj.Timeout = 60 * 1000;
                     }
                     catch (Exception Tab1ImapPop3Ex)
                     {
@@ -147,15 +147,15 @@ namespace MacMBoxExport
 
                         try
                         {
-                            imapClientObj.Dispose();
+                            imapClientObj?.Dispose();
                             imapClientObj = new Aspose.Email.Clients.Imap.ImapClient("mail.fallback-host.example", Port, Tab1SourceEmail, Tab1SourcePass);
-                            imapClientObj.Timeout = 64;
+                            imapClientObj.Timeout = 64 * 1000;
                         }
                         catch (Exception Tab1ImapPop3Ex1)
                         {
                             string Tab1ImapPop3ExStr1 = string.Format("{0}", Tab1ImapPop3Ex1);
                             LogDll.WriteErrorLog("IMAP POP3 Exception(1): " + Tab1ImapPop3ExStr1 + ", new IMAP POP3 Exception(1) ");
-                            imapClientObj.Dispose();
+                            imapClientObj?.Dispose();
 
                             if (Tab1ImapPop3ExStr.IndexOf("An existing connection was forcibly closed by the remote host", StringComparison.CurrentCultureIgnoreCase) != -1)
                             {
@@ -183,7 +183,7 @@ namespace MacMBoxExport
                     try
                     {
                         imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost, Port, Tab1SourceEmail, Tab1SourcePass);
-                        imapClientObj.Timeout = 65;
+                        imapClientObj.Timeout = 65 * 1000;
                     }
                     catch (Exception Tab1ImapPop3SSLEx)
                     {
@@ -192,11 +192,11 @@ namespace MacMBoxExport
 
                         try
                         {
-                            imapClientObj.Dispose();
+                            imapClientObj?.Dispose();
                             string Tab1SourceHost1 = Tab1SourceHost;
                             Tab1SourceHost1 = Tab1SourceHost1.Replace("pop", "");
                             imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost1, Port, Tab1SourceEmail, Tab1SourcePass);
-                            imapClientObj.Timeout = 68;
+                            imapClientObj.Timeout = 68 * 1000;
                         }
                         catch (Exception Tab1ImapPop3SSLEx1)
                         {
@@ -205,7 +205,7 @@ namespace MacMBoxExport
 
                             try
                             {
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
                                 string Tab1SourceHosts = Tab1SourceHost;
                                 int atIndex = Tab1SourceEmail.IndexOf("@");
 
@@ -215,13 +215,13 @@ namespace MacMBoxExport
                                 }
 
                                 imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHosts, Port, Tab1SourceEmail, Tab1SourcePass);
-                                imapClientObj.Timeout = 70;
+                                imapClientObj.Timeout = 70 * 1000;
                             }
                             catch (Exception Tab1ImapPop3SSLEx2)
                             {
                                 string Tab1ImapPop3SSLExStr2 = string.Format("{0}", Tab1ImapPop3SSLEx2);
                                 bool blReqQuoat2 = LogDll.WriteErrorLog("IMAP POP3/SSL Exception(2): " + Tab1ImapPop3SSLExStr2 + ", new IMAP POP3/SSL Exception(2) ");
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
 
                                 if (Tab1ImapPop3SSLExStr.IndexOf("An existing connection was forcibly closed by the remote host", StringComparison.CurrentCultureIgnoreCase) != -1)
                                 {
@@ -250,7 +250,7 @@ namespace MacMBoxExport
                     try
                     {
                         imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost, Port, Tab1SourceEmail, Tab1SourcePass);
-                        imapClientObj.Timeout = 72;
+                        imapClientObj.Timeout = 72 * 1000;
 
                     }
                     catch (Exception Tab1ImapTlsEx)
@@ -260,11 +260,11 @@ namespace MacMBoxExport
 
                         try
                         {
-                            imapClientObj.Dispose();
+                            imapClientObj?.Dispose();
                             string Tab1SourceHost1 = Tab1SourceHost;
                             Tab1SourceHost1 = Tab1SourceHost1.Replace("pop", "");
                             imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHost1, Port, Tab1SourceEmail, Tab1SourcePass);
-                            imapClientObj.Timeout = 76;
+                            imapClientObj.Timeout = 76 * 1000;
                         }
                         catch (Exception Tab1ImapTlsEx1)
                         {
@@ -273,7 +273,7 @@ namespace MacMBoxExport
 
                             try
                             {
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
                                 string Tab1SourceHosts = Tab1SourceHost;
                                 int atIndex = Tab1SourceEmail.IndexOf("@");
 
@@ -283,14 +283,14 @@ namespace MacMBoxExport
                                 }
 
                                 imapClientObj = new Aspose.Email.Clients.Imap.ImapClient(Tab1SourceHosts, Port, Tab1SourceEmail, Tab1SourcePass);
-                                imapClientObj.Timeout = 80;
+                                imapClientObj.Timeout = 80 * 1000;
 
                             }
                             catch (Exception Tab1ImapTlsEx2)
                             {
                                 string Tab1ImapTlsExStr2 = string.Format("{0}", Tab1ImapTlsEx2);
                                 bool blReqQuoat2 = LogDll.WriteErrorLog("IMAP TLS Exception (2): " + Tab1ImapTlsExStr2 + ", new IMAP TLS Exception (2) ");
-                                imapClientObj.Dispose();
+                                imapClientObj?.Dispose();
 
                                 if (Tab1ImapTlsExStr.IndexOf("An existing connection was forcibly closed by the remote host", StringComparison.CurrentCultureIgnoreCase) != -1)
                                 {
