@@ -115,7 +115,7 @@ namespace MacMBoxExport
             }
             try
             {
-                result = await ConstantsDll.graphClient.Users[id].MailFolders.GetAsync(
+                result = await ConstantsDll.graphClient.Users[id].MailFolders[Constants.REQ_CHILD_FOLDER_ID].ChildFolders.GetAsync(
           config =>
           {
               config.QueryParameters.Top = 250;
