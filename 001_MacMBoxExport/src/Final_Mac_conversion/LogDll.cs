@@ -845,7 +845,7 @@ namespace MacMBoxExport
 					if (num > 0 && !flag)
 					{
 						string text5 = Security.Decrypt(text4, ConstantsDll.ENC_DEC_KEY);
-						if (text5.IndexOf(sScanInfoData) != -1)
+						if (text5.LastIndexOf("^^") != -1 && text5.Substring(0, text5.LastIndexOf("^^")) == sScanInfoData)
 						{
 							flag = true;
 							text4 = Security.Encrypt(sScanInfoData + "^^" + iLastCount.ToString(), ConstantsDll.ENC_DEC_KEY);
@@ -950,6 +950,8 @@ namespace MacMBoxExport
 							{
 								flag = true;
 								lastCount = int.Parse(value);
+								streamReader.Close();
+								fileStream.Close();
 								return 1;
 							}
 						}
@@ -1005,7 +1007,7 @@ namespace MacMBoxExport
 					if (num > 0)
 					{
 						string text5 = Security.Decrypt(text4, ConstantsDll.ENC_DEC_KEY);
-						if (text5.IndexOf(sScanInfoData) != -1)
+						if (text5.LastIndexOf("^^") != -1 && text5.Substring(0, text5.LastIndexOf("^^")) == sScanInfoData)
 						{
 							num++;
 							continue;
@@ -1070,6 +1072,8 @@ namespace MacMBoxExport
 								{
 									flag = true;
 									int num2 = 1;
+									streamReader.Close();
+									fileStream.Close();
 									return num2;
 								}
 							}
