@@ -179,7 +179,9 @@ namespace MacMBoxExport
                         try
                         {
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Document d = new Aspose.Words.Document(new FileStream(AttName, FileMode.Open, FileAccess.Read), loadOptions);
+                            Aspose.Words.Document d;
+                            using (FileStream inStream = new FileStream(AttName, FileMode.Open, FileAccess.Read))
+                                d = new Aspose.Words.Document(inStream, loadOptions);
                             d.Save(AttName + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             FileStream stream = new FileStream(AttName + ".pdf", FileMode.Open, FileAccess.Read);
@@ -216,6 +218,7 @@ namespace MacMBoxExport
                                 StreamWriter writer = new StreamWriter(memoryStream);
                                 writer.Write(strText);
                                 writer.Flush();
+                                memoryStream.Position = 0;
 
                                 Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions() { Encoding = Encoding.UTF8 };
                                 Aspose.Words.Document d = new Aspose.Words.Document(memoryStream, loadOptions);
@@ -255,7 +258,9 @@ namespace MacMBoxExport
                         try
                         {
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Document d = new Aspose.Words.Document(new FileStream(AttName, FileMode.Open, FileAccess.Read), loadOptions);
+                            Aspose.Words.Document d;
+                            using (FileStream inStream = new FileStream(AttName, FileMode.Open, FileAccess.Read))
+                                d = new Aspose.Words.Document(inStream, loadOptions);
                             d.Save(AttName + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             FileStream stream = new FileStream(AttName + ".pdf", FileMode.Open, FileAccess.Read);
@@ -287,7 +292,9 @@ namespace MacMBoxExport
                             File.Move(AttName, insertMSGFileName);
 
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Document d = new Aspose.Words.Document(new FileStream(insertMSGFileName, FileMode.Open, FileAccess.Read), loadOptions);
+                            Aspose.Words.Document d;
+                            using (FileStream inStream = new FileStream(insertMSGFileName, FileMode.Open, FileAccess.Read))
+                                d = new Aspose.Words.Document(inStream, loadOptions);
                             d.Save(insertMSGFileName + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             FileStream stream = new FileStream(insertMSGFileName + ".pdf", FileMode.Open, FileAccess.Read);
@@ -373,6 +380,7 @@ namespace MacMBoxExport
 
                 loadedDocument1.Close();
                 outputPDFStream.Close();
+                stream1.Close();
                 loadedDocument1 = null;
 
                 if (File.Exists(strActualPDFName))
