@@ -17,11 +17,7 @@ namespace MacMBoxExport
             bool shouldRetry = false;
             try
             {
-                ContactCollectionResponse contacts = await ConstantsDll.graphClient.Me.ContactFolders[folderID].Contacts.GetAsync(config =>
-                {
-                    config.QueryParameters.Top = 999;
-                    config.QueryParameters.Filter = "city eq 'Null' or postalCode eq 'Null' or state eq 'Null'";
-                });
+                ContactCollectionResponse contacts = await FetchContacts1(folderID);
                 return contacts;
             }
             catch (ODataError ex)
@@ -126,11 +122,7 @@ namespace MacMBoxExport
 
             try
             {
-                ContactCollectionResponse contacts = await ConstantsDll.graphClient.Me.ContactFolders[folderID].Contacts.GetAsync(config =>
-                {
-                    config.QueryParameters.Top = 999;
-                    config.QueryParameters.Filter = "city eq 'Null' or postalCode eq 'Null' or state eq 'Null'";
-                });
+                ContactCollectionResponse contacts = await FetchContacts1(folderID);
                 return contacts;
             }
             catch (Exception ex)
@@ -144,8 +136,29 @@ namespace MacMBoxExport
 
         private async Task<ContactCollectionResponse> GetContacts1(string uID, string folderID)
         {
+            contactsUserID.Value = uID;
             ContactCollectionResponse result = await GetContacts1(folderID);
             return result;
+        }
+
+        private readonly System.Threading.AsyncLocal<string> contactsUserID = new System.Threading.AsyncLocal<string>();
+
+        private Task<ContactCollectionResponse> FetchContacts1(string folderID)
+        {
+            string uID = contactsUserID.Value;
+            if (string.IsNullOrEmpty(uID))
+            {
+                return ConstantsDll.graphClient.Me.ContactFolders[folderID].Contacts.GetAsync(config =>
+                {
+                    config.QueryParameters.Top = 999;
+                    config.QueryParameters.Filter = "city eq 'Null' or postalCode eq 'Null' or state eq 'Null'";
+                });
+            }
+            return ConstantsDll.graphClient.Users[uID].ContactFolders[folderID].Contacts.GetAsync(config =>
+            {
+                config.QueryParameters.Top = 999;
+                config.QueryParameters.Filter = "city eq 'Null' or postalCode eq 'Null' or state eq 'Null'";
+            });
         }
     }
 }
