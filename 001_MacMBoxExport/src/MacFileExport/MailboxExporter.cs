@@ -99,7 +99,7 @@ namespace MacMBoxExport
                 if (startDateTimeUtcString != null)
                 {
                     extendedProps.Add(new SingleValueLegacyExtendedProperty { Id = "SystemTime 0x39", Value = startDateTimeUtcString });
-                    extendedProps.Add(new SingleValueLegacyExtendedProperty { Id = "SystemTime 0x300B", Value = startDateTimeUtcString });
+                    extendedProps.Add(new SingleValueLegacyExtendedProperty { Id = "SystemTime 0xE06", Value = startDateTimeUtcString });
                 }
 
                 var requestBody = new Microsoft.Graph.Models.Message
