@@ -51,21 +51,21 @@ namespace MacMBoxExport
             { '[' + GmailNamespaceLabel + ']', GmailNamespaceLabel },
             { "[Gmail]/All Mail", GmailNamespaceLabel },
             { "[Gmail]/All_Mail", GmailNamespaceLabel },
-            { "[Gmail]/Bin", GmailNamespaceLabel },
-            { "[Gmail]/Drafts", GmailNamespaceLabel },
-            { "[Gmail]/Important", GmailNamespaceLabel },
-            { "[Gmail]/Sent Mail", GmailNamespaceLabel },
-            { "[Gmail]/Sent_Mail", GmailNamespaceLabel },
-            { "[Gmail]/Spam", GmailNamespaceLabel },
-            { "[Gmail]/Starred", GmailNamespaceLabel },
-            { "[Gmail]/Trash", GmailNamespaceLabel },
+            { "[Gmail]/Bin", "TRASH" },
+            { "[Gmail]/Drafts", "DRAFT" },
+            { "[Gmail]/Important", "IMPORTANT" },
+            { "[Gmail]/Sent Mail", "SENT" },
+            { "[Gmail]/Sent_Mail", "SENT" },
+            { "[Gmail]/Spam", "SPAM" },
+            { "[Gmail]/Starred", "STARRED" },
+            { "[Gmail]/Trash", "TRASH" },
             { "[IMAP]", ImapNamespaceLabel },
             { "[IMAP]/Archive", ImapNamespaceLabel },
-            { "[IMAP]/Deleted Messages", ImapNamespaceLabel },
-            { "[IMAP]/Drafts", ImapNamespaceLabel },
-            { "[IMAP]/Junk", ImapNamespaceLabel },
-            { "[IMAP]/Sent", ImapNamespaceLabel },
-            { "[IMAP]/Trash", ImapNamespaceLabel }
+            { "[IMAP]/Deleted Messages", "TRASH" },
+            { "[IMAP]/Drafts", "DRAFT" },
+            { "[IMAP]/Junk", "SPAM" },
+            { "[IMAP]/Sent", "SENT" },
+            { "[IMAP]/Trash", "TRASH" }
         };
 
         private static GmailService? _gmailService;
@@ -342,7 +342,7 @@ namespace MacMBoxExport
 
             if (parts.Length > 1)
             {
-                if (SystemLabelIds.ContainsKey(parts[0]))
+                if (SystemLabelIds.ContainsKey(parts[0]) && !string.Equals(parts[0], FallbackParentLabels[0], StringComparison.OrdinalIgnoreCase))
                 {
                     parts = Nest(FallbackParentLabels[0], parts);
                     _ = LogDll.WriteErrorLog("CreateFolderAsync: Leading path segment is system-owned and is nested under a fallback parent. Input '" + folderName + "' normalized to '" + string.Join("/", parts) + "'.");
@@ -451,7 +451,7 @@ namespace MacMBoxExport
                     catch (Exception outerEx)
                     {
                         _ = LogDll.WriteErrorLog("TryCreateFolderPathAsync: createLabel('" + nextPath + "') raised " + outerEx.GetType().Name + ": " + outerEx.Message);
-                        return null;
+                        throw;
                     }
                 }
 
