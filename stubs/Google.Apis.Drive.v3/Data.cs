@@ -33,6 +33,9 @@ namespace Google.Apis.Drive.v3.Data
         [JsonProperty("files")]
         public virtual IList<File> Files { get; set; }
 
+        [JsonProperty("nextPageToken")]
+        public virtual string NextPageToken { get; set; }
+
         public virtual string ETag { get; set; }
     }
 }

@@ -120,6 +120,9 @@ namespace Google.Apis.Drive.v3
             [RequestParameter("q", RequestParameterType.Query)]
             public virtual string Q { get; set; }
 
+            [RequestParameter("pageToken", RequestParameterType.Query)]
+            public virtual string PageToken { get; set; }
+
             public override string MethodName
             {
                 get { return "list"; }
@@ -140,6 +143,7 @@ namespace Google.Apis.Drive.v3
                 base.InitParameters();
                 AddParameter("pageSize");
                 AddParameter("q");
+                AddParameter("pageToken");
             }
         }
 

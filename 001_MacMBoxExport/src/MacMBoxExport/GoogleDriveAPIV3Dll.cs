@@ -366,11 +366,11 @@ namespace MacMBoxExport
                             lastListRequest.PageSize = 1000;
                             if (folderId == ConstantsDll.BaseFolder)
                             {
-                                lastListRequest.Q = string.Format("'root' in parents");
+                                lastListRequest.Q = string.Format("'root' in parents and trashed = false");
                             }
                             else
                             {
-                                lastListRequest.Q = String.Format("'{0}'in parents", folderId);
+                                lastListRequest.Q = String.Format("'{0}'in parents and trashed = false", folderId);
                             }
 
                             lastListRequest.Fields = "nextPageToken, files(id, name, parents,permissions,description)";
@@ -380,7 +380,20 @@ namespace MacMBoxExport
                             String returnError = String.Format(ConstantsDll.MessageFormat1, e);
                             LogDll.WriteErrorLog(ConstantsDll.NORMAL2LOG + returnError + ConstantsDll.MBOXEXTRACTERROR41);
                         }
-                        IList<Google.Apis.Drive.v3.Data.File> lastFiles = lastListRequest.Execute().Files;
+                        IList<Google.Apis.Drive.v3.Data.File> lastFiles = new List<Google.Apis.Drive.v3.Data.File>();
+                        do
+                        {
+                            var lastResult = lastListRequest.Execute();
+                            if (lastResult.Files != null)
+                            {
+                                foreach (var f in lastResult.Files)
+                                {
+                                    lastFiles.Add(f);
+                                }
+                            }
+                            lastListRequest.PageToken = lastResult.NextPageToken;
+                        }
+                        while (!string.IsNullOrEmpty(lastListRequest.PageToken));
 
                         try
                         {
@@ -450,11 +463,11 @@ namespace MacMBoxExport
                     {
                         if (folderId == ConstantsDll.BaseFolder)
                         {
-                            listRequest.Q = string.Format("'root' in parents");
+                            listRequest.Q = string.Format("'root' in parents and trashed = false");
                         }
                         else
                         {
-                            listRequest.Q = String.Format("'{0}'in parents", folderId);
+                            listRequest.Q = String.Format("'{0}'in parents and trashed = false", folderId);
                         }
 
                         listRequest.Fields = "nextPageToken, files(id, name, parents,permissions,description)";
@@ -467,7 +480,20 @@ namespace MacMBoxExport
 
                     try
                     {
-                        IList<Google.Apis.Drive.v3.Data.File> files = listRequest.Execute().Files;
+                        IList<Google.Apis.Drive.v3.Data.File> files = new List<Google.Apis.Drive.v3.Data.File>();
+                        do
+                        {
+                            var result = listRequest.Execute();
+                            if (result.Files != null)
+                            {
+                                foreach (var f in result.Files)
+                                {
+                                    files.Add(f);
+                                }
+                            }
+                            listRequest.PageToken = result.NextPageToken;
+                        }
+                        while (!string.IsNullOrEmpty(listRequest.PageToken));
                         if (files != null && files.Count > 0)
                         {
                             foreach (var file in files)
