@@ -59,15 +59,15 @@ namespace MacMBoxExport
                         {
                             if (l == 0)
                             {
-                                mapiContact.ElectronicAddresses.Email1 = new MapiContactElectronicAddress(name, "EX", address);
+                                mapiContact.ElectronicAddresses.Email1 = new MapiContactElectronicAddress(name, "SMTP", address);
                             }
                             if (l == 1)
                             {
-                                mapiContact.ElectronicAddresses.Email2 = new MapiContactElectronicAddress(name, "EX", address);
+                                mapiContact.ElectronicAddresses.Email2 = new MapiContactElectronicAddress(name, "SMTP", address);
                             }
                             if (l == 2)
                             {
-                                mapiContact.ElectronicAddresses.Email3 = new MapiContactElectronicAddress(name, "EX", address);
+                                mapiContact.ElectronicAddresses.Email3 = new MapiContactElectronicAddress(name, "SMTP", address);
                             }
                         }
                         catch (Exception e)
