@@ -64,13 +64,13 @@ namespace MacMBoxExport
             //Extract the exactly attachment name.
             try
             {
-                if (strAttachmentName != null && strAttachmentName.Trim().Length > 5)
+                if (strAttachmentName != null && strAttachmentName.Trim().Length > 0)
                 {
                     string str = strAttachmentName.Trim();
                     str = ReplaceInvalidChars(str); // Call function to replace invalid chars
                     int iExtPos = str.LastIndexOf('.');
 
-                    if (iExtPos > 2)
+                    if (iExtPos > 0)
                     {
                         if (iExtPos < str.Length - 1)
                         {
