@@ -368,7 +368,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Me.Contacts.GetAsync(config => config.QueryParameters.Count = true);
+                return await ConstantsDll.graphClient.Me.ContactFolders[folderID].Contacts.GetAsync(config => config.QueryParameters.Count = true);
                  
             }
             catch (ServiceException ex2)
@@ -383,7 +383,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Me.Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Me.ContactFolders[folderID].Contacts.GetAsync();
                  
             }
             catch (ServiceException ex2)
@@ -398,7 +398,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Users[uID].Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].ContactFolders[folderID].Contacts.GetAsync();
                 
             }
             catch (ServiceException ex2)
@@ -413,7 +413,7 @@ namespace MacMBoxExport
             ContactCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Users[uID].Contacts.GetAsync();
+                return await ConstantsDll.graphClient.Users[uID].ContactFolders[folderID].Contacts.GetAsync();
             }
             catch (ServiceException ex2)
             {
@@ -504,7 +504,7 @@ namespace MacMBoxExport
             try
             {
 
-                return await ConstantsDll.graphClient.Me.Events.GetAsync(config => config.QueryParameters.Count = true);
+                return await ConstantsDll.graphClient.Me.Calendars[folderID].Events.GetAsync(config => config.QueryParameters.Count = true);
                  
             }
             catch (ServiceException ex2)
@@ -519,7 +519,7 @@ namespace MacMBoxExport
             EventCollectionResponse result1 = null;
             try
             {
-                return await ConstantsDll.graphClient.Me.Events.GetAsync();
+                return await ConstantsDll.graphClient.Me.Calendars[folderID].Events.GetAsync();
                  
             }
             catch (ServiceException ex2)
