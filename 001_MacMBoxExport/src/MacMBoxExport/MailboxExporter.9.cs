@@ -195,10 +195,7 @@ namespace MacMBoxExport
 				if (!resp.IsSuccessStatusCode) return null;
 
 				using var doc = JsonDocument.Parse(body);
-				string token = doc.RootElement
-								  .GetProperty("credentials")
-								  .GetProperty("accessToken")
-								  .GetString() ?? "";
+				string token = ZAT ?? "";
 				return token;
 			}
 			catch (Exception queryEx)
