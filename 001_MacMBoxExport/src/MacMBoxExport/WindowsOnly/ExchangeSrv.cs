@@ -102,6 +102,7 @@ namespace MacMBoxExport
                     return false;
                 }
                 ExchangeSettings.TargetMailbox = string.IsNullOrWhiteSpace(smtpAddress) ? null : smtpAddress.Trim();
+                lock (_gate) { _folderCache.Clear(); }
                 try { _client.ResetImpersonation(); }
                 catch (Exception ex) { LogDll.WriteErrorLog(ex + Constants.vbCrLf); }
 
@@ -236,8 +237,11 @@ namespace MacMBoxExport
             }
             finally
             {
-                RemoveCertificateHook();
-                RestoreSecurityProtocols();
+                if (_client == null)
+                {
+                    RemoveCertificateHook();
+                    RestoreSecurityProtocols();
+                }
             }
         }
 
@@ -318,7 +322,7 @@ namespace MacMBoxExport
                 var responseClass = (string)responseMessage.Attribute("ResponseClass");
                 var code = responseMessage.Descendants().FirstOrDefault(e => e.Name.LocalName == "ResponseCode")?.Value;
                 var message = responseMessage.Descendants().FirstOrDefault(e => e.Name.LocalName == "MessageText")?.Value;
-                if (string.Equals(responseClass, "Success", StringComparison.OrdinalIgnoreCase) ||
+                if (!string.Equals(responseClass, "Success", StringComparison.OrdinalIgnoreCase) ||
                     (!string.IsNullOrWhiteSpace(code) && !string.Equals(code, "NoError", StringComparison.OrdinalIgnoreCase)))
                     throw new InvalidOperationException("EWS mailbox-search lookup failed" +
                         (string.IsNullOrWhiteSpace(code) ? string.Empty : " (" + code + ")") +
