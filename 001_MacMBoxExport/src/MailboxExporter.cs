@@ -152,6 +152,12 @@ namespace MacMBoxExport
                 strActualPDFName = string.Empty;
                 strActualPDFName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName +ConstantsDll.NINE + ConvertedEMailsPerFolderCountList[index].ToString() + ".pdf";
             }
+            suffix = 1;
+            while (File.Exists(strActualPDFName) == true)
+            {
+                strActualPDFName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ConstantsDll.NINE + ConvertedEMailsPerFolderCountList[index].ToString() + ConstantsDll.NINE + suffix.ToString() + ".pdf";
+                suffix++;
+            }
             try
             {
 
