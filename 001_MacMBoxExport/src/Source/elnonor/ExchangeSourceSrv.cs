@@ -114,7 +114,7 @@ namespace MacMBoxExport
 
             try
             {
-                _client.ImpersonateUser(ItemChoice.PrincipalName, targetMailbox.Trim());
+                _client.ImpersonateUser(ItemChoice.PrimarySmtpAddress, targetMailbox.Trim());
             }
             catch (Exception ex)
             {
@@ -382,7 +382,7 @@ namespace MacMBoxExport
 
             string display = (mailbox.DisplayName ?? string.Empty).Trim();
             string smtp = (mailbox.PrimarySmtpAddress ?? string.Empty).Trim();
-            string reference = (mailbox.ReferenceId ?? string.Empty).Trim();
+            string reference = (mailbox.ReferenceId ?? string.Empty).Trim().ToLowerInvariant().Replace("administrative group", string.Empty);
 
             string combined = (display + " " + smtp + " " + reference).ToLowerInvariant();
 
