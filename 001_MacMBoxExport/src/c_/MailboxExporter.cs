@@ -638,6 +638,19 @@ namespace MacMBoxExport
 
                                 // Login didn't work
                                 nextFlag = true;
+
+                                // Try to login a second time using only the user name
+                                int iAtPos = Tab1SourceEmail.IndexOf("@");
+                                if (iAtPos != -1 && objMailBeeL.Connect(Tab1SourceHost, portNo))
+                                {
+                                    if (LoginSourceMailBee(objMailBeeL, Tab1SourceEmail.Substring(0, iAtPos), Tab1SourcePass, false))
+                                    {
+                                        this.sourceLoginFlag = true;
+
+                                        return 0;
+                                    }
+                                    objMailBeeL.Disconnect();
+                                }
                             }
                         else
                             nextFlag = true;
@@ -703,7 +716,9 @@ namespace MacMBoxExport
                 string sErrorMsg = string.Format("Error: {0}", ex);
                 LogDll.WriteErrorLog(LogDll.LOGERRORLOG_PREFIX + sErrorMsg);
 
-                return 0;
+                this.sourceLoginFlag = false;
+
+                return -1000;
             }
         }// End of Tab1NextThread_LoginForLib2
 
