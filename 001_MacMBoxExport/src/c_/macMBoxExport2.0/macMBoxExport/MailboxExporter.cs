@@ -159,7 +159,7 @@ public partial class MailboxExporter
                 }
 
 
-                int bSuccessTokenExchange = await ExchangeCodeForTokensAsync(authCode, ConstantsDll.DataCenterZ);
+                int bSuccessTokenExchange = await ExchangeCodeForTokensAsync(authCode, ConstantsDll.ZLType == ConstantsDll.ONEZERO ? ConstantsDll.DataCenterZ : ConstantsDll.DataCenterZD);
 
                 if (bSuccessTokenExchange == (Int32)ConstantsDll.ReturnCode.SET_ZOHO_MAIL_TOKEN_FETCH_FAILURE)
                     {
