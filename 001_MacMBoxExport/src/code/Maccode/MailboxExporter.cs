@@ -148,7 +148,7 @@ namespace MacMBoxExport
             bool shouldRetry = false;
             try
             {
-                CalendarCollectionResponse calendarCollection = await ConstantsDll.graphClient.Me.Calendars.GetAsync((RequestConfiguration<CalendarsRequestBuilder.CalendarsRequestBuilderGetQueryParameters> config) => config.QueryParameters.Top = new int?(0), default(CancellationToken));
+                CalendarCollectionResponse calendarCollection = await ConstantsDll.graphClient.Me.Calendars.GetAsync((RequestConfiguration<CalendarsRequestBuilder.CalendarsRequestBuilderGetQueryParameters> config) => config.QueryParameters.Top = new int?(8), default(CancellationToken));
                 result = calendarCollection;
                 return result;
             }
