@@ -59,7 +59,7 @@ namespace MacMBoxExport
                     foreach (MapiAttachment objattachment in mapiMessage.Attachments)
                     {
                         //To check attached file for save
-                        if (mapiMessage.BodyHtml.Contains(objattachment.DisplayName))
+                        if (mapiMessage.BodyHtml != null && objattachment.DisplayName != null && mapiMessage.BodyHtml.Contains(objattachment.DisplayName))
                         {
                             try
                             {
@@ -95,7 +95,7 @@ namespace MacMBoxExport
 
 
                                 //If no then saving Attachment for Email
-                                var strfilepath = strAttachmentPath + @"/" + strOutputFilename;
+                                var strfilepath = strAttachmentPath + @"/" + Path.GetFileName(strOutputFilename.Replace('\\', '/'));
                                 objattachment.Save(strfilepath);
                                 //Name of a file with attachments
 
@@ -200,7 +200,7 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            var strfilepath = strAttachmentPath + @"/" + objMailattachment.Name;
+                            var strfilepath = strAttachmentPath + @"/" + Path.GetFileName(objMailattachment.Name.Replace('\\', '/'));
                             //Name of a file with attachments
                             objMailattachment.Save(strfilepath);
 
