@@ -269,6 +269,8 @@ namespace MacMBoxExport.Tests
         {
             new object[] { new[] { "check Tab3Check1DateRangeCheck on", "pick SYear 2024", "pick EYear 2024", "check Tab3Check1SubCheck on",
                 "type Tab3Check1SubText Quarterly" }, new[] { "Quarterly report" } },
+            new object[] { new[] { "check Tab3Check1DateRangeCheck on", "pick SYear 2024", "pick SMonth Mar", "pick SDate 5", "pick EYear 2024", "pick EMonth Mar",
+                "pick EDate 5" }, new[] { "Quarterly report" } },
             new object[] { new[] { "check Tab3Check1FromCheck on", "type Tab3Check1FromText bob@example.test", "check Tab3Check1ToCheck on", "type Tab3Check1ToText alice@example.test",
                 "check Tab3Check1CcCheck on", "type Tab3Check1CcText grace@example.org", "check Tab3Check1BodyCheck on", "type Tab3Check1BodyText support@example.com" },
                 new[] { "Quarterly report" } },

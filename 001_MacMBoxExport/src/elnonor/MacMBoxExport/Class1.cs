@@ -34,7 +34,7 @@ namespace MacMBoxExport
                     dt1 = new DateTime(nsDate1.Year, nsDate1.Month, nsDate1.Day);
                     if (DateTime.Compare(date, dt1) >= 0)
                     {
-                        dt2 = new DateTime(nsDate2.Year, nsDate2.Month, nsDate2.Day);
+                        dt2 = new DateTime(nsDate2.Year, nsDate2.Month, nsDate2.Day).AddDays(1);
                         if (DateTime.Compare(date, dt2) < 0)
                         {
                             iFunctionChkCount = iFunctionChkCount + 1;
