@@ -18,9 +18,9 @@ namespace MacMBoxExport
                 // add email address
                 try
                 {
-                    if (mapiContact.ElectronicAddresses.Email1.AddressType != null)
+                    if (mapiContact.ElectronicAddresses.Email1.EmailAddress != null)
                     {
-                        if (mapiContact.ElectronicAddresses.Email1.AddressType.Length > 0)
+                        if (mapiContact.ElectronicAddresses.Email1.EmailAddress.Length > 0)
                         {
                             EmailAddress.Address = mapiContact.ElectronicAddresses.Email1.EmailAddress;
                         }
@@ -71,9 +71,9 @@ namespace MacMBoxExport
                 // add email address
                 try
                 {
-                    if (mapiContact.ElectronicAddresses.Email2.AddressType != null)
+                    if (mapiContact.ElectronicAddresses.Email2.EmailAddress != null)
                     {
-                        if (mapiContact.ElectronicAddresses.Email2.AddressType.Length > 0)
+                        if (mapiContact.ElectronicAddresses.Email2.EmailAddress.Length > 0)
                         {
                             EmailAddress.Address = mapiContact.ElectronicAddresses.Email2.EmailAddress;
                         }
@@ -124,9 +124,9 @@ namespace MacMBoxExport
                 // add email address
                 try
                 {
-                    if (mapiContact.ElectronicAddresses.Email3.AddressType != null)
+                    if (mapiContact.ElectronicAddresses.Email3.EmailAddress != null)
                     {
-                        if (mapiContact.ElectronicAddresses.Email3.AddressType.Length > 0)
+                        if (mapiContact.ElectronicAddresses.Email3.EmailAddress.Length > 0)
                         {
                             EmailAddress.Address = mapiContact.ElectronicAddresses.Email3.EmailAddress;
                         }
