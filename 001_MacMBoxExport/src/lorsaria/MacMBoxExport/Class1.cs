@@ -30,7 +30,7 @@ namespace MacMBoxExport
                         Boolean flag = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText + LogDll.chuye());
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             imapClient = new ImapClient("imap.gmail.com", port, Tab1SourceEmail, Tab1SourcePass);
                             imapClient.Timeout = 30000;
 
@@ -41,7 +41,7 @@ namespace MacMBoxExport
                             Boolean flag2 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText2 + LogDll.alertty());
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 imapClient = new ImapClient("imap.googlemail.com", port, Tab1SourceEmail, Tab1SourcePass);
                                 imapClient.Timeout = 30000;
 
@@ -50,7 +50,7 @@ namespace MacMBoxExport
                             {
                                 string ErrorText3 = string.Format($"{ex3}");
                                 Boolean flag3 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText3 + LogDll.theFive());
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
 
                                 if (ErrorText.IndexOf("IMAP access is disabled", 0, StringComparison.OrdinalIgnoreCase) != -1)
                                 {
@@ -88,7 +88,7 @@ namespace MacMBoxExport
                         Boolean flag = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText + LogDll.and());
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             imapClient = new ImapClient("imap.yandex.com", port, Tab1SourceEmail, Tab1SourcePass);
                             imapClient.Timeout = 30000;
 
@@ -99,7 +99,7 @@ namespace MacMBoxExport
                             Boolean flag2 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText2 + LogDll.huldx());
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 imapClient = new ImapClient("imap.yandex.ru", port, Tab1SourceEmail, Tab1SourcePass);
                                 imapClient.Timeout = 30000;
 
@@ -108,7 +108,7 @@ namespace MacMBoxExport
                             {
                                 string ErrorText3 = string.Format($"{ex3}");
                                 Boolean flag3 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText3 + LogDll.jokeAbright());
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
 
                                 if (ErrorText.IndexOf("IMAP access is disabled", 0, StringComparison.OrdinalIgnoreCase) != -1)
                                 {
@@ -146,7 +146,7 @@ namespace MacMBoxExport
                         Boolean flag = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText + LogDll.lio());
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             string newStr = Tab1SourceHost;
                             newStr = newStr.Replace("imap.", "");
                             imapClient = new ImapClient(newStr, port, Tab1SourceEmail, Tab1SourcePass);
@@ -159,7 +159,7 @@ namespace MacMBoxExport
                             Boolean flag2 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText2 + LogDll.maw());
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 string ServerStr = Tab1SourceHost;//ตัด@ออก
                                 int index = Tab1SourceEmail.IndexOf("@");
                                 if (index != -1)
@@ -175,7 +175,7 @@ namespace MacMBoxExport
                             {
                                 string ErrorText3 = string.Format($"{ex3}");
                                 Boolean flag3 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText3 + LogDll.nathannn());
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
 
                                 if (ErrorText.IndexOf("IMAP access is disabled", 0, StringComparison.OrdinalIgnoreCase) != -1)
                                 {
@@ -215,7 +215,7 @@ namespace MacMBoxExport
                         Boolean flag = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText + LogDll.juju());
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             imapClient = new ImapClient("imap.aol.com", port, Tab1SourceEmail, Tab1SourcePass);
                             imapClient.Timeout = 30000;
 
@@ -226,7 +226,7 @@ namespace MacMBoxExport
                             Boolean flag2 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText2 + LogDll.atmmData());
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 imapClient = new ImapClient("imap.aol.co.uk", port, Tab1SourceEmail, Tab1SourcePass);
                                 imapClient.Timeout = 30000;
 
@@ -235,7 +235,7 @@ namespace MacMBoxExport
                             {
                                 string ErrorText3 = string.Format($"{ex3}");
                                 Boolean flag3 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText3 + LogDll.good());
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
 
                                 if (ErrorText.IndexOf("IMAP access is disabled", 0, StringComparison.OrdinalIgnoreCase) != -1)
                                 {
@@ -277,7 +277,7 @@ namespace MacMBoxExport
                         Boolean flag = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText + LogDll.kangthio());
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             string newStr = Tab1SourceHost;
                             newStr = newStr.Replace("imap.", "");
                             imapClient = new ImapClient(newStr, port, Tab1SourceEmail, Tab1SourcePass);
@@ -290,7 +290,7 @@ namespace MacMBoxExport
                             Boolean flag2 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText2 + LogDll.atmmArr());
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 string ServerStr = Tab1SourceHost;
                                 int index = Tab1SourceEmail.IndexOf("@");
                                 if (index != -1)
@@ -306,7 +306,7 @@ namespace MacMBoxExport
                             {
                                 string ErrorText3 = string.Format($"{ex3}");
                                 Boolean flag3 = LogDll.WriteErrorLog(LogDll.atmm() + ErrorText3 + LogDll.mad());
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
 
                                 if (ErrorText.IndexOf("IMAP access is disabled", 0, StringComparison.OrdinalIgnoreCase) != -1)
                                 {
