@@ -236,6 +236,7 @@ namespace MacMBoxExport
                 StreamWriter writer = new StreamWriter(stream);
                 writer.Write(html);
                 writer.Flush();
+                stream.Position = 0;
             }
             catch (Exception e)
             {

@@ -208,6 +208,7 @@ namespace MacMBoxExport
                 StreamWriter sw = new StreamWriter(ms);
                 sw.Write(sBodyContent);
                 sw.Flush();
+                ms.Position = 0;
             }
             catch (Exception ex)
             {
