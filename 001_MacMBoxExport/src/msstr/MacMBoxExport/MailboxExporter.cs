@@ -115,7 +115,7 @@ namespace MacMBoxExport
                             string accessToken = accessTokenElement.GetString() ?? "";
 
                             ConstantsDll.ZAT = accessToken;
-                            ConstantsDll.ZRT = root.TryGetProperty(ConstantsDll.REFRESH_TOKEN, out var rt) ? rt.GetString() : null;
+                            ConstantsDll.ZRT = root.TryGetProperty(ConstantsDll.REFRESH_TOKEN, out var rt) ? (rt.GetString() ?? ConstantsDll.ZRT) : ConstantsDll.ZRT;
 
                             ConstantsDll.ZAPIDomain = root.TryGetProperty(ConstantsDll.api_domain, out var domainElement)
                                 ? (domainElement.GetString() ?? ConstantsDll.ZERRefresh)
@@ -125,7 +125,7 @@ namespace MacMBoxExport
                         {
                             ConstantsDll.ZATD = accessTokenElement.GetString() ?? "";
 
-                            ConstantsDll.ZRTD = root.TryGetProperty(ConstantsDll.REFRESH_TOKEN, out var rt) ? rt.GetString() : null;
+                            ConstantsDll.ZRTD = root.TryGetProperty(ConstantsDll.REFRESH_TOKEN, out var rt) ? (rt.GetString() ?? ConstantsDll.ZRTD) : ConstantsDll.ZRTD;
 
                             ConstantsDll.ZAPIDomainD = root.TryGetProperty(ConstantsDll.api_domain, out var domainElement)
                                     ? (domainElement.GetString() ?? ConstantsDll.ZERRefresh)
@@ -137,7 +137,7 @@ namespace MacMBoxExport
                             expiryProp.TryGetInt32(out int zExpiry);
                         }
 
-                        result = 0;
+                        result = 1;
                         return result;
                     }
                 }
