@@ -91,8 +91,7 @@ namespace MacMBoxExport
 
                 if (clientEx.ErrorCode == "AcquireTokenSilentFailed" || clientEx.ErrorCode == "AuthenticationFailed")
                 {
-                    ConstantsDll.NetNotAvl = true;
-                    return null;
+                    tokenKey = true;
                 }
 
                 tokenKey = true;
