@@ -29,7 +29,7 @@ namespace MacMBoxExport
                 //Adding Subject
                 try
                 {
-                    retrunString = retrunString + strDelimiter + mapiMessageObj.Subject + strDelimiter + strLineTerminator;
+                    retrunString = retrunString + strDelimiter + mapiMessageObj.Subject.Replace("\"", "\"\"") + strDelimiter + strLineTerminator;
                 }
                 catch
                 {
@@ -45,6 +45,7 @@ namespace MacMBoxExport
                     strBody = strBody.Replace("\r", "");
                     if (strBody.Length > 32767)
                     { strBody = strBody.Remove(32766); }
+                    strBody = strBody.Replace("\"", "\"\"");
                     retrunString = retrunString + strDelimiter + strBody + strDelimiter + strLineTerminator;
 
                 }
@@ -59,7 +60,7 @@ namespace MacMBoxExport
                 {
                     string strFrom = mapiMessageObj.SenderEmailAddress;
                     strFrom = strFrom.Replace("\r", "");
-                    strFrom = strFrom.Replace("\n", "\n");
+                    strFrom = strFrom.Replace("\n", "\n").Replace("\"", "\"\"");
                     retrunString = retrunString + strDelimiter + strFrom + strDelimiter + strLineTerminator;
 
                 }
@@ -74,7 +75,7 @@ namespace MacMBoxExport
                 {
                     string strTo = mapiMessageObj.DisplayTo;
                     strTo = strTo.Replace("\r", "");
-                    strTo = strTo.Replace("\n", "\n");
+                    strTo = strTo.Replace("\n", "\n").Replace("\"", "\"\"");
                     retrunString = retrunString + strDelimiter + strTo + strDelimiter + strLineTerminator;
                 }
                 catch
@@ -88,7 +89,7 @@ namespace MacMBoxExport
                 {
                     string strCC = mapiMessageObj.DisplayCc;
                     strCC = strCC.Replace("\r", "");
-                    strCC = strCC.Replace("\n", "\n");
+                    strCC = strCC.Replace("\n", "\n").Replace("\"", "\"\"");
                     retrunString = retrunString + strDelimiter + strCC + strDelimiter + strLineTerminator;
 
                 }
