@@ -22,7 +22,7 @@ namespace MacMBoxExport
         {
             #region [.Organizer.]
             var Oraganizer = mapiCalendar.Organizer;
-            Recipient Toorganizer = new Recipient
+            Recipient Toorganizer = Oraganizer == null ? null : new Recipient
             {
                 EmailAddress = new EmailAddress
                 {
