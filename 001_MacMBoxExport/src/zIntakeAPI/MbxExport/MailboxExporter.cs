@@ -22,7 +22,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
             {
                 FileInfo fileReaded = new FileInfo(path);
                 string name = String.Empty; ;
-                name = path.Remove(0, strFolderPath.Length + 1);
+                name = path.Remove(0, strFolderPath.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
                 if ((fileReaded.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                 {
                     name += '/';
@@ -120,7 +120,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
             {
                 FileInfo fileReaded = new FileInfo(pth);
                 string name = string.Empty;
-                name = pth.Remove(0, strFolderPath.Length + 1);
+                name = pth.Remove(0, strFolderPath.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
                 if ((fileReaded.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                 {
                     name += '/';
