@@ -177,6 +177,7 @@ namespace MacMBoxExport
 				//Initiaise Lists
 				ConstantsDll.BatchModeEmailListDest.Clear();
 				ConstantsDll.BatchModePassListDest.Clear();
+				ConstantsDll.BatchModeFlagListDest.Clear();
 
 				using (StreamReader streamReader = new StreamReader(file))
 				{
@@ -582,6 +583,7 @@ public class TableDest
 	public class TableDelegateDest : NSTableViewDelegate
 	{
 		private const string CellIdentifier = "ProdCell";
+		private const string SecureCellIdentifier = "ProdSecureCell";
 		private TableDataSourceDest DataSource;
 
 		public TableDelegateDest()
@@ -683,11 +685,11 @@ public class TableDest
 			}
 			else if (tableColumn.Title == "Password")
 			{
-				NSSecureTextField view = (NSSecureTextField)tableView.MakeView(CellIdentifier, this);
+				NSSecureTextField view = (NSSecureTextField)tableView.MakeView(SecureCellIdentifier, this);
 				if (view == null)
 				{
 					view = new NSSecureTextField();
-					view.Identifier = CellIdentifier;
+					view.Identifier = SecureCellIdentifier;
 					view.BackgroundColor = NSColor.Clear;
 					view.Bordered = false;
 					view.Selectable = false;
