@@ -408,6 +408,7 @@ namespace MacMBoxExport
                         {
                             if (Constants.class1Obj.Two(strFName, ref folderInfo_Write) != 0)
                             {
+                                Constants.class1Obj.One(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETWOTWO);
                                 iForIndex++;
                                 continue;
@@ -417,6 +418,7 @@ namespace MacMBoxExport
                         {
                             string strExp = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.012");
+                            Constants.class1Obj.One(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETWOTWO);
                             iForIndex++;
                             continue;
@@ -435,6 +437,7 @@ namespace MacMBoxExport
                             Constants.class1Obj.Fourteen(ref strPath11, strFName, DFP);
                             if (Constants.class1Obj.Fifteen(ref writeStream, strPath11, ref mboxrdStorageWriter) == 1)
                             {
+                                Constants.class1Obj.One(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETHREETHREE);
                                 iForIndex++;
                                 continue;
@@ -444,6 +447,7 @@ namespace MacMBoxExport
                         {
                             string strExp = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.013");
+                            Constants.class1Obj.One(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETHREETHREE);
                             iForIndex++;
                             continue;
@@ -470,6 +474,7 @@ namespace MacMBoxExport
                     if (iExportType == ConstantsDll.IEXPORTTYPE_MBOXTB)
                     {
                         string tbNPath1 = ConstantsDll.TWOTHREE;
+                        bool bTBSkipFolder = false;
 
                         try
                         {
@@ -522,7 +527,8 @@ namespace MacMBoxExport
                                                             }
                                                             iForIndex++;
                                                             iFileCountForDispaly++;
-                                                            continue;
+                                                            bTBSkipFolder = true;
+                                                            break;
                                                         }
                                                     }
                                                     catch (Exception ex)
@@ -535,7 +541,8 @@ namespace MacMBoxExport
                                                         }
                                                         iForIndex++;
                                                         iFileCountForDispaly++;
-                                                        continue;
+                                                        bTBSkipFolder = true;
+                                                        break;
                                                     }
                                                 }
                                                 else
@@ -551,6 +558,8 @@ namespace MacMBoxExport
                                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.018");
                                             iForIndex++;
                                             iFileCountForDispaly++;
+                                            bTBSkipFolder = true;
+                                            break;
                                         }
                                     }
                                 }
@@ -561,8 +570,15 @@ namespace MacMBoxExport
                         {
                             string strExp = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.019");
+                            Constants.class1Obj.One(iForIndex, iExportType);
                             iForIndex++;
                             iFileCountForDispaly++;
+                            continue;
+                        }
+
+                        if (bTBSkipFolder)
+                        {
+                            Constants.class1Obj.One(iForIndex - 1, iExportType);
                             continue;
                         }
                     }
@@ -3559,6 +3575,7 @@ namespace MacMBoxExport
                                                         for (int iMIndex = 0; iMIndex < mAttachments.Value.Count; iMIndex++)
                                                         {
                                                             Microsoft.Graph.Models.Attachment att = (Microsoft.Graph.Models.Attachment)mAttachments.Value[iMIndex];
+                                                            Boolean bAttSaved = !(bFilter5 && bFilter8);
 
 
                                                             var boolR = (bool)att.IsInline;
@@ -3656,7 +3673,7 @@ namespace MacMBoxExport
 
                                                                                 string strFileName12 = Constants.class1Obj.GetAttName(macEmailMessage1, macEmailMessage, att.Name,iForIndex, iattNameIndex);
 
-                                                                                Constants.class1Obj.ThreeTwoO(DFP, curFolder, strFileName12, at1);
+                                                                                bAttSaved = Constants.class1Obj.ThreeTwoO(DFP, curFolder, strFileName12, at1);
 
 
                                                                             }
@@ -3664,7 +3681,7 @@ namespace MacMBoxExport
                                                                         }
                                                                     }
                                                                 }
-                                                                if (bMsgCheck1 && bReturn10)
+                                                                if (bMsgCheck1 && bReturn10 && bAttSaved)
                                                                 {
                                                                     lAttList.Add(att.Id);
                                                                 }
@@ -3682,7 +3699,8 @@ namespace MacMBoxExport
 
                                                         else
                                                         {
-                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
+                                                            var prevAttachments = mAttachments;
+                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, prevAttachments)).GetAwaiter();
                                                             mAttachments = tsk1.GetResult();
                                                             if (mAttachments == null)
                                                             {
@@ -3698,7 +3716,7 @@ namespace MacMBoxExport
                                                                         }
                                                                         else
                                                                         {
-                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
+                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, prevAttachments)).GetAwaiter();
                                                                             mAttachments = tsk1.GetResult();
                                                                         }
                                                                     }
@@ -4241,7 +4259,8 @@ namespace MacMBoxExport
                                                         }
                                                         else
                                                         {
-                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
+                                                            var prevAttachments = mAttachments;
+                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, prevAttachments)).GetAwaiter();
                                                             mAttachments = tsk1.GetResult();
                                                             if (mAttachments == null)
                                                             {
@@ -4257,7 +4276,7 @@ namespace MacMBoxExport
                                                                         }
                                                                         else
                                                                         {
-                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, mAttachments)).GetAwaiter();
+                                                                            tsk1 = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mId, prevAttachments)).GetAwaiter();
                                                                             mAttachments = tsk1.GetResult();
                                                                         }
                                                                     }
