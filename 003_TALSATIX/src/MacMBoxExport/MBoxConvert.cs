@@ -94,7 +94,8 @@ namespace MacMBoxExport
 							{
 								try
 								{
-									folderID = System.Threading.Tasks.Task.Run(() => Constants.class1Obj.GetMailFoldersChildNextPage(folderID, dir)).GetAwaiter().GetResult();
+									var prevPage = folderID;
+									folderID = System.Threading.Tasks.Task.Run(() => Constants.class1Obj.GetMailFoldersChildNextPage(prevPage, dir)).GetAwaiter().GetResult();
 									if ((folderID == null) && (ConstantsDll.NetNotAvl))
 									{
 										if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -105,7 +106,7 @@ namespace MacMBoxExport
 											}
 											else
 											{
-												folderID = System.Threading.Tasks.Task.Run(() => Constants.class1Obj.GetMailFoldersChildNextPage(folderID, dir)).GetAwaiter().GetResult();
+												folderID = System.Threading.Tasks.Task.Run(() => Constants.class1Obj.GetMailFoldersChildNextPage(prevPage, dir)).GetAwaiter().GetResult();
 											}
 										}
 									}
