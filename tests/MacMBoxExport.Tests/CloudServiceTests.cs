@@ -37,7 +37,7 @@ namespace MacMBoxExport.Tests
                 "row SourceList Outlook", "type Tab1Email user@outlook.example", "click Tab1LoginClick:", "wait 120", "show Tab1ConnectionStatusText",
                 "row SourceList Hotmail", "type Tab1Email user@hotmail.example", "click Tab1LoginClick:", "wait 120", "show Tab1ConnectionStatusText");
             Assert.Equal(3, Count(output, "Tab1ConnectionStatusText: \"Unable to connect.\""));
-            Assert.Equal(3, log.Count(m => m.Contains("Microsoft.Identity.Client.MsalClientException") && m.Contains("in VC.Tab1ELogin1.002")));
+            Assert.Equal(3, log.Count(m => m.Contains("linux_xdg_open_failed") && m.Contains("in VC.Tab1ELogin1.003")));
             Assert.DoesNotContain("! ", output);
         }
 

@@ -126,6 +126,8 @@ namespace MacMBoxExport
                 {
                     return 1;
                 }
+                LogDll.WriteErrorLog(" "+sErrorCode+" "+sMessage+" in VC.Tab1ELogin1.003");
+                return 1;
             }
             catch (Exception e1) 
             {
@@ -385,7 +387,7 @@ namespace MacMBoxExport
                                 System.Threading.Thread.Sleep(100);
                                 flg++;
                             }
-                            if(task_process.Result == 1)
+                            if(task_process.Result != ConstantsDll.ZEDL)
                             {
                                 return 1;
                             }
@@ -417,7 +419,7 @@ namespace MacMBoxExport
                         BringWindowFront();
                     }));
 
-                    if(task_process.Result == 1)
+                    if(task_process.Result != ConstantsDll.ZEDL)
                     {
                         return 1;
                     }
@@ -447,7 +449,7 @@ namespace MacMBoxExport
                     BringWindowFront();
                 }));
 
-                if(task_process.Result == 1)
+                if(task_process.Result != ConstantsDll.ZEDL)
                 {
                     return 1;
                 }
