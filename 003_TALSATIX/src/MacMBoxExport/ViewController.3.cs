@@ -440,7 +440,7 @@ namespace MacMBoxExport
 
                             try
                             {
-                                if (pageInfoEx2.TotalCount < fetchCount)
+                                if (pageInfoEx2 != null && pageInfoEx2.TotalCount < fetchCount)
                                 {
                                     fetchCount = pageInfoEx2.TotalCount;
                                 }
@@ -449,7 +449,7 @@ namespace MacMBoxExport
                                     fetchCount = 1;
                                 }
 
-                                pageInfoEx2 = Client.ListMessagesByPage(folderFullName, fetchCount);
+                                pageInfoEx2 = Client.ListMessagesByPage(DirPathUrl, fetchCount);
                                 messageInfoCollection = pageInfoEx2.Items;
                             }
                             catch (Exception ex2)
@@ -1052,6 +1052,10 @@ namespace MacMBoxExport
                                             messageInfoCollection = pageInfoEx2.Items;
                                         }
                                     }
+                                    else
+                                    {
+                                        break;
+                                    }
 
                                 }
 
@@ -1189,6 +1193,13 @@ namespace MacMBoxExport
                                                         {
                                                             string msg = String.Format(ConstantsDll.TWELVE, ex);
                                                             LogDll.WriteErrorLog(" " + msg + " in VC.3.062");
+                                                            Constants.class1Obj.FailedEMailsPerFolderCountList[iJ]++;
+                                                            iTotFailedEmailsCount++;
+                                                            BeginInvokeOnMainThread(() =>
+                                                            {
+                                                                UpdateExportStatus();
+                                                            });
+                                                            continue;
                                                         }
 
                                                         try
@@ -1932,6 +1943,10 @@ namespace MacMBoxExport
                                                 messageInfoCollection = pageInfoEx2.Items;
                                             }
                                         }
+                                        else
+                                        {
+                                            break;
+                                        }
 
                                     }
                                 }
@@ -2553,6 +2568,10 @@ namespace MacMBoxExport
                                             pageInfoEx2 = Client.ListMessagesByPage(DirPathUrl, pageInfoEx2.NextPage);
                                             messageInfoCollection = pageInfoEx2.Items;
                                         }
+                                    }
+                                    else
+                                    {
+                                        break;
                                     }
 
                                 }
