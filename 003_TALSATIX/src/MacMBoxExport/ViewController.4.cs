@@ -518,6 +518,7 @@ namespace MacMBoxExport
 					else if (iExportType == 8)
 					{
 						string fileLoc = "";
+						bool bSkipTBFolder = false;
 						try
 						{
 							if (flag12 == 1)
@@ -562,7 +563,8 @@ namespace MacMBoxExport
 															}
 															iForIndex++;
 															iFileCountForDispaly++;
-															continue;
+															bSkipTBFolder = true;
+															break;
 														}
 													}
 													catch (Exception ex)
@@ -575,7 +577,8 @@ namespace MacMBoxExport
 														}
 														iForIndex++;
 														iFileCountForDispaly++;
-														continue;
+														bSkipTBFolder = true;
+														break;
 													}
 												}
 												else
@@ -590,6 +593,8 @@ namespace MacMBoxExport
 											LogDll.WriteErrorLog(" "+str+" in VC.1.018");
 											iForIndex++;
 											iFileCountForDispaly++;
+											bSkipTBFolder = true;
+											break;
 										}
 									}
 								}
@@ -601,6 +606,10 @@ namespace MacMBoxExport
 							LogDll.WriteErrorLog(" "+str+" in VC.1.019");
 							iForIndex++;
 							iFileCountForDispaly++;
+							continue;
+						}
+						if (bSkipTBFolder)
+						{
 							continue;
 						}
 					}
@@ -1796,6 +1805,7 @@ namespace MacMBoxExport
 													}
 												}
 											}
+											continue;
 										}
 										try
 										{
@@ -1820,7 +1830,7 @@ namespace MacMBoxExport
 										catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.193"); str = iCurConvertedEMailsPerFolder.ToString(); }
 										dirPath = string.Empty;
 										Constants.class1Obj.Twenty(ref tempLoc, DFP, curFolderList[iExpIndex], str, iExpIndex, ref dirPath, iExportType);
-										try { Constants.class1Obj.TwentyOne(iExportType, ref mailMessage, tempLoc, dirPath); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.194"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.195"); } }
+										try { Constants.class1Obj.TwentyOne(iExportType, ref mailMessage, tempLoc, dirPath); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.194"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.195"); } continue; }
 										try
 										{
 											Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1842,7 +1852,7 @@ namespace MacMBoxExport
 										}
 										catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.197"); str = iCurConvertedEMailsPerFolder.ToString(); }
 										Constants.class1Obj.TwoTwo(ref tempLoc, DFP, curFolderList[iExpIndex], str, iCurConvertedEMailsPerFolder);
-										try { Constants.class1Obj.TwoThree(ref mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.198"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.199"); } }
+										try { Constants.class1Obj.TwoThree(ref mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.198"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.199"); } continue; }
 										try
 										{
 											Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1865,6 +1875,7 @@ namespace MacMBoxExport
 											String S = string.Format(ConstantsDll.TWELVE, ex);
 											LogDll.WriteErrorLog(" "+S+" in VC.1.201");
 											try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.202"); }
+											continue;
 										}
 										try { Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++; iTotConvertedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.203"); }
 									}
@@ -1880,7 +1891,7 @@ namespace MacMBoxExport
 											}
 											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.204"); str = iCurConvertedEMailsPerFolder.ToString(); }
 											Constants.class1Obj.Eight(ref tempLoc, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
-											try { Constants.class1Obj.Nine(mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.205"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.206"); } }
+											try { Constants.class1Obj.Nine(mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.205"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.206"); } continue; }
 											try
 											{
 												Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1906,7 +1917,7 @@ namespace MacMBoxExport
 												string dirPath = DFP;
 												Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 												string tempLoc = tempLoc1;
-												try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.210"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.211"); } }
+												try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.210"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.211"); } continue; }
 												try
 												{
 													Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1945,7 +1956,7 @@ namespace MacMBoxExport
 											File.AppendAllText(Constants.class1Obj.inputListFinCSVFolderInfo[iExpIndex], ConstantsDll.FOUR);
 											File.AppendAllText(Constants.class1Obj.inputListFinCSVFolderInfo[iExpIndex], strSaveData);
 										}
-										catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.216"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.217"); } }
+										catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.216"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.217"); } continue; }
 
 										try
 										{
@@ -1978,7 +1989,7 @@ namespace MacMBoxExport
 												mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
 												mailMessage.Save(temp_path1, Aspose.Email.SaveOptions.DefaultHtml);
 											}
-											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.220"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.221"); } }
+											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.220"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.221"); } continue; }
 											try
 											{
 												mapiMessage.DeliveryTime.ToString();
