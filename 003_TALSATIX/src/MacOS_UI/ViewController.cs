@@ -95,7 +95,7 @@ namespace MacMBoxExport
 								RefreshTab2();
 							});
 							var SubDir = ClientSource.ListSubFolders(item);
-							CheckSubFolder(item.DisplayName, Dir1, null, ClientSource, SubDir, 1, "");
+							CheckSubFolder(item.DisplayName, DirI, null, ClientSource, SubDir, 1, "");
 						}
 						catch (Exception ex) {
 						}
@@ -241,6 +241,7 @@ namespace MacMBoxExport
 												if (!string.IsNullOrEmpty(folderID.OdataNextLink))
 												{
 													try {
+														var prevFolderID = folderID;
 														folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersNextPage(result1.Id, folderID)).GetAwaiter().GetResult();
 														if (folderID == null && ConstantsDll.NetNotAvl) {
 															if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
@@ -248,7 +249,7 @@ namespace MacMBoxExport
 																	StopFlag = true;
 																} else
 																{
-																	folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersNextPage(result1.Id, folderID)).GetAwaiter().GetResult();
+																	folderID = Task.Run(() => Constants.class1Obj.GetMailFoldersNextPage(result1.Id, prevFolderID)).GetAwaiter().GetResult();
 																}
 															}
 														}
@@ -408,6 +409,7 @@ namespace MacMBoxExport
 													}
 													if (!string.IsNullOrEmpty(result2.OdataNextLink))
 													{
+														var prevResult2 = result2;
 														result2 = Task.Run(() => Constants.class1Obj.GetContactsFoldersRootNextPageAdmin(result2, result1.Id)).GetAwaiter().GetResult();
 														if (result2 == null && ConstantsDll.NetNotAvl) {
 															if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
@@ -415,7 +417,7 @@ namespace MacMBoxExport
 																	StopFlag = true;
 																} else
 																{
-																	result2 = Task.Run(() => Constants.class1Obj.GetContactsFoldersRootNextPageAdmin(result2, result1.Id)).GetAwaiter().GetResult();
+																	result2 = Task.Run(() => Constants.class1Obj.GetContactsFoldersRootNextPageAdmin(prevResult2, result1.Id)).GetAwaiter().GetResult();
 																}
 															}
 														}
@@ -546,6 +548,7 @@ namespace MacMBoxExport
 														}
 														if (!string.IsNullOrEmpty(calendarCollectionResponse.OdataNextLink))
 														{
+															var prevCalendarPage = calendarCollectionResponse;
 															calendarCollectionResponse = Task.Run(() => Constants.class1Obj.GetCalendarFoldersRootNextPageAdmin(calendarCollectionResponse, result1.Id)).GetAwaiter().GetResult();
 															if(calendarCollectionResponse == null && ConstantsDll.NetNotAvl) {
 																if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
@@ -553,7 +556,7 @@ namespace MacMBoxExport
 																		StopFlag = true;
 																	} else
 																	{
-																		calendarCollectionResponse = Task.Run(() => Constants.class1Obj.GetCalendarFoldersRootNextPageAdmin(calendarCollectionResponse, result1.Id)).GetAwaiter().GetResult();
+																		calendarCollectionResponse = Task.Run(() => Constants.class1Obj.GetCalendarFoldersRootNextPageAdmin(prevCalendarPage, result1.Id)).GetAwaiter().GetResult();
 																	}
 																}
 															}
@@ -568,7 +571,7 @@ namespace MacMBoxExport
 														BeginInvokeOnMainThread(new System.Action(() => {
 															RefreshTab2();
 														}));
-														return 0;
+														continue;
 													}
 												}
 											}
@@ -591,6 +594,7 @@ namespace MacMBoxExport
 						break;
 						#region NextPage usersSubInner
 						try {
+							var prevResult = result;
 							result = Task.Run(() => Constants.class1Obj.GetAllGraphAccountsAsync(result)).GetAwaiter().GetResult();
 							if (result == null && ConstantsDll.NetNotAvl) {
 								if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult()) {
@@ -598,7 +602,7 @@ namespace MacMBoxExport
 										StopFlag = true;
 									} else
 									{
-										result = Task.Run(() => Constants.class1Obj.GetAllGraphAccountsAsync(result)).GetAwaiter().GetResult();
+										result = Task.Run(() => Constants.class1Obj.GetAllGraphAccountsAsync(prevResult)).GetAwaiter().GetResult();
 									}
 								}
 							}
