@@ -407,6 +407,7 @@ namespace MacMBoxExport
     public class TableDelegate : NSTableViewDelegate
     {
         private const string CellIdentifier = "ProdCell";
+        private const string PasswordCellIdentifier = "ProdPassCell";
         private TableDataSource DataSource;
 
         public TableDelegate() { }
@@ -502,11 +503,11 @@ namespace MacMBoxExport
 
             if (tableColumn.Title == "Password")
             {
-                NSSecureTextField tf = tableView.MakeView(CellIdentifier, this) as NSSecureTextField;
+                NSSecureTextField tf = tableView.MakeView(PasswordCellIdentifier, this) as NSSecureTextField;
                 if (tf == null)
                 {
                     tf = new NSSecureTextField();
-                    tf.Identifier = CellIdentifier;
+                    tf.Identifier = PasswordCellIdentifier;
                     tf.BackgroundColor = NSColor.Clear; // For Dark mode 
                     tf.Bordered = false;
                     tf.Selectable = false;
