@@ -574,6 +574,7 @@ namespace MacMBoxExport
 
 
 
+                                                continue;
                                             }
                                             try
                                             {
@@ -747,6 +748,7 @@ namespace MacMBoxExport
                                                     string logchage231 = string.Format(ConstantsDll.TWELVE, exm7);
                                                     LogDll.WriteErrorLog(" " + logchage231 + " in VC.R.1.077");
                                                 }
+                                                continue;
                                             }
                                             try
                                             {
@@ -794,6 +796,7 @@ namespace MacMBoxExport
                                                     string logchage36 = string.Format(ConstantsDll.TWELVE, exm7);
                                                     LogDll.WriteErrorLog(" " + logchage36 + " in VC.R.1.081");
                                                 }
+                                                continue;
                                             }
                                             try
                                             {
@@ -859,6 +862,7 @@ namespace MacMBoxExport
                                                         string logchage40 = string.Format(ConstantsDll.TWELVE, exm7);
                                                         LogDll.WriteErrorLog(" " + logchage40 + " in VC.R.1.085");
                                                     }
+                                                    continue;
                                                 }
                                                 try
                                                 {
@@ -928,6 +932,7 @@ namespace MacMBoxExport
                                                             string logchage44 = string.Format(ConstantsDll.TWELVE, exm7);
                                                             LogDll.WriteErrorLog(" " + logchage44 + " in VC.R.1.089");
                                                         }
+                                                        continue;
                                                     }
                                                     #endregion
                                                     try
@@ -1015,6 +1020,7 @@ namespace MacMBoxExport
                                                     string logchage52 = string.Format(ConstantsDll.TWELVE, exm7);
                                                     LogDll.WriteErrorLog(" " + logchage52 + " in VC.R.1.095");
                                                 }
+                                                continue;
                                             }
                                             try
                                             {
@@ -1086,6 +1092,7 @@ namespace MacMBoxExport
                                                         string logchage56 = string.Format(ConstantsDll.TWELVE, exm7);
                                                         LogDll.WriteErrorLog(" " + logchage56 + " in VC.R.1.100");
                                                     }
+                                                    continue;
                                                 }
                                                 #endregion
                                                 #region 2.10.4.1.2.5.3
