@@ -296,7 +296,9 @@ namespace MacMBoxExport
 
 						if(bExtra == 1)
 						{
-							Constants.class1Obj.ExportedStatusList[iForIndex] = ConstantsDll.SEVENNINE;
+							Constants.class1Obj.ConvertedEMailsPerFolderCountList.Insert(iForIndex, 0);
+							Constants.class1Obj.FailedEMailsPerFolderCountList.Insert(iForIndex, 0);
+							Constants.class1Obj.ExportedStatusList.Insert(iForIndex, ConstantsDll.SEVENNINE);
 
 							LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
 							LogDll.WriteLog(ConstantsDll.FOURNINE);
@@ -1408,6 +1410,12 @@ namespace MacMBoxExport
 								break;
 							}
 
+							if (imapMessageInfoCollection == null)
+							{
+								iFlag1 = 2;
+								break;
+							}
+
 							foreach (Aspose.Email.Clients.Imap.ImapMessageInfo imapInfo in imapMessageInfoCollection)
 							{
 								try
@@ -1587,7 +1595,7 @@ namespace MacMBoxExport
 											}
 
 											if (iExportType == 13 || iExportType == 14 || iExportType == 15 || iExportType == 16 || iExportType == 17 || iExportType == 18
-								|| iExportType == 19 || iExportType == 23)
+								|| iExportType == 19 || iExportType == 23 || iExportType == 22 || iExportType == 26)
 											{
 												try
 												{
@@ -1642,7 +1650,7 @@ namespace MacMBoxExport
 																}
 																if (bTmpFlag)
 																{
-																	imapClientDest.AppendMessage(IMAPDestPath, msg);
+																	client.AppendMessage(folderInfo.Uri, msg);
 																	try
 																	{
 																		int iFirst = ++Constants.class1Obj.ConvertedEMailsPerFolderCountList[threadIndex];
