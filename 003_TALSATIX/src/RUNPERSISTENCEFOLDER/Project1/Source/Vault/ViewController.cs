@@ -267,7 +267,7 @@ namespace MacMBoxExport
 					num = 0;
 					int iMsgCounter = 0;
 					iFlag1 = 0;
-					int iMsgNo = iFirstMsgNo;
+					int iMsgNo = iFirstMsgNo - 1;
 					ConstantsDll.start = 1;
 					while (true)
 					{
@@ -332,6 +332,7 @@ namespace MacMBoxExport
 									}
 								}
 								iPageCount++;
+								iMsgNo++;
 								string messageId = messageElement.GetProperty("messageId").GetString();
 								string strOriginal = string.Empty;
 								Aspose.Email.MailMessage mailMessage = new Aspose.Email.MailMessage();
@@ -633,6 +634,7 @@ namespace MacMBoxExport
 															});
 														}
 													}
+													continue;
 												}
 												try
 												{
@@ -777,6 +779,7 @@ namespace MacMBoxExport
 														string message2 = string.Format(ConstantsDll.TWELVE, ex2);
 														LogDll.WriteErrorLog(" " + message2 + " in VC.1.077");
 													}
+													continue;
 												}
 												try
 												{
@@ -817,6 +820,7 @@ namespace MacMBoxExport
 														string message2 = string.Format(ConstantsDll.TWELVE, ex2);
 														LogDll.WriteErrorLog(" " + message2 + " in VC.1.081");
 													}
+													continue;
 												}
 												try
 												{
@@ -872,6 +876,7 @@ namespace MacMBoxExport
 															string message2 = string.Format(ConstantsDll.TWELVE, ex2);
 															LogDll.WriteErrorLog(" " + message2 + " in VC.1.085");
 														}
+														continue;
 													}
 													try
 													{
@@ -929,6 +934,7 @@ namespace MacMBoxExport
 																string message2 = string.Format(ConstantsDll.TWELVE, ex2);
 																LogDll.WriteErrorLog(" " + message2 + " in VC.1.089");
 															}
+															continue;
 														}
 														try
 														{
@@ -1002,6 +1008,7 @@ namespace MacMBoxExport
 														string message2 = string.Format(ConstantsDll.TWELVE, ex2);
 														LogDll.WriteErrorLog(" " + message2 + " in VC.1.095");
 													}
+													continue;
 												}
 												try
 												{
@@ -1061,6 +1068,7 @@ namespace MacMBoxExport
 															string message2 = string.Format(ConstantsDll.TWELVE, ex2);
 															LogDll.WriteErrorLog(" " + message2 + " in VC.1.100");
 														}
+														continue;
 													}
 													try
 													{
@@ -1786,7 +1794,7 @@ namespace MacMBoxExport
 																		}
 																		Microsoft.Graph.Models.FileAttachment attachment2 = iAttachment as Microsoft.Graph.Models.FileAttachment;
 																		string iAttName2 = Constants.class1Obj.GetAttName(attMapiMessage, mailMessage, attachment.Name, 0, iattNameIndex);
-																		Constants.class1Obj.ThreeTwoO(DFP, fStr, iAttName2, attachment2);
+																		bSizeMatch = Constants.class1Obj.ThreeTwoO(DFP, fStr, iAttName2, attachment2);
 																	}
 																}
 																if (bSizeMatch && bExtMatch)
@@ -1799,6 +1807,7 @@ namespace MacMBoxExport
 														{
 															break;
 														}
+														var prevValue = value;
 														value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
 														if (value == null && ConstantsDll.NetNotAvl)
 														{
@@ -1810,7 +1819,7 @@ namespace MacMBoxExport
 																}
 																else
 																{
-																	value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
+																	value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, prevValue)).GetAwaiter().GetResult();
 																}
 															}
 														}
@@ -2186,6 +2195,7 @@ namespace MacMBoxExport
 														{
 															break;
 														}
+														var prevValue = value;
 														value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
 														if (value == null && ConstantsDll.NetNotAvl)
 														{
@@ -2197,7 +2207,7 @@ namespace MacMBoxExport
 																}
 																else
 																{
-																	value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, value)).GetAwaiter().GetResult();
+																	value = Task.Run(() => Constants.class1Obj.GetAttachmentRef(messageId, prevValue)).GetAwaiter().GetResult();
 																}
 															}
 														}
