@@ -251,6 +251,10 @@ public partial class ViewController : NSViewController
 					{
 						backgroundWorker1.DoWork += new DoWorkEventHandler(Tab2_EWSLoginThread);
 					}
+					else
+					{
+						backgroundWorker1.DoWork += new DoWorkEventHandler(bkThreadTab4Next_DoWork_BatchModeDest);
+					}
 				}
 				else
 				{
