@@ -562,6 +562,7 @@ namespace MacMBoxExport
                         {
                             if (Constants.class1Obj.Two(strUri, ref folderInfo_Write) != 0)
                             {
+                                Constants.class1Obj.One(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
                                 iForIndex++;
                                 continue;
@@ -571,6 +572,7 @@ namespace MacMBoxExport
                         {
                             string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exCreateMessagingFolderPSTFile);
                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.012");
+                            Constants.class1Obj.One(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
                             iForIndex++;
                             continue;
@@ -585,6 +587,7 @@ namespace MacMBoxExport
                         {
                             if (Constants.class1Obj.Fifteen(ref writeStream, fName1, ref mboxrdStorageWriter) == 1)
                             {
+                                Constants.class1Obj.One(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
                                 iForIndex++;
                                 continue;
@@ -594,6 +597,7 @@ namespace MacMBoxExport
                         {
                             string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exCreateMBoxFormatFile);
                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.013");
+                            Constants.class1Obj.One(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
                             iForIndex++;
                             continue;
@@ -614,6 +618,7 @@ namespace MacMBoxExport
                     else if (iExportType == 8)
                     {
                         string tempSubDirPath = "";
+                        bool bTBSkipFolder = false;
 
                         try
                         {
@@ -662,7 +667,8 @@ namespace MacMBoxExport
                                                             }
                                                             iForIndex++;
                                                             iFileCountForDispaly++;
-                                                            continue;
+                                                            bTBSkipFolder = true;
+                                                            break;
                                                         }
                                                     }
                                                     catch (Exception exCreateMozillaTB)
@@ -676,7 +682,8 @@ namespace MacMBoxExport
                                                         }
                                                         iForIndex++;
                                                         iFileCountForDispaly++;
-                                                        continue;
+                                                        bTBSkipFolder = true;
+                                                        break;
                                                     }
                                                 }
                                                 else
@@ -691,6 +698,8 @@ namespace MacMBoxExport
                                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.018");
                                             iForIndex++;
                                             iFileCountForDispaly++;
+                                            bTBSkipFolder = true;
+                                            break;
                                         }
                                     }
                                 }
@@ -700,8 +709,15 @@ namespace MacMBoxExport
                         {
                             string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exCreateMozillaPath);
                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.019");
+                            Constants.class1Obj.One(iForIndex, iExportType);
                             iForIndex++;
                             iFileCountForDispaly++;
+                            continue;
+                        }
+
+                        if (bTBSkipFolder)
+                        {
+                            Constants.class1Obj.One(iForIndex - 1, iExportType);
                             continue;
                         }
                     }
@@ -2368,6 +2384,8 @@ namespace MacMBoxExport
 													}
                                                 }
                                             }
+
+                                            continue;
                                         }
 
                                         try
@@ -2429,6 +2447,8 @@ namespace MacMBoxExport
                                                 string strErrorLogText2 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvert);
                                                 LogDll.WriteErrorLog(" " + strErrorLogText2 + " in VC.1.195");
                                             }
+
+                                            continue;
                                         }
 
                                         try
@@ -2488,6 +2508,8 @@ namespace MacMBoxExport
                                                 string strErrorLogText2 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvert);
                                                 LogDll.WriteErrorLog(" " + strErrorLogText2 + " in VC.1.199");
                                             }
+
+                                            continue;
                                         }
 
                                         try
@@ -2531,6 +2553,8 @@ namespace MacMBoxExport
                                                 string strErrorLogText2 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvertE);
                                                 LogDll.WriteErrorLog(" " + strErrorLogText2 + " in VC.1.202");
                                             }
+
+                                            continue;
                                         }
 
                                         try
@@ -2592,6 +2616,8 @@ namespace MacMBoxExport
                                                     string strErrorLogText2 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvert);
                                                     LogDll.WriteErrorLog(" " + strErrorLogText2 + " in VC.1.206");
                                                 }
+
+                                                continue;
                                             }
 
                                             try
@@ -2657,6 +2683,8 @@ namespace MacMBoxExport
                                                         string strErrorLogText2 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvert);
                                                         LogDll.WriteErrorLog(" " + strErrorLogText2 + " in VC.1.211");
                                                     }
+
+                                                    continue;
                                                 }
 
                                                 try
@@ -2737,6 +2765,8 @@ namespace MacMBoxExport
                                                 string strErrorLogText2 = string.Format(ConstantsDll.TWELVE, exMarkFailedToConvert);
                                                 LogDll.WriteErrorLog(" " + strErrorLogText2 + " in VC.1.217");
                                             }
+
+                                            continue;
                                         }
 
                                         try
@@ -2804,6 +2834,8 @@ namespace MacMBoxExport
                                                     LogDll.WriteErrorLog(
                                                         " " + strErrorLogText2 + " in VC.1.221");
                                                 }
+
+                                                continue;
                                             }
 
                                             try
@@ -3342,7 +3374,7 @@ namespace MacMBoxExport
 
                                                         if (bFilter8 & attFlag & attFlag1)
                                                         {
-                                                            Constants.class1Obj.ThreeTwo(DFP, strUri, tempStr333, mapiAttachment1);
+                                                            attFlag = Constants.class1Obj.ThreeTwo(DFP, strUri, tempStr333, mapiAttachment1);
                                                         }
                                                     }
 
