@@ -264,6 +264,7 @@ namespace MacMBoxExport
 					}
 					catch (Exception ex2)
 					{
+						LogDll.WriteErrorLog("Exception Calendar: " + ex2.Message);
 						Console.WriteLine(ex2.Message);
 					}
 				}
@@ -432,7 +433,10 @@ namespace MacMBoxExport
 									{
 										id = id.Substring(0, id.IndexOf(':'));
 									}
-									System.IO.File.WriteAllText(parentFol + "/" + id + ".json", JsonSerializer.Serialize(value));
+									System.IO.File.WriteAllText(parentFol + "/" + id + ".json", JsonSerializer.Serialize(value, new JsonSerializerOptions
+									{
+										ReferenceHandler = ReferenceHandler.IgnoreCycles
+									}));
 								}
 							}
 							await Task.Delay(2000);
@@ -441,6 +445,7 @@ namespace MacMBoxExport
 					}
 					catch (Exception ex2)
 					{
+						LogDll.WriteErrorLog("Exception Calendar: " + ex2.Message);
 						Console.WriteLine(ex2.Message);
 					}
 				}
@@ -502,9 +507,10 @@ namespace MacMBoxExport
 										break;
 									}
 									ConstantsDll.countdisplay++;
-									textFieldProcessCount.StringValue = ConstantsDll.countdisplay.ToString();
+									InvokeOnMainThread(() => textFieldProcessCount.StringValue = ConstantsDll.countdisplay.ToString());
 									LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
-									btnImportExportViewController.Title = "Migrate";
+									InvokeOnMainThread(() => btnImportExportViewController.Title = "Migrate");
+									break;
 								}
 							}
 							if (leaf[i].HasChildren)
@@ -542,7 +548,7 @@ namespace MacMBoxExport
 										destinationFolderNew = destinationFolderNew.Replace("/", "\\");
 										destinationFolderNew = destinationFolderNew.Replace("Office356Email_", "");
 										MailBee.Global mg = new MailBee.Global();
-										SubFolderRecursion(folders.First(new Func<Microsoft.Graph.Models.MailFolder, bool>((v) => v.Id == leaf[i].MailFolder.Id)), destinationFolderNew, destinationFolderNew, mg);
+										SubFolderRecursion(new Microsoft.Graph.Models.MailFolder { Id = leaf[i].FItemID }, destinationFolderNew, destinationFolderNew, mg);
 										LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
 									}
 									catch (Exception ex)
@@ -553,9 +559,9 @@ namespace MacMBoxExport
 											break;
 										}
 										ConstantsDll.countdisplay++;
-										textFieldProcessCount.StringValue = ConstantsDll.countdisplay.ToString();
+										InvokeOnMainThread(() => textFieldProcessCount.StringValue = ConstantsDll.countdisplay.ToString());
 										LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
-										btnImportExportViewController.Title = "Migrate";
+										InvokeOnMainThread(() => btnImportExportViewController.Title = "Migrate");
 									}
 									break;
 								}
@@ -564,7 +570,7 @@ namespace MacMBoxExport
 						catch (Exception ex2)
 						{
 							LogDll.WriteErrorLog(" " + ex2.Message + " in FUM.onItemPickerButtonPressed3");
-							textFieldProcessCount.StringValue = (10 + ConstantsDll.countdisplay).ToString();
+							InvokeOnMainThread(() => textFieldProcessCount.StringValue = (10 + ConstantsDll.countdisplay).ToString());
 							ConstantsDll.countdisplay += 2;
 							LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
 						}
@@ -572,19 +578,22 @@ namespace MacMBoxExport
 					try
 					{
                        
-						Tab4Table.ReloadData();
+						InvokeOnMainThread(() => Tab4Table.ReloadData());
                         ConstantsDll.flag_all_is_done = true;
-						if (radioFolderMigration.State == NSCellStateValue.On)
+						InvokeOnMainThread(() =>
 						{
-							OutlineViewTab2.SetNeedsDisplay();
-						}
-						btnBrowse.Enabled = true;
-						btnImportExportViewController.Title = "Migrate";
+							if (radioFolderMigration.State == NSCellStateValue.On)
+							{
+								OutlineViewTab2.SetNeedsDisplay();
+							}
+							btnBrowse.Enabled = true;
+							btnImportExportViewController.Title = "Migrate";
+						});
 					}
 					catch (Exception ex3)
 					{
 						LogDll.WriteErrorLog(" " + ex3.Message + " in FUM.onItemPickerButtonPressed5 - Complete");
-						textFieldProcessCount.StringValue = (10 + ConstantsDll.countdisplay).ToString();
+						InvokeOnMainThread(() => textFieldProcessCount.StringValue = (10 + ConstantsDll.countdisplay).ToString());
 						ConstantsDll.countdisplay += 2;
 						LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
 					}
@@ -593,7 +602,7 @@ namespace MacMBoxExport
 				{
 					LogDll.WriteErrorLog(" " + ex4.Message + " in FUM.onItemPickerButtonPressed outer");
 					ConstantsDll.countdisplay++;
-					textFieldProcessCount.StringValue = ConstantsDll.countdisplay.ToString();
+					InvokeOnMainThread(() => textFieldProcessCount.StringValue = ConstantsDll.countdisplay.ToString());
 					LogDll.AddEntryToInfoFile(sScanInfoStr, 1);
 					LogDll.AddEntryToInfoFile(ConstantsDll.source + "| Export Failed", 2);
 				}
@@ -647,7 +656,7 @@ namespace MacMBoxExport
 						while (k < nodelist2.Count)
 						{
 							Console.WriteLine(k);
-							string DestDirectory = parentFol + "\\Mailbox";
+							string DestDirectory = parentFol + "/Mailbox";
 							match = new Regex("[^a-zA-Z0-9_~-]+").Match(nodelist2[k].Name);
 							if (!match.Success)
 							{
@@ -659,12 +668,12 @@ namespace MacMBoxExport
 								{
 									lowerInvariant = nodelist2[k].Name.ToLowerInvariant();
 								}
-								DestDirectory = parentFol + "\\Mailbox\\" + lowerInvariant;
+								DestDirectory = parentFol + "/Mailbox/" + lowerInvariant;
 							}
 							try
 							{
-								Directory.CreateDirectory(DestDirectory + "\\Mail");
-								Console.WriteLine(Directory.Exists(DestDirectory + "Mail"));
+								Directory.CreateDirectory(DestDirectory + "/Mail");
+								Console.WriteLine(Directory.Exists(DestDirectory + "/Mail"));
 							}
 							catch (Exception ex)
 							{
@@ -683,7 +692,7 @@ namespace MacMBoxExport
 						}
 						Console.WriteLine("While loop X2");
 						Console.WriteLine("Last X2");
-						Directory.CreateDirectory(parentFol + "\\Settings");
+						Directory.CreateDirectory(parentFol + "/Settings");
 						string Delimiter = enteredNC.UserName.Substring(enteredNC.UserName.Length - 4);
 						string sourceFilePath = ConfigClass1.AppPath + "/Mail_Data/fix.txt";
 						string destinationFilePath = parentFol + "/Settings/Mailbox.txt";
