@@ -104,7 +104,8 @@ namespace MacMBoxExport
                         break;
                     try
                     {
-                        folderID = Tasks.Task.Run(async () => await Constants.class1Obj.GetMailFolsersRootNextPage(folderID)).GetAwaiter().GetResult();
+                        Microsoft.Graph.Models.MailFolderCollectionResponse prevFolderPage = folderID;
+                        folderID = Tasks.Task.Run(async () => await Constants.class1Obj.GetMailFolsersRootNextPage(prevFolderPage)).GetAwaiter().GetResult();
                         if (folderID == null && ConstantsDll.NetNotAvl)
                         {
                             if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -112,7 +113,7 @@ namespace MacMBoxExport
                                 if (NetNotAvlRes == 2)
                                     StopFlag = true;
                                 else
-                                    folderID = Tasks.Task.Run(async () => await Constants.class1Obj.GetMailFolsersRootNextPage(folderID)).GetAwaiter().GetResult();
+                                    folderID = Tasks.Task.Run(async () => await Constants.class1Obj.GetMailFolsersRootNextPage(prevFolderPage)).GetAwaiter().GetResult();
                             }
                         }
                         if (folderID == null)
@@ -122,6 +123,7 @@ namespace MacMBoxExport
                     {
                         string str1 = string.Format(ConstantsDll.TWELVE, ex);
                         LogDll.WriteErrorLog(" " + str1 + " in VC.FDFT2TO.007");
+                        break;
                     }
                 }
             }
@@ -287,7 +289,8 @@ namespace MacMBoxExport
                         }
                         if (string.IsNullOrEmpty(contactFolderCollectionResponse.OdataNextLink))
                             break;
-                        contactFolderCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetContactsFoldersRootNextPage(contactFolderCollectionResponse)).GetAwaiter().GetResult();
+                        Microsoft.Graph.Models.ContactFolderCollectionResponse prevContactFolderPage = contactFolderCollectionResponse;
+                        contactFolderCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetContactsFoldersRootNextPage(prevContactFolderPage)).GetAwaiter().GetResult();
                         if (contactFolderCollectionResponse == null && ConstantsDll.NetNotAvl)
                         {
                             if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -295,7 +298,7 @@ namespace MacMBoxExport
                                 if (NetNotAvlRes == 2)
                                     StopFlag = true;
                                 else
-                                    contactFolderCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetContactsFoldersRootNextPage(contactFolderCollectionResponse)).GetAwaiter().GetResult();
+                                    contactFolderCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetContactsFoldersRootNextPage(prevContactFolderPage)).GetAwaiter().GetResult();
                             }
                         }
                         if (contactFolderCollectionResponse == null)
@@ -429,7 +432,8 @@ namespace MacMBoxExport
                         }
                         if (string.IsNullOrEmpty(calendarCollectionResponse.OdataNextLink))
                             break;
-                        calendarCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetCalendarFoldersRootNextPage(calendarCollectionResponse)).GetAwaiter().GetResult();
+                        Microsoft.Graph.Models.CalendarCollectionResponse prevCalendarPage = calendarCollectionResponse;
+                        calendarCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetCalendarFoldersRootNextPage(prevCalendarPage)).GetAwaiter().GetResult();
                         if (calendarCollectionResponse == null && ConstantsDll.NetNotAvl)
                         {
                             if (RetryUntilNetworkRestoredAsync().GetAwaiter().GetResult())
@@ -437,7 +441,7 @@ namespace MacMBoxExport
                                 if (NetNotAvlRes == 2)
                                     StopFlag = true;
                                 else
-                                    calendarCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetCalendarFoldersRootNextPage(calendarCollectionResponse)).GetAwaiter().GetResult();
+                                    calendarCollectionResponse = Tasks.Task.Run(async () => await Constants.class1Obj.GetCalendarFoldersRootNextPage(prevCalendarPage)).GetAwaiter().GetResult();
                             }
                         }
                         if (calendarCollectionResponse == null)
