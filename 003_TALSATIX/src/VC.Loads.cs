@@ -519,6 +519,9 @@ namespace MacMBoxExport
                             {
                                 System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
                                 worker.DoWork += new System.ComponentModel.DoWorkEventHandler(AdminCSVThread);
+                                worker.RunWorkerCompleted += (s, e) => {
+                                    iAdminCSVButtonClickFlag = ConstantsDll.ZEDL;
+                                };
                                 worker.RunWorkerAsync();
                             }
                             else
@@ -532,7 +535,6 @@ namespace MacMBoxExport
                                     Tab2UIStatusUpdatePostOLMScan();
                                 });
                             }
-                            iAdminCSVButtonClickFlag = ConstantsDll.ZEDL;
                         }
                     }
                     else
