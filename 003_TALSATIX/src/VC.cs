@@ -440,6 +440,7 @@ namespace MacMBoxExport
 						}
 						catch
 						{
+							throw;
 						}
 					}
 					catch (Exception ex)
@@ -492,6 +493,7 @@ namespace MacMBoxExport
 						}
 						catch
 						{
+							throw;
 						}
 					}
 					catch (Exception ex)
