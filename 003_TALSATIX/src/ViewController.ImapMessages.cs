@@ -268,11 +268,11 @@ namespace MacMBoxExport
                     continue;
                 }
                 bool saved = (iExportType == 27 || bFilter8) && c.ThreeTwo(DFP, name, iExportType == 27 ? c.GetAttName(mapi, am, file, 0, iattNameIndex) : file, att);
-                if (iExportType == 24)
+                if (iExportType == 24 && (!bFilter8 || saved))
                 {
                     taken.Add(file);
                 }
-                if (iExportType == 24 || saved)
+                if ((iExportType == 24 && !bFilter8) || saved)
                 {
                     c.DeletedAttPerFolderCountList[index]++;
                     iTotAttDeletedCount++;
