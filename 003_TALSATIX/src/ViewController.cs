@@ -97,6 +97,7 @@ namespace MacMBoxExport
                 {
                     return 1;
                 }
+                return 1;
             } // catch  
             return ConstantsDll.ZEDL;
         } // Tab2EWS_Login End   
