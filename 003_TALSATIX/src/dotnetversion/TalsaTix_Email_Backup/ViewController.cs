@@ -78,7 +78,7 @@ namespace MacMBoxExport
                             }
                             for (int i = comparerel; i < subFolderArr.Length; i++)
                             {
-                                strsubdir1 = strsubdir1 + MailBeeDelimeter + subFolderArr[i];
+                                strsubdir1 = (i == (int)ConstantsDll.ZEDL) ? subFolderArr[i] : strsubdir1 + MailBeeDelimeter + subFolderArr[i];
                                 try
                                 {
                                     String strsubdir2 = strsubdir1;
@@ -158,7 +158,7 @@ namespace MacMBoxExport
                             }
                         }
 
-                        BeginInvokeOnMainThread(delegate {
+                        InvokeOnMainThread(delegate {
 
                         RefreshTab2();
                         });
@@ -254,7 +254,7 @@ namespace MacMBoxExport
                             }
                             for (int i = comparerel; i < subFolderArr.Length; i++)
                             {
-                                strsubdir1 = strsubdir1 + imapClient.Delimiter + subFolderArr[i];
+                                strsubdir1 = (i == (int)ConstantsDll.ZEDL) ? subFolderArr[i] : strsubdir1 + imapClient.Delimiter + subFolderArr[i];
                                 try
                                 {
                                     String strsubdir2 = strsubdir1;
@@ -335,7 +335,7 @@ namespace MacMBoxExport
                             }
                         }
 
-                        BeginInvokeOnMainThread(delegate {
+                        InvokeOnMainThread(delegate {
 
                         RefreshTab2();
                         });
