@@ -648,6 +648,7 @@ namespace MacMBoxExport
 
 									try {
 										if (Constants.inputListFinFID [iForIndex] == "0") {
+											var prevContactsRoot = messages1;
 											messages1 = Task.Run (() => Constants.class1Obj.GetContactsFromRootNextPage (messages1)).GetAwaiter ().GetResult ();
 											if (messages1 == null) {
 												if (ConstantsDll.NetNotAvl) {
@@ -656,7 +657,7 @@ namespace MacMBoxExport
 														{
 															StopFlag = true;
 														} else {
-															messages1 = Task.Run (() => Constants.class1Obj.GetContactsFromRootNextPage (messages1)).GetAwaiter ().GetResult ();
+															messages1 = Task.Run (() => Constants.class1Obj.GetContactsFromRootNextPage (prevContactsRoot)).GetAwaiter ().GetResult ();
 														}
 													}
 												}
@@ -665,6 +666,7 @@ namespace MacMBoxExport
 												break;
 											}
 										} else {
+											var prevContactsFolder = messages1;
 											messages1 = Task.Run (() => Constants.class1Obj.GetContactsFromFoldersNextPage (messages1, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
 											if (messages1 == null) {
 												if (ConstantsDll.NetNotAvl) {
@@ -673,7 +675,7 @@ namespace MacMBoxExport
 														{
 															StopFlag = true;
 														} else {
-															messages1 = Task.Run (() => Constants.class1Obj.GetContactsFromFoldersNextPage (messages1, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
+															messages1 = Task.Run (() => Constants.class1Obj.GetContactsFromFoldersNextPage (prevContactsFolder, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
 														}
 													}
 												}
@@ -820,6 +822,7 @@ namespace MacMBoxExport
 									}
 
 									try {
+										var prevEvents = messages1;
 										messages1 = Task.Run (() => Constants.class1Obj.CalendarFoldersNextPageAsync (Constants.inputListFinFID [iForIndex], messages1)).GetAwaiter ().GetResult ();
 										if (messages1 == null) {
 											if (ConstantsDll.NetNotAvl) {
@@ -828,7 +831,7 @@ namespace MacMBoxExport
 													{
 														StopFlag = true;
 													} else {
-														messages1 = Task.Run (() => Constants.class1Obj.CalendarFoldersNextPageAsync (Constants.inputListFinFID [iForIndex], messages1)).GetAwaiter ().GetResult ();
+														messages1 = Task.Run (() => Constants.class1Obj.CalendarFoldersNextPageAsync (Constants.inputListFinFID [iForIndex], prevEvents)).GetAwaiter ().GetResult ();
 													}
 												}
 											}
@@ -950,7 +953,6 @@ namespace MacMBoxExport
 										continue;
 									}
 
-									string contentS;
 									Stream dataStream;
 									Aspose.Email.MailMessage mailMessage;					
 									Aspose.Email.Mapi.MapiMessage mapiMessage;
@@ -985,10 +987,11 @@ namespace MacMBoxExport
 										continue;
 									}
 
-									contentS = new System.IO.StreamReader(streamContent).ReadToEnd();
+									MemoryStream rawMsgStream = new MemoryStream();
+									streamContent.CopyTo(rawMsgStream);
 
-									if (contentS != null) {
-										dataStream = new MemoryStream(Encoding.UTF8.GetBytes(contentS));
+									if (rawMsgStream != null) {
+										dataStream = new MemoryStream(rawMsgStream.ToArray());
 
 										mailMessage = new Aspose.Email.MailMessage ();
 										try {
@@ -1437,6 +1440,7 @@ namespace MacMBoxExport
 								}
 
 								try {
+									var prevMessages = messages;
 									messages = Task.Run (() => Constants.class1Obj.GetMailFromFoldersNextPage (messages, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
 									if (messages == null) {
 										if (ConstantsDll.NetNotAvl) {
@@ -1445,7 +1449,7 @@ namespace MacMBoxExport
 												{
 													StopFlag = true;
 												} else {
-													messages = Task.Run (() => Constants.class1Obj.GetMailFromFoldersNextPage (messages, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
+													messages = Task.Run (() => Constants.class1Obj.GetMailFromFoldersNextPage (prevMessages, Constants.inputListFinFID [iForIndex])).GetAwaiter ().GetResult ();
 												}
 											}
 										}
