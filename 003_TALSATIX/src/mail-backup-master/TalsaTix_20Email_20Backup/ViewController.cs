@@ -356,7 +356,7 @@ namespace MacMBoxExport
                                             dir = ConstantsDll.EIGHT;
                                             folderInfox = ClientSource.GetFolderInfo(dir);
                                             exchangeFolderInfoCollectionx1 = ClientSource.ListSubFolders(folderInfox);
-                                            treeNodesRootx = nodeTree;
+                                            treeNodesRootx = treeNodesRoot1x;
                                             PpIdx1 = 102;
                                             Pidx1 = 0;
                                             int iCount = 0;
@@ -368,7 +368,7 @@ namespace MacMBoxExport
                                                     iCount++;
                                                     if (iCount == 1)
                                                     {
-                                                        temp1x = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpIdx1, Pidx1, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, 2, ConstantsDll.TENTWOSIX, "", "", 0, "", "");
+                                                        temp1x = new Node(ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, ConstantsDll.TENTWOSIX, PpIdx1, Pidx1, ConstantsDll.ONE, ConstantsDll.ZEDL, ConstantsDll.ZEDL, 2, ConstantsDll.TENTWOSIX, emailRoot, "", 0, "", "");
 
                                                         temp1x.State = 2;
                                                         temp1x.Parent = treeNodesRootx;
@@ -380,7 +380,7 @@ namespace MacMBoxExport
                                                     }
                                                     treeNodesRootx2 = temp1x;
                                                     int iChildCount = ConstantsDll.ZEDL;
-                                                    treeNodesRootx2 = new Node(itemx.DisplayName + ConstantsDll.TENTWONINE + itemx.TotalCount + ConstantsDll.TENTWOEIGHT, itemx.DisplayName, itemx.DisplayName, PpIdx1, Pidx1, ConstantsDll.ONE, iChildCount, itemx.TotalCount, ConstantsDll.ONE, itemx.DisplayName, "", "", 0, "", "");
+                                                    treeNodesRootx2 = new Node(itemx.DisplayName + ConstantsDll.TENTWONINE + itemx.TotalCount + ConstantsDll.TENTWOEIGHT, itemx.DisplayName, itemx.DisplayName, PpIdx1, Pidx1, ConstantsDll.ONE, iChildCount, itemx.TotalCount, ConstantsDll.ONE, itemx.DisplayName, emailRoot, "", 0, "", "");
 
                                                     if ((treeNodesRootx2 == null))
                                                     {
@@ -404,7 +404,7 @@ namespace MacMBoxExport
                                                         RefreshTab2();
                                                     });
                                                     Aspose.Email.Clients.Exchange.ExchangeFolderInfoCollection folderInfoCollectionx = ClientSource.ListSubFolders(itemx);
-                                                    CheckSubFolder(itemx.DisplayName, temp1x, null, ClientSource, folderInfoCollectionx, ConstantsDll.ONE, "");
+                                                    CheckSubFolder(itemx.DisplayName, temp1x, null, ClientSource, folderInfoCollectionx, ConstantsDll.ONE, emailRoot);
                                                 }
                                                 catch
                                                 {
