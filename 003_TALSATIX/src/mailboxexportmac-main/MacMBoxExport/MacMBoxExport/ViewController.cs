@@ -264,8 +264,12 @@ namespace MacMBoxExport
             {
                 Aspose.Email.Mime.ContentType type = new Aspose.Email.Mime.ContentType();
                 type.MediaType = microsoft.ContentType;
-                Aspose.Email.Attachment asposeAttachment = new Aspose.Email.Attachment(microsoft.Name, microsoft.ContentType);
-                mailMessage.AddAttachment(asposeAttachment);
+                type.Name = microsoft.Name;
+                if (microsoft is Microsoft.Graph.Models.FileAttachment fileAttachment && fileAttachment.ContentBytes != null)
+                {
+                    Aspose.Email.Attachment asposeAttachment = new Aspose.Email.Attachment(new MemoryStream(fileAttachment.ContentBytes), type);
+                    mailMessage.AddAttachment(asposeAttachment);
+                }
             }
             return true;
         }
