@@ -387,6 +387,7 @@ namespace MacMBoxExport
 
 							if (iVal == 4)
 							{
+								Constants.class1Obj.One(iForIndex, iExportType);
 								SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
 								iForIndex++;
 								continue;
@@ -396,6 +397,7 @@ namespace MacMBoxExport
 						{
 							string tstr001 = string.Format(TWELVE, ex);
 							LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.012");
+							Constants.class1Obj.One(iForIndex, iExportType);
 							SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
 							iForIndex++;
 							continue;
@@ -411,6 +413,7 @@ namespace MacMBoxExport
 						{
 							if (Constants.class1Obj.Fifteen(ref writeStream, DestFilePath, ref mboxrdStorageWriter) == 1)
 							{
+								Constants.class1Obj.One(iForIndex, iExportType);
 								SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
 								iForIndex++;
 								continue;
@@ -420,6 +423,7 @@ namespace MacMBoxExport
 						{
 							string tstr001 = string.Format(TWELVE, ex);
 							LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.013");
+							Constants.class1Obj.One(iForIndex, iExportType);
 							SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
 							iForIndex++;
 							continue;
@@ -442,6 +446,7 @@ namespace MacMBoxExport
 					if (iExportType == 8)
 					{
 						string TempDir = "";
+						bool bSkipTBFolder = false;
 
 						try
 						{
@@ -486,7 +491,8 @@ namespace MacMBoxExport
 															iForIndex++;
 															iFileCountForDispaly++;
 
-															continue;
+															bSkipTBFolder = true;
+															break;
 														}
 													}
 													catch (Exception ex)
@@ -496,7 +502,8 @@ namespace MacMBoxExport
 														if (mboxrdStorageWriterTB != null) mboxrdStorageWriterTB.Dispose();
 														iForIndex++;
 														iFileCountForDispaly++;
-														continue;
+														bSkipTBFolder = true;
+														break;
 													}
 												}
 												else
@@ -512,6 +519,8 @@ namespace MacMBoxExport
 											LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.018");
 											iForIndex++;
 											iFileCountForDispaly++;
+											bSkipTBFolder = true;
+											break;
 										}
 									}
 								}
@@ -521,8 +530,14 @@ namespace MacMBoxExport
 						{
 							string tstr001 = string.Format(TWELVE, ex);
 							LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.019");
+							Constants.class1Obj.One(iForIndex, iExportType);
 							iForIndex++;
 							iFileCountForDispaly++;
+							continue;
+						}
+						if (bSkipTBFolder)
+						{
+							Constants.class1Obj.One(iForIndex - 1, iExportType);
 							continue;
 						}
 					}
@@ -1875,6 +1890,7 @@ namespace MacMBoxExport
 									{
 										if (Constants.inputListFinFID[iForIndex] == "0")
 										{
+											var prevContResp = contResp;
 											contResp = Task.Run(() => Constants.class1Obj.GetContactsFromRootNextPage(contResp)).GetAwaiter().GetResult();
 											if (contResp == null && ConstantsDll.NetNotAvl)
 											{
@@ -1887,7 +1903,7 @@ namespace MacMBoxExport
 													}
 													else
 													{
-														contResp = Task.Run(() => Constants.class1Obj.GetContactsFromRootNextPage(contResp)).GetAwaiter().GetResult();
+														contResp = Task.Run(() => Constants.class1Obj.GetContactsFromRootNextPage(prevContResp)).GetAwaiter().GetResult();
 													}
 												}
 											}
@@ -1898,6 +1914,7 @@ namespace MacMBoxExport
 										}
 										else
 										{
+											var prevContResp = contResp;
 											contResp = Task.Run(() => Constants.class1Obj.GetContactsFromFoldersNextPage(contResp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
 											if (contResp == null && ConstantsDll.NetNotAvl)
 											{
@@ -1910,7 +1927,7 @@ namespace MacMBoxExport
 													}
 													else
 													{
-														contResp = Task.Run(() => Constants.class1Obj.GetContactsFromFoldersNextPage(contResp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
+														contResp = Task.Run(() => Constants.class1Obj.GetContactsFromFoldersNextPage(prevContResp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
 													}
 												}
 											}
@@ -2210,6 +2227,7 @@ namespace MacMBoxExport
 
 									try
 									{
+										var prevCalResp = calResp;
 										calResp = Task.Run(() => Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[iForIndex], calResp)).GetAwaiter().GetResult();
 										if (calResp == null && ConstantsDll.NetNotAvl)
 										{
@@ -2222,7 +2240,7 @@ namespace MacMBoxExport
 												}
 												else
 												{
-													calResp = Task.Run(() => Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[iForIndex], calResp)).GetAwaiter().GetResult();
+													calResp = Task.Run(() => Constants.class1Obj.CalendarFoldersNextPageAsync(Constants.inputListFinFID[iForIndex], prevCalResp)).GetAwaiter().GetResult();
 												}
 											}
 										}
@@ -2398,12 +2416,12 @@ namespace MacMBoxExport
 										continue;
 									}
 
-									string streamContents = (new StreamReader(cStream)).ReadToEnd();
+									System.IO.MemoryStream rawMsgStream = new System.IO.MemoryStream();
+									cStream.CopyTo(rawMsgStream);
+									byte[] bData = rawMsgStream.ToArray();
 
-									if (streamContents == null)
+									if (bData == null)
 										continue;
-
-									byte[] bData = System.Text.Encoding.UTF8.GetBytes(streamContents);
 
 									System.IO.Stream msgStream = new System.IO.MemoryStream(bData);
 
@@ -2713,6 +2731,7 @@ namespace MacMBoxExport
 																});
 															}
 														}
+														continue;
 													}
 
 													try
@@ -2870,6 +2889,7 @@ namespace MacMBoxExport
 															string tstr001L = string.Format(TWELVE, ex1);
 															LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.077");
 														}
+														continue;
 													}
 
 													try
@@ -2913,6 +2933,7 @@ namespace MacMBoxExport
 															string tstr001L = string.Format(TWELVE, ex1);
 															LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.081");
 														}
+														continue;
 													}
 
 													try
@@ -2971,6 +2992,7 @@ namespace MacMBoxExport
 																string tstr001L = string.Format(TWELVE, ex1);
 																LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.085");
 															}
+															continue;
 														}
 
 														try
@@ -3033,6 +3055,7 @@ namespace MacMBoxExport
 																	string tstr001L = string.Format(TWELVE, ex1);
 																	LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.089");
 																}
+																continue;
 															}
 
 															try
@@ -3112,6 +3135,7 @@ namespace MacMBoxExport
 															string tstr001L = string.Format(TWELVE, ex1);
 															LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.095");
 														}
+														continue;
 													}
 
 													try
@@ -3176,6 +3200,7 @@ namespace MacMBoxExport
 																string tstr001L = string.Format(TWELVE, ex1);
 																LogDll.WriteErrorLog(" " + tstr001L + " in VC.1.100");
 															}
+															continue;
 														}
 
 														string strMsgDate = string.Empty;
@@ -3967,7 +3992,7 @@ namespace MacMBoxExport
 
 																			Microsoft.Graph.Models.FileAttachment att3 = att2 as Microsoft.Graph.Models.FileAttachment;
 																			string attname = Constants.class1Obj.GetAttName(oMapiMsg, objMM, att.Name, 0, iattNameIndex);
-																			Constants.class1Obj.ThreeTwoO(DFP, sForDestrootFile, attname, att3);
+																			bAttFilterSize = Constants.class1Obj.ThreeTwoO(DFP, sForDestrootFile, attname, att3);
 																		}
 																	}
 
@@ -3983,6 +4008,7 @@ namespace MacMBoxExport
 																break;
 															}
 
+															var prevAttResp = attResp;
 															attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
 															if (attResp == null && ConstantsDll.NetNotAvl)
 															{
@@ -3995,7 +4021,7 @@ namespace MacMBoxExport
 																	}
 																	else
 																	{
-																		attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
+																		attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, prevAttResp)).GetAwaiter().GetResult();
 																	}
 																}
 															}
@@ -4366,6 +4392,7 @@ namespace MacMBoxExport
 																break;
 															}
 
+															var prevAttResp = attResp;
 															attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
 															if (attResp == null && ConstantsDll.NetNotAvl)
 															{
@@ -4378,7 +4405,7 @@ namespace MacMBoxExport
 																	}
 																	else
 																	{
-																		attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, attResp)).GetAwaiter().GetResult();
+																		attResp = Task.Run(() => Constants.class1Obj.GetAttachmentRef(mess.Id, prevAttResp)).GetAwaiter().GetResult();
 																	}
 																}
 															}
@@ -4490,6 +4517,7 @@ namespace MacMBoxExport
 
 								try
 								{
+									var prevMkresp = mkresp;
 									mkresp = Task.Run(() => Constants.class1Obj.GetMailFromFoldersNextPage(mkresp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
 									if (mkresp == null && ConstantsDll.NetNotAvl)
 									{
@@ -4502,7 +4530,7 @@ namespace MacMBoxExport
 											}
 											else
 											{
-												mkresp = Task.Run(() => Constants.class1Obj.GetMailFromFoldersNextPage(mkresp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
+												mkresp = Task.Run(() => Constants.class1Obj.GetMailFromFoldersNextPage(prevMkresp, Constants.inputListFinFID[iForIndex])).GetAwaiter().GetResult();
 											}
 										}
 									}
