@@ -315,9 +315,9 @@ namespace MacMBoxExport.Tests
         }
 
         // The Office 365 source's tree reads the counts of the contacts and events responses, which Graph gives only
-        // when the request asks for them.
+        // when the request asks for them; the tree and the backup read each chosen contacts folder and calendar.
         [Fact]
-        public void Office365SourceTreeAsksGraphForTheCountsItReads()
+        public void Office365SourceReadsTheCountsAndItemsOfEachChosenFolder()
         {
             using (var graph = new FakeGraph())
             {
@@ -328,6 +328,10 @@ namespace MacMBoxExport.Tests
                     Assert.Equal(0, library.GetContactsFromRootRead().Result.OdataCount);
                     Assert.Equal(0, library.GetContactsFromFoldersRead("contacts-2").Result.OdataCount);
                     Assert.Equal(0, library.GetCalendarsFromFoldersRead("calendar-3").Result.OdataCount);
+                    library.GetContactsFromFolders("contacts-2").Wait();
+                    library.GetCalendarsFromFolders("calendar-3").Wait();
+                    Assert.Equal(new[] { "/v1.0/me/contacts", "/v1.0/me/contactFolders/contacts-2/contacts", "/v1.0/me/calendars/calendar-3/events",
+                        "/v1.0/me/contactFolders/contacts-2/contacts", "/v1.0/me/calendars/calendar-3/events" }, graph.Requests.Select(r => r.Split(' ', '?')[1]));
                 }
                 finally
                 {

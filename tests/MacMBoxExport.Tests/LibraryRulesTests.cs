@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // Rules of the library that the saving jobs rest on: file names, CSV rows, the OLM archive, provider and type tables.
+    // Rules of the library that the saving jobs rest on: file names, CSV rows, the OLM archive, the resume file, provider and type tables.
     public class LibraryRulesTests
     {
         private const string Eml =
@@ -53,6 +53,56 @@ namespace MacMBoxExport.Tests
             Assert.Contains("bob@example.test", fields[3]);
             Assert.Equal("notes.txt;", fields[6]);
             Assert.Equal("notes", File.ReadAllText(Path.Combine(dir, "notes.txt")).Trim());
+        }
+
+        [Fact]
+        public void CsvFieldDoublesTheQuotesItHolds()
+        {
+            MailMessage mail = MailMessage.Load(new MemoryStream(Encoding.ASCII.GetBytes(Eml.Replace("Subject: Quarterly report", "Subject: Say \"hi\" now"))));
+            string row = new MailboxExporter().GetCSVStringFromEmail(MapiMessage.FromMailMessage(mail), mail, Directory.CreateTempSubdirectory().FullName);
+            Assert.Contains("\",\"Say \"\"hi\"\" now\",\"", row);
+        }
+
+        [Fact]
+        public void ShortAttachmentNameKeepsItsNameAndExtension()
+        {
+            MailMessage mail = Message();
+            string name = new MailboxExporter().GetAttName(MapiMessage.FromMailMessage(mail), mail, "a.txt", 1, 0);
+            Assert.DoesNotContain("NoAttachmentName", name);
+            Assert.EndsWith(".txt", name);
+        }
+
+        // A PDF name that is taken, with its numbered form taken too, gets a further number; the files already saved stay.
+        [Fact]
+        public void PdfNameNeverReusesASavedFile()
+        {
+            string dfp = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(dfp, "INBOX"));
+            File.WriteAllText(Path.Combine(dfp, "INBOX", "x.pdf"), "old");
+            File.WriteAllText(Path.Combine(dfp, "INBOX", "x_0.pdf"), "old");
+            var exporter = new MailboxExporter();
+            exporter.ConvertedEMailsPerFolderCountList.Add(0);
+            string att = "", html = "", pdf = "";
+            exporter.Five(ref att, ref html, "x", dfp, "INBOX", ref pdf, 0);
+            Assert.Equal("old", File.ReadAllText(Path.Combine(dfp, "INBOX", "x_0.pdf")));
+            Assert.False(File.Exists(pdf));
+        }
+
+        // The resume file keeps one entry a folder: saving or removing "Projects" leaves "Projects/2024" as it was.
+        [Fact]
+        public void ResumeEntriesMatchTheWholeFolderKey()
+        {
+            string key = "Office 365,ann@example.test," + Guid.NewGuid().ToString("N");
+            LogDll.CreateInfoFile();
+            LogDll.AddEntryToInfoFile(key + "/2024", 7);
+            LogDll.AddEntryToInfoFile(key, 3);
+            LogDll.RemoveEntryFromInfoFile(key);
+            int count = 0;
+            bool found = false;
+            LogDll.FindEntryInInfoFile(key + "/2024", ref count, ref found);
+            LogDll.RemoveEntryFromInfoFile(key + "/2024");
+            Assert.True(found);
+            Assert.Equal(7, count);
         }
 
         [Fact]
