@@ -5,7 +5,7 @@ using System.Net.Http;
 namespace MacMBoxExport
 {
     // The part of ConstantsDll that the library (001_MacMBoxExport) uses: constants, texts and shared state.
-    // The members that only the app uses are in ConstantsDll.2.cs.
+    // The members that only the app uses are in ConstantsDll.App.cs.
     public static partial class ConstantsDll
     {
         // ---------------------------------------------------------------------------------------------------

@@ -10,7 +10,7 @@ namespace MacMBoxExport
 {
     // The worker of the generic IMAP source (the MailBee connection that IMAPLogin opened, iLibFlag 1): every saving
     // type, for one account or for the accounts of a batch CSV. Per folder it sets the destination up and hands the
-    // message numbers to bkThreadTab4Next_DoWork_retry (Mac_UI/ViewController.cs), the per-message routine of this
+    // message numbers to bkThreadTab4Next_DoWork_retry (ViewController.ImapPerMessageSaving.cs), the per-message routine of this
     // source; the types that routine has no branch for go through ImapMessage (ViewController.ImapMessages.cs).
     public partial class ViewController : NSViewController
     {
