@@ -438,17 +438,17 @@ namespace MacMBoxExport
         public const string UNABLE_TO_CREATE_FILE_ON_SERVER = " (the licence file could not be written)";
         public const string LOGDBNOTOPENED = "The backup database could not be opened.";
         public const string FOUNDNORECORDS = "No record found in the backup database.";
-        public const string ERROR9 = " in FourTwo (reading FolderTable)";
-        public const string ERROR10 = " in FourThree (inserting into FolderTable)";
-        public const string ERROR11 = " in FourThree";
-        public const string ERROR12 = " in FourFour (updating FolderTable)";
-        public const string ERROR13 = " in FourFour";
+        public const string ERROR9 = " in ReadFolderRecord (reading FolderTable)";
+        public const string ERROR10 = " in InsertFolderRecord (inserting into FolderTable)";
+        public const string ERROR11 = " in InsertFolderRecord";
+        public const string ERROR12 = " in UpdateFolderRecord (updating FolderTable)";
+        public const string ERROR13 = " in UpdateFolderRecord";
         public const string ERRORTHIRTEEN = "Error: ";
         public const string ERRORFOFCONTAC = ": the contact folder could not be found.";
         public const string ERROROTHERS = "Error: ";
-        public const string ERROR_Sixteen = " in Sixteen";
-        public const string ERROR_Seventeen = " in Seventeen";
-        public const string ERROR_Seventeen_M = " in Seventeen (MAPI message)";
+        public const string ERROR_PrepareCsvPaths = " in PrepareCsvPaths";
+        public const string ERROR_OpenThunderbirdMboxWriter = " in OpenThunderbirdMboxWriter";
+        public const string ERROR_OpenThunderbirdMboxWriter_M = " in OpenThunderbirdMboxWriter (MAPI message)";
         public const string CONTACT_ERROR = "Contact error: ";
         public const string END_ARROW = " <-";
         public const string EXP19 = " [Calendar19]";
@@ -488,9 +488,9 @@ namespace MacMBoxExport
         public const string SIXZERONINEZERO = " in ExportMessageDoc (Bcc)";
         public const string SIXONEZEROONE = " in ExportMessageDoc (Subject)";
         public const string SIXONETWOEIGHT = " in ExportMessageDoc (attachments)";
-        public const string THREEFIVEFIVE = " in ThreeOne";
-        public const string THREEEIGHTTOW = " in ThreeOneO";
-        public const string THREEEIGHTTHREE = " in ThreeTwo";
+        public const string THREEFIVEFIVE = " in IsAttachmentTooLarge";
+        public const string THREEEIGHTTOW = " in IsSizeOverAttachmentLimit";
+        public const string THREEEIGHTTHREE = " in SaveMapiAttachmentToFolder";
 
         // Log lines of the Google Drive upload
         public const string MBOXEXTRACTERROR1 = " in upload (folder on Drive)";

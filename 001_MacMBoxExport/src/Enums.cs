@@ -53,7 +53,7 @@ namespace MacMBoxExport
 
     public class EnumDll
     {
-        // Result of one message conversion (TwoEight): the callers test for 0.
+        // Result of one message conversion (ConvertMessageToTxt): the callers test for 0.
         public enum enumMbox
         {
             eSUCCESS = 0,

@@ -69,7 +69,7 @@ namespace MacMBoxExport
         }
 
         // Style sheet of the HTML page that an HTML export writes around each message.
-        private static string MailboxharedInitialDefaultCssText()
+        private static string HtmlExportCss()
         {
             return "body{font-family:Helvetica,Arial,sans-serif;font-size:13px;margin:12px;}"
                 + "table.header{border-collapse:collapse;margin-bottom:12px;}"

@@ -23,7 +23,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        public int Seven(string strActualPDFName, string strAttPath)
+        public int AppendAttachmentsToPdf(string strActualPDFName, string strAttPath)
         {
 
             string PDFFirstPageAttachmentPath = strActualPDFName.Remove(strActualPDFName.Length - 4);

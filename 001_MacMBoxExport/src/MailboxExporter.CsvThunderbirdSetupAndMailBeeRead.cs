@@ -8,7 +8,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        public int Sixteen(ref string strCsvFileName, ref string strCsvAttDir, string strTempItem, string DFP)
+        public int PrepareCsvPaths(ref string strCsvFileName, ref string strCsvAttDir, string strTempItem, string DFP)
         {
             try
             {
@@ -32,7 +32,7 @@ namespace MacMBoxExport
             DirectoryInfo durseInfo = Directory.CreateDirectory(strCsvAttDir);
           } catch (System.Exception exx) {
             string exStr = string.Format(ConstantsDll.TWELVE, exx);
-            bool returnValue = LogDll.WriteErrorLog(ConstantsDll.ONE_SEVEN_SIX + exStr + ConstantsDll.ERROR_Sixteen);
+            bool returnValue = LogDll.WriteErrorLog(ConstantsDll.ONE_SEVEN_SIX + exStr + ConstantsDll.ERROR_PrepareCsvPaths);
             strCsvAttDir = DFP;
             strCsvFileName = DFP + ConstantsDll.TEN + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.CSV;
           }
@@ -40,13 +40,13 @@ namespace MacMBoxExport
             catch (System.Exception ex)
             {
                 string exStr = string.Format(ConstantsDll.TWELVE, ex);
-                bool returnValue = LogDll.WriteErrorLog(ConstantsDll.ONE_SEVEN_SIX + exStr + ConstantsDll.ERROR_Seventeen);
+                bool returnValue = LogDll.WriteErrorLog(ConstantsDll.ONE_SEVEN_SIX + exStr + ConstantsDll.ERROR_OpenThunderbirdMboxWriter);
             }
 
             return 0;
         }
 
-        public int Seventeen(ref FileStream writeStreamTB, String fileNameTB, ref MboxrdStorageWriter mboxrdStorageWriterTB)
+        public int OpenThunderbirdMboxWriter(ref FileStream writeStreamTB, String fileNameTB, ref MboxrdStorageWriter mboxrdStorageWriterTB)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exStr = string.Format(ConstantsDll.ONE_THREE_FIVE, ex);
-                bool returnValue = LogDll.WriteErrorLog(ConstantsDll.ONE_SEVEN_SIX + exStr + ConstantsDll.ERROR_Seventeen_M);
+                bool returnValue = LogDll.WriteErrorLog(ConstantsDll.ONE_SEVEN_SIX + exStr + ConstantsDll.ERROR_OpenThunderbirdMboxWriter_M);
 
                 return 1;
             }
@@ -64,7 +64,7 @@ namespace MacMBoxExport
             return 0;
         }
 
-        public int Eighteen(ref Imap imapClientObjMailBee, ref int iTotMailBeeCount, string item)
+        public int SelectMailBeeFolderAndCount(ref Imap imapClientObjMailBee, ref int iTotMailBeeCount, string item)
         {
             bool ret1 = imapClientObjMailBee.SelectFolder(item);
 
@@ -73,7 +73,7 @@ namespace MacMBoxExport
             return 0;
         }
 
-        public int NINETEEN(ref MailMessage mailMessageMailBee, ref Aspose.Email.MailMessage mailMessage, ref MemoryStream streamMailBee)
+        public int LoadMailBeeMessageAsAspose(ref MailMessage mailMessageMailBee, ref Aspose.Email.MailMessage mailMessage, ref MemoryStream streamMailBee)
         {
             bool ret3 = mailMessageMailBee.SaveMessage(streamMailBee);
             streamMailBee.Position = 0;

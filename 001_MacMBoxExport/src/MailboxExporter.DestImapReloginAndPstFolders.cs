@@ -272,7 +272,7 @@ namespace MacMBoxExport
             return 4;
         }
 
-        public int One(int iForIndex, int iExportType)
+        public int InsertFolderExportSlot(int iForIndex, int iExportType)
         {
             ConvertedEMailsPerFolderCountList.Insert(iForIndex, ConstantsDll.ZERO);
             FailedEMailsPerFolderCountList.Insert(iForIndex, ConstantsDll.ZERO);
@@ -304,7 +304,7 @@ namespace MacMBoxExport
 
         }
 
-        public int Two(string strTempItem, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write)
+        public int OpenOrCreatePstFolderPath(string strTempItem, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write)
         {
             try
             {
@@ -354,7 +354,7 @@ namespace MacMBoxExport
             return ConstantsDll.ZERO;
         }
 
-        public int TwoO(string strTempItem, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, string type)
+        public int OpenOrCreateTypedPstFolder(string strTempItem, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, string type)
         {
             try
             {

@@ -8,7 +8,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        public int TwoEight(Aspose.Email.Mapi.MapiMessage mapiMessage, string strAttDir, Aspose.Email.MailMessage mailMessage, string str, string strDOCFileName)
+        public int ConvertMessageToTxt(Aspose.Email.Mapi.MapiMessage mapiMessage, string strAttDir, Aspose.Email.MailMessage mailMessage, string str, string strDOCFileName)
         {
             string attachmentNames = string.Empty;
             string sBodyContent = string.Empty;
@@ -243,7 +243,7 @@ namespace MacMBoxExport
 
         }
 
-        public int TwoNine(ref string strDOCFileName, string strActualName)
+        public int MakeDocPath(ref string strDOCFileName, string strActualName)
         {
             int i8 = strActualName.Length;
             try

@@ -9,7 +9,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        public int Twenty(ref string strActualName, string DFP, string str, string strFileSavingName, int index, ref string strTempFileName1, int iExportType)
+        public int MakeUniqueEmlOrEmlxPath(ref string strActualName, string DFP, string str, string strFileSavingName, int index, ref string strTempFileName1, int iExportType)
         {
             strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".eml";
 
@@ -132,7 +132,7 @@ namespace MacMBoxExport
             return 27;
         }
 
-        public int TwentyOne(int iExportType, ref MailMessage mailMessage, string strActualName, string strTempFileName1)
+        public int SaveMessageAsEmlOrEmlx(int iExportType, ref MailMessage mailMessage, string strActualName, string strTempFileName1)
         {
             if (iExportType == 2)
             {
@@ -152,7 +152,7 @@ namespace MacMBoxExport
             return 28;
         }
 
-        public int TwoTwo(ref string strActualName, string DFP, string str, string strFileSavingName, int iCurConvertedEMailsPerFolder)
+        public int MakeUniqueMsgPath(ref string strActualName, string DFP, string str, string strFileSavingName, int iCurConvertedEMailsPerFolder)
         {
             strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".msg";
 
@@ -215,7 +215,7 @@ namespace MacMBoxExport
             return 29;
         }
 
-        public int TwoThree(ref MailMessage mailMessage, string strActualName)
+        public int SaveMessageAsMsg(ref MailMessage mailMessage, string strActualName)
         {
             MsgSaveOptions msgSaveOptions = new MsgSaveOptions(MailMessageSaveType.OutlookMessageFormatUnicode);
             msgSaveOptions.PreserveOriginalDates = true;
@@ -224,14 +224,14 @@ namespace MacMBoxExport
             return 30;
         }
 
-        public int TwoFour(ref MapiContact mapiMessageItem, string strActualName)
+        public int SaveContactAsVCard(ref MapiContact mapiMessageItem, string strActualName)
         {
             mapiMessageItem.Save(strActualName, ContactSaveFormat.VCard);
 
             return 31;
         }
 
-        public bool TwoFive(MailMessage mailMessage)
+        public bool IsMessageNearlyEmpty(MailMessage mailMessage)
         {
             try
             {
@@ -250,7 +250,7 @@ namespace MacMBoxExport
             return false;
         }
 
-        public bool TwoSix(MailMessage mailMessage, ref MemoryStream memoryStream)
+        public bool SaveEmlAndCheckNearlyEmpty(MailMessage mailMessage, ref MemoryStream memoryStream)
         {
             try
             {
@@ -268,7 +268,7 @@ namespace MacMBoxExport
             return false;
         }
 
-        public int TwoSeven(ref string strDOCFileName, string strActualName)
+        public int MakeTxtPath(ref string strDOCFileName, string strActualName)
         {
             int oldFileLength = strActualName.Length;
             try

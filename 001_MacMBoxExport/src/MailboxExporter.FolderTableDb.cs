@@ -9,7 +9,7 @@ namespace MacMBoxExport
 public partial class MailboxExporter{
 #region getFourFGroup
 
-    public bool FourTwo( ref FolderTableRecord obj)
+    public bool ReadFolderRecord( ref FolderTableRecord obj)
     {
         bool bret = false;
 
@@ -94,7 +94,7 @@ public partial class MailboxExporter{
         return bret;
     }
 
-    public bool FourThree(FolderTableRecord obj)
+    public bool InsertFolderRecord(FolderTableRecord obj)
     {
         bool bret = false;
 
@@ -216,7 +216,7 @@ public partial class MailboxExporter{
         return bret;
     }
 
-    public bool FourFour(FolderTableRecord obj)
+    public bool UpdateFolderRecord(FolderTableRecord obj)
     {
         bool bret = false;
 

@@ -11,7 +11,7 @@ namespace MacMBoxExport
 {
     public partial class MailboxExporter
     {
-        public void Twelve(string str, MapiMessage mapiMessage, MailMessage mailMessage, string strAttDir)
+        public void AddHeaderAndAttachmentsToHtml(string str, MapiMessage mapiMessage, MailMessage mailMessage, string strAttDir)
         {
             byte[] arrb = File.ReadAllBytes(str);
             string strBody = System.Text.Encoding.UTF8.GetString(arrb);
@@ -114,7 +114,7 @@ namespace MacMBoxExport
             string strStyle1 = string.Empty;
             try
             {
-                strStyle1 = MailboxharedInitialDefaultCssText();
+                strStyle1 = HtmlExportCss();
             }
             catch (Exception ex2)
             {

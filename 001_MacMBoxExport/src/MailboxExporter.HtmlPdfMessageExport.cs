@@ -359,7 +359,7 @@ namespace MacMBoxExport
                 {
                     try
                     {
-                        int iPdfExport = Seven(strActualPDFName, strAttPath);
+                        int iPdfExport = AppendAttachmentsToPdf(strActualPDFName, strAttPath);
                     }
                     catch (Exception ex)
                     {

@@ -18,7 +18,7 @@ namespace MacMBoxExport
         /// <param name="mailMessage">mailMessage</param>
         /// <param name="str">str</param>
         /// <param name="strDOCFileName">strDOCFileName</param>
-        public int Thirty(MapiMessage mapiMessage, string strAttDir, Aspose.Email.MailMessage mailMessage, string str, string strDOCFileName)
+        public int ConvertMessageToDoc(MapiMessage mapiMessage, string strAttDir, Aspose.Email.MailMessage mailMessage, string str, string strDOCFileName)
         {
             string strTemp = string.Empty;
             string html;
@@ -270,7 +270,7 @@ namespace MacMBoxExport
         /// <param name="att">att</param>
         /// <param name="dTab3AttSizeCheckDouble1">dTab3AttSizeCheckDouble1</param>
         /// <returns>True or False</returns>
-        public bool ThreeOne(MapiAttachment att, double dTab3AttSizeCheckDouble1)
+        public bool IsAttachmentTooLarge(MapiAttachment att, double dTab3AttSizeCheckDouble1)
         {
             try
             {
@@ -299,7 +299,7 @@ namespace MacMBoxExport
         /// <param name="size">size</param>
         /// <param name="dTab3AttSizeCheckDouble1">dTab3AttSizeCheckDouble1</param>
         /// <returns>True or False</returns>
-        public bool ThreeOneO(int size, double dTab3AttSizeCheckDouble1)
+        public bool IsSizeOverAttachmentLimit(int size, double dTab3AttSizeCheckDouble1)
         {
             try
             {
@@ -327,7 +327,7 @@ namespace MacMBoxExport
         /// <param name="strAttachmentName">strAttachmentName</param>
         /// <param name="att">att</param>
         /// <returns>True or False</returns>
-        public bool ThreeTwo(string DFP, String strTempItem, String strAttachmentName, MapiAttachment att)
+        public bool SaveMapiAttachmentToFolder(string DFP, String strTempItem, String strAttachmentName, MapiAttachment att)
         {
             try
             {

@@ -37,7 +37,7 @@ namespace MacMBoxExport
 
         // Drops one migrated message (a MIME stream) into the destination folder as a new .eml file, marked
         // read ("Status: RO") or unread ("Status: O"); an empty destination means the message is not kept.
-        public void Movedroppy(Stream fileEntity, bool isRead, string destinationFolder)
+        public void SaveMigratedMessageAsEml(Stream fileEntity, bool isRead, string destinationFolder)
         {
             if (string.IsNullOrEmpty(destinationFolder))
             {

@@ -44,7 +44,7 @@ namespace MacMBoxExport
             File.Move(str, strFile);
             File.Delete(str); 
         }
-        public void Eight(ref string strActualName, string DFP, string strFileSavingName, string str, int iCurConvertedEMailsPerFolder)
+        public void MakeUniqueEmlPath(ref string strActualName, string DFP, string strFileSavingName, string str, int iCurConvertedEMailsPerFolder)
         {
             strActualName = DFP + ConstantsDll.TEN + str + ConstantsDll.TEN + strFileSavingName + ".eml";
             int iiCurConvertedEMailsPerFolder = 1;
@@ -96,7 +96,7 @@ namespace MacMBoxExport
             }
         }
 
-        public void Nine(MailMessage mailMessage, string strActualName)
+        public void SaveMessageAsMhtml(MailMessage mailMessage, string strActualName)
         {
             mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
             mailMessage.Save(strActualName, SaveOptions.DefaultMhtml);
@@ -169,7 +169,7 @@ namespace MacMBoxExport
                 strActualName = DFP + ConstantsDll.TEN + iCurConvertedEMailsPerFolder.ToString() + ".htm";
             }
         }
-        public void Eleven(MailMessage mailMessage, string strActualName)
+        public void SaveMessageAsHtml(MailMessage mailMessage, string strActualName)
         {
             mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
             mailMessage.Save(strActualName, SaveOptions.DefaultHtml);

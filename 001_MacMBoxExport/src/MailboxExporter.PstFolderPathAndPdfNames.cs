@@ -12,7 +12,7 @@ namespace MacMBoxExport
         /// <summary>
         /// Create subfolder in Outlook Data file
         /// </summary>
-        public void Four(string str, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, bool blContactEntry)
+        public void OpenOrCreatePstContactFolderPath(string str, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, bool blContactEntry)
         {
             string oldstr = str;
             int separatorIndex = 0;
@@ -77,7 +77,7 @@ namespace MacMBoxExport
         /// <summary>
         /// To Prepare PDF NAMES
         /// </summary>
-        public int Five(ref string strAttPath ,ref string strActualName, string strFileSavingName, string DFP, string str, ref string strActualPDFName ,int index)
+        public int PreparePdfExportPaths(ref string strAttPath ,ref string strActualName, string strFileSavingName, string DFP, string str, ref string strActualPDFName ,int index)
         {
             strAttPath = Path.GetTempPath();
             if (strAttPath.Substring(strAttPath.Length - 1, 1) != ConstantsDll.TEN)

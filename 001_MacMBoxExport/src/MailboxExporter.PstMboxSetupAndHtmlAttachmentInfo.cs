@@ -197,7 +197,7 @@ namespace MacMBoxExport
             }
             return null;
         }
-        public int Thirteen(ref PersonalStorage PSObject, string strDestFile, ref FolderInfo folderInfo_Write, string strDateTime)
+        public int CreatePstFile(ref PersonalStorage PSObject, string strDestFile, ref FolderInfo folderInfo_Write, string strDateTime)
         {
             try
             {
@@ -213,7 +213,7 @@ namespace MacMBoxExport
             }
             return 1;
         }
-        public int Fourteen(ref string strActualName, string strTempItem, string DFP)
+        public int PrepareMboxFilePath(ref string strActualName, string strTempItem, string DFP)
         {
             try
             {
@@ -268,7 +268,7 @@ namespace MacMBoxExport
             }
             return 0;
         }
-        public int Fifteen(ref FileStream writeStream, string strActualName, ref MboxrdStorageWriter mboxrdStorageWriter)
+        public int OpenMboxWriter(ref FileStream writeStream, string strActualName, ref MboxrdStorageWriter mboxrdStorageWriter)
         {
             try
             {

@@ -46,7 +46,7 @@ namespace MacMBoxExport
 
         // Incremental backup: finds (or adds) the run's RootTable row in the local database, creating the database and its
         // tables on first use, and sets ConstantsDll.RootTableIndex. Returns 1 when the same backup ran before.
-        public int FourOne(RootTableRecord obj)
+        public int FindOrAddIncrementalRun(RootTableRecord obj)
         {
             string szdir = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + ConstantsDll.PATHSEP + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.PATHSEP + ConstantsDll.PRODUCTNAMEDIR;
             Mono.Data.Sqlite.SqliteConnection con = null;
@@ -88,7 +88,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                LogDll.WriteErrorLog(ConstantsDll.HASH + string.Format(ConstantsDll.TWELVE, ex) + " in FourOne");
+                LogDll.WriteErrorLog(ConstantsDll.HASH + string.Format(ConstantsDll.TWELVE, ex) + " in FindOrAddIncrementalRun");
                 return 0;
             }
             finally
@@ -120,14 +120,14 @@ namespace MacMBoxExport
         }
 
         // Before a PDF export: the HTML to PDF converter that ExportMessage uses.
-        public bool FourTwo()
+        public bool CreatePdfConverter()
         {
             ConstantsDll.htmlToPdfConv = new NReco.PdfGenerator.HtmlToPdfConverter();
             return true;
         }
     
-        // Saves an Office 365 (Graph) attachment into the extraction folder, as ThreeTwo does for a MAPI attachment.
-        public bool ThreeTwoO(string DFP, String strTempItem, String strAttachmentName, Microsoft.Graph.Models.FileAttachment att)
+        // Saves an Office 365 (Graph) attachment into the extraction folder, as SaveMapiAttachmentToFolder does for a MAPI attachment.
+        public bool SaveGraphAttachmentToFolder(string DFP, String strTempItem, String strAttachmentName, Microsoft.Graph.Models.FileAttachment att)
         {
             try
             {
@@ -155,7 +155,7 @@ namespace MacMBoxExport
             }
             catch (Exception e6)
             {
-                LogDll.WriteErrorLog(string.Format(ConstantsDll.TWELVE, e6) + " in ThreeTwoO");
+                LogDll.WriteErrorLog(string.Format(ConstantsDll.TWELVE, e6) + " in SaveGraphAttachmentToFolder");
                 return false;
             }
         }

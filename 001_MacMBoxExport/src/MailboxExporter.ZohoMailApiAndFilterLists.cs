@@ -351,7 +351,7 @@ namespace MacMBoxExport
 
                 if (iAcc == 0)
                 {
-                    httpAsync();
+                    CreateZohoHttpClient();
                     int iDC = InitializeZD();
 
 

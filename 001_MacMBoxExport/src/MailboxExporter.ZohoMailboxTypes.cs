@@ -39,7 +39,7 @@ namespace MacMBoxExport
         }
 
         // The Zoho mail API client of the signed-in data centre.
-        private static void httpAsync()
+        private static void CreateZohoHttpClient()
         {
             ConstantsDll.httpZ = new HttpClient { BaseAddress = new Uri(ConstantsDll.ZS.TrimEnd('/') + "/") };
         }

@@ -199,7 +199,7 @@ namespace MacMBoxExport
 
                 if (iExportType == 12)
                 {
-                    Constants.class1Obj.FourTwo();
+                    Constants.class1Obj.CreatePdfConverter();
                 }
 
                 foreach (string currentCont in Constants.class1Obj.inputListFin)
@@ -289,7 +289,7 @@ namespace MacMBoxExport
                     if (Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == ConstantsDll.ZEDL)
                     {
 
-                        Constants.class1Obj.One(iForIndex, iExportType);
+                        Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 
 
                         if (selectedSource == ConstantsDll.FO && bIAmAdminFlagS)
@@ -2224,7 +2224,7 @@ namespace MacMBoxExport
 
                                                             try
                                                             {
-                                                                bgraphRes = Constants.class1Obj.TwoFive(mailMessage);
+                                                                bgraphRes = Constants.class1Obj.IsMessageNearlyEmpty(mailMessage);
 
                                                                 if (!bgraphRes)
                                                                 {

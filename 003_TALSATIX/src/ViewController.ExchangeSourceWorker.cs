@@ -102,7 +102,7 @@ namespace MacMBoxExport
 
                     try
                     {
-                        int ret = Constants.class1Obj.Thirteen(ref pst, filePath1, ref folderInfo_Write, strCurDateTime1);
+                        int ret = Constants.class1Obj.CreatePstFile(ref pst, filePath1, ref folderInfo_Write, strCurDateTime1);
 
                         if (ret == 1)
                             return;
@@ -397,7 +397,7 @@ namespace MacMBoxExport
 
                 if (ConstantsDll.strProdTypeG != ConstantsDll.TWOFIVE)
                 {
-                    if (bIncBackup && Constants.class1Obj.FourOne(rtRec) == 1)
+                    if (bIncBackup && Constants.class1Obj.FindOrAddIncrementalRun(rtRec) == 1)
                     {
                         iRootIndexExistingFlag = 1;
                     }
@@ -412,7 +412,7 @@ namespace MacMBoxExport
 
                 if (iExportType == 12)
                 {
-                    Constants.class1Obj.FourTwo();
+                    Constants.class1Obj.CreatePdfConverter();
                 }
 
                 foreach (string strFolderUri in Constants.class1Obj.inputListFin)
@@ -516,7 +516,7 @@ namespace MacMBoxExport
 
                     if (!EmptyFolderFlag && Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0)
                     {
-                        Constants.class1Obj.One(iForIndex, iExportType);
+                        Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                         AdminUserLogFolderStart(iForIndex);
                         LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
                         LogDll.WriteLog(ConstantsDll.FOURNINE);
@@ -536,16 +536,16 @@ namespace MacMBoxExport
                     {
                         if (iRootIndexExistingFlag == 1)
                         {
-                            if (!Constants.class1Obj.FourTwo(ref rec))
+                            if (!Constants.class1Obj.ReadFolderRecord(ref rec))
                             {
-                                Constants.class1Obj.FourThree(rec);
+                                Constants.class1Obj.InsertFolderRecord(rec);
                             }
 
                             iOldMailCount = rec.messSaved;
                         }
                         else
                         {
-                            Constants.class1Obj.FourThree(rec);
+                            Constants.class1Obj.InsertFolderRecord(rec);
                         }
                     }
 
@@ -560,9 +560,9 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            if (Constants.class1Obj.Two(strUri, ref folderInfo_Write) != 0)
+                            if (Constants.class1Obj.OpenOrCreatePstFolderPath(strUri, ref folderInfo_Write) != 0)
                             {
-                                Constants.class1Obj.One(iForIndex, iExportType);
+                                Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
                                 iForIndex++;
                                 continue;
@@ -572,7 +572,7 @@ namespace MacMBoxExport
                         {
                             string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exCreateMessagingFolderPSTFile);
                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.012");
-                            Constants.class1Obj.One(iForIndex, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
                             iForIndex++;
                             continue;
@@ -581,13 +581,13 @@ namespace MacMBoxExport
                     else if (iExportType == 4)
                     {
                         string fName1 = string.Empty;
-                        Constants.class1Obj.Fourteen(ref fName1, strUri, DFP);
+                        Constants.class1Obj.PrepareMboxFilePath(ref fName1, strUri, DFP);
 
                         try
                         {
-                            if (Constants.class1Obj.Fifteen(ref writeStream, fName1, ref mboxrdStorageWriter) == 1)
+                            if (Constants.class1Obj.OpenMboxWriter(ref writeStream, fName1, ref mboxrdStorageWriter) == 1)
                             {
-                                Constants.class1Obj.One(iForIndex, iExportType);
+                                Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
                                 iForIndex++;
                                 continue;
@@ -597,7 +597,7 @@ namespace MacMBoxExport
                         {
                             string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exCreateMBoxFormatFile);
                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.013");
-                            Constants.class1Obj.One(iForIndex, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
                             iForIndex++;
                             continue;
@@ -607,7 +607,7 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, strUri, DFP);
+                            Constants.class1Obj.PrepareCsvPaths(ref strCsvFileName, ref strCsvAttDir, strUri, DFP);
                         }
                         catch (Exception exCreateCSVExportOptionFileForEmail)
                         {
@@ -659,7 +659,7 @@ namespace MacMBoxExport
                                                 {
                                                     try
                                                     {
-                                                        if (Constants.class1Obj.Seventeen(ref writeStreamTB, fName1, ref mboxrdStorageWriterTB) == 1)
+                                                        if (Constants.class1Obj.OpenThunderbirdMboxWriter(ref writeStreamTB, fName1, ref mboxrdStorageWriterTB) == 1)
                                                         {
                                                             if (mboxrdStorageWriterTB != null)
                                                             {
@@ -709,7 +709,7 @@ namespace MacMBoxExport
                         {
                             string strErrorLogText1 = string.Format(ConstantsDll.TWELVE, exCreateMozillaPath);
                             LogDll.WriteErrorLog(" " + strErrorLogText1 + " in VC.1.019");
-                            Constants.class1Obj.One(iForIndex, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                             iForIndex++;
                             iFileCountForDispaly++;
                             continue;
@@ -717,7 +717,7 @@ namespace MacMBoxExport
 
                         if (bTBSkipFolder)
                         {
-                            Constants.class1Obj.One(iForIndex - 1, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex - 1, iExportType);
                             continue;
                         }
                     }
@@ -2421,11 +2421,11 @@ namespace MacMBoxExport
                                         string filePath1 = string.Empty;
                                         string subDirPath1 = "";
 
-                                        Constants.class1Obj.Twenty(ref filePath1, DFP, curFolderList[index12], fName1, index12, ref subDirPath1, iExportType);
+                                        Constants.class1Obj.MakeUniqueEmlOrEmlxPath(ref filePath1, DFP, curFolderList[index12], fName1, index12, ref subDirPath1, iExportType);
 
                                         try
                                         {
-                                            Constants.class1Obj.TwentyOne(iExportType, ref sourceMessage2, filePath1, subDirPath1);
+                                            Constants.class1Obj.SaveMessageAsEmlOrEmlx(iExportType, ref sourceMessage2, filePath1, subDirPath1);
                                         }
                                         catch (Exception ExportCompleteMessageLocalSaving)
                                         {
@@ -2482,11 +2482,11 @@ namespace MacMBoxExport
                                             fName1 = (iCurConvertedEMailsPerFolder).ToString();
                                         }
 
-                                        Constants.class1Obj.TwoTwo(ref filePath1, DFP, curFolderList[index12], fName1, iCurConvertedEMailsPerFolder);
+                                        Constants.class1Obj.MakeUniqueMsgPath(ref filePath1, DFP, curFolderList[index12], fName1, iCurConvertedEMailsPerFolder);
 
                                         try
                                         {
-                                            Constants.class1Obj.TwoThree(ref sourceMessage2, filePath1);
+                                            Constants.class1Obj.SaveMessageAsMsg(ref sourceMessage2, filePath1);
                                         }
                                         catch (Exception exSaveTXTFileFromEmailMessageObject)
                                         {
@@ -2590,11 +2590,11 @@ namespace MacMBoxExport
                                                 fName1 = (iCurConvertedEMailsPerFolder).ToString();
                                             }
 
-                                            Constants.class1Obj.Eight(ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
+                                            Constants.class1Obj.MakeUniqueEmlPath(ref filePath1, DFP, fName1, curFolderList[index12], iCurConvertedEMailsPerFolder);
 
                                             try
                                             {
-                                                Constants.class1Obj.Nine(sourceMessage2, filePath1);
+                                                Constants.class1Obj.SaveMessageAsMhtml(sourceMessage2, filePath1);
                                             }
                                             catch (Exception exSaveTXTMailMessageObjectToFile)
                                             {
@@ -2661,7 +2661,7 @@ namespace MacMBoxExport
 
                                                 try
                                                 {
-                                                    Constants.class1Obj.Eleven(sourceMessage2, filePath1);
+                                                    Constants.class1Obj.SaveMessageAsHtml(sourceMessage2, filePath1);
                                                 }
                                                 catch (Exception exSaveEMLMailMessageObjectToFile)
                                                 {
@@ -2703,7 +2703,7 @@ namespace MacMBoxExport
                                                 }
 
                                                 File.ReadAllBytes(fName2);
-                                                Constants.class1Obj.Twelve(fName2, mapiMessage, sourceMessage2, fName1Dup);
+                                                Constants.class1Obj.AddHeaderAndAttachmentsToHtml(fName2, mapiMessage, sourceMessage2, fName1Dup);
                                             }
                                             catch (Exception exExportFullCompleteMPSTMessageForParticularFolder)
                                             {
@@ -2804,7 +2804,7 @@ namespace MacMBoxExport
                                                 strSavingName = (iCurConvertedEMailsPerFolder).ToString();
                                             }
 
-                                            Constants.class1Obj.Five(ref fName1, ref filePath1, strSavingName, DFP, curFolderList[index12], ref s12345, index12);
+                                            Constants.class1Obj.PreparePdfExportPaths(ref fName1, ref filePath1, strSavingName, DFP, curFolderList[index12], ref s12345, index12);
 
                                             string fName1Dup = filePath1;
 
@@ -2937,7 +2937,7 @@ namespace MacMBoxExport
 
                                             try
                                             {
-                                                retBool = Constants.class1Obj.TwoFive(sourceMessage2);
+                                                retBool = Constants.class1Obj.IsMessageNearlyEmpty(sourceMessage2);
 
                                                 if (!retBool)
                                                 {
@@ -3106,7 +3106,7 @@ namespace MacMBoxExport
 
                                             try
                                             {
-                                                retBool = Constants.class1Obj.TwoFive(sourceMessage2);
+                                                retBool = Constants.class1Obj.IsMessageNearlyEmpty(sourceMessage2);
 
                                                 if (!retBool)
                                                 {
@@ -3363,7 +3363,7 @@ namespace MacMBoxExport
                                                             try
                                                             {
                                                                 attFlag1 = false;
-                                                                attFlag1 = Constants.class1Obj.ThreeOne(mapiAttachment1, dTab3AttSizeCheckDouble1);
+                                                                attFlag1 = Constants.class1Obj.IsAttachmentTooLarge(mapiAttachment1, dTab3AttSizeCheckDouble1);
                                                             }
                                                             catch (Exception exFilterAttachmentDelete)
                                                             {
@@ -3374,7 +3374,7 @@ namespace MacMBoxExport
 
                                                         if (bFilter8 & attFlag & attFlag1)
                                                         {
-                                                            attFlag = Constants.class1Obj.ThreeTwo(DFP, strUri, tempStr333, mapiAttachment1);
+                                                            attFlag = Constants.class1Obj.SaveMapiAttachmentToFolder(DFP, strUri, tempStr333, mapiAttachment1);
                                                         }
                                                     }
 
@@ -3773,7 +3773,7 @@ namespace MacMBoxExport
                                                             try
                                                             {
                                                                 attFlag1 = false;
-                                                                attFlag1 = Constants.class1Obj.ThreeOne(mapiAttachment1, dTab3AttSizeCheckDouble1);
+                                                                attFlag1 = Constants.class1Obj.IsAttachmentTooLarge(mapiAttachment1, dTab3AttSizeCheckDouble1);
                                                             }
                                                             catch (Exception exFilterAttachmentExtract)
                                                             {
@@ -3786,7 +3786,7 @@ namespace MacMBoxExport
                                                         {
                                                             string finalAttName = Constants.class1Obj.GetAttName(mapiMessage1, sourceMessage2, tempStr333, 0, iattNameIndex);
 
-                                                            if (Constants.class1Obj.ThreeTwo(DFP, strUri, finalAttName, mapiAttachment1))
+                                                            if (Constants.class1Obj.SaveMapiAttachmentToFolder(DFP, strUri, finalAttName, mapiAttachment1))
                                                             {
                                                                 nCounter++;
                                                                 iTotAttDeletedCount++;
@@ -3805,7 +3805,7 @@ namespace MacMBoxExport
                                                     {
                                                         string finalAttName = Constants.class1Obj.GetAttName(mapiMessage1, sourceMessage2, tempStr333, 0, iattNameIndex);
 
-                                                        if (Constants.class1Obj.ThreeTwo(DFP, strUri, finalAttName, mapiAttachment1))
+                                                        if (Constants.class1Obj.SaveMapiAttachmentToFolder(DFP, strUri, finalAttName, mapiAttachment1))
                                                         {
                                                             nCounter++;
                                                             iTotAttDeletedCount++;
@@ -3859,7 +3859,7 @@ namespace MacMBoxExport
 
                                             try
                                             {
-                                                Constants.class1Obj.Eleven(sourceMessage2, filePath1);
+                                                Constants.class1Obj.SaveMessageAsHtml(sourceMessage2, filePath1);
                                             }
                                             catch (Exception exSaveEMLMailMessageObjectToFile)
                                             {
@@ -3884,9 +3884,9 @@ namespace MacMBoxExport
                                             }
 
                                             string strTempIncrementVariable = "";
-                                            Constants.class1Obj.TwoSeven(ref strTempIncrementVariable, filePath1);
+                                            Constants.class1Obj.MakeTxtPath(ref strTempIncrementVariable, filePath1);
 
-                                            int iPDFRetValue = Constants.class1Obj.TwoEight(mapiMessage, fName1Dup, sourceMessage2, fName2, strTempIncrementVariable);
+                                            int iPDFRetValue = Constants.class1Obj.ConvertMessageToTxt(mapiMessage, fName1Dup, sourceMessage2, fName2, strTempIncrementVariable);
 
                                             try
                                             {
@@ -3977,7 +3977,7 @@ namespace MacMBoxExport
 
                                             try
                                             {
-                                                Constants.class1Obj.Eleven(sourceMessage2, filePath1);
+                                                Constants.class1Obj.SaveMessageAsHtml(sourceMessage2, filePath1);
                                             }
                                             catch (Exception exSaveEMLMailMessageObjectToFile)
                                             {
@@ -4002,9 +4002,9 @@ namespace MacMBoxExport
                                             }
 
                                             string dsgsg1 = "";
-                                            Constants.class1Obj.TwoNine(ref dsgsg1, filePath1);
+                                            Constants.class1Obj.MakeDocPath(ref dsgsg1, filePath1);
 
-                                            int iPDFRetValue = Constants.class1Obj.Thirty(mapiMessage, fName1Dup, sourceMessage2, fName2, dsgsg1);
+                                            int iPDFRetValue = Constants.class1Obj.ConvertMessageToDoc(mapiMessage, fName1Dup, sourceMessage2, fName2, dsgsg1);
 
                                             try
                                             {

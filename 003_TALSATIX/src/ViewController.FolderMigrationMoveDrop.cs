@@ -814,7 +814,7 @@ namespace MacMBoxExport
 					try
 					{
 						GenericHelpers.LogMessage("Before Movedroppy MessageBee.Mime " + destinationFolderNew, "DEBUG");
-						Constants.class1Obj.Movedroppy(enumerator.Current.fileEntity, blMailRead, destinationFolderNew);
+						Constants.class1Obj.SaveMigratedMessageAsEml(enumerator.Current.fileEntity, blMailRead, destinationFolderNew);
 					}
 					catch (Exception ex)
 					{

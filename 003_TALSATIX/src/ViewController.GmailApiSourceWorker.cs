@@ -74,7 +74,7 @@ namespace MacMBoxExport
 					}
 					try
 					{
-						if (Constants.class1Obj.Thirteen(ref destPST, PSTPath, ref folderInfo_Write, RTFN1) == 1)
+						if (Constants.class1Obj.CreatePstFile(ref destPST, PSTPath, ref folderInfo_Write, RTFN1) == 1)
 						{
 							return;
 						}
@@ -318,7 +318,7 @@ namespace MacMBoxExport
 				int tempFlagDelete1 = 0;
 				if (ConstantsDll.strProdTypeG != ConstantsDll.TWOFIVE && bIncBackup)
 				{
-					if (Constants.class1Obj.FourOne(rootTableRecord) == 1)
+					if (Constants.class1Obj.FindOrAddIncrementalRun(rootTableRecord) == 1)
 					{
 						tempFlagDelete1 = 1;
 					}
@@ -331,7 +331,7 @@ namespace MacMBoxExport
 				Constants.class1Obj.BodyListF.Clear();
 				if (iExportType == 12)
 				{
-					Constants.class1Obj.FourTwo();
+					Constants.class1Obj.CreatePdfConverter();
 				}
 				foreach (var input in Constants.class1Obj.inputListFin)
 				{
@@ -426,7 +426,7 @@ namespace MacMBoxExport
 					curFolderList.Insert(iForIndex, input1);
 					if (!EmptyFolderFlag && Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0)
 					{
-						Constants.class1Obj.One(iForIndex, iExportType);
+						Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 						AdminUserLogFolderStart(iForIndex);
 						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
 						LogDll.WriteLog(ConstantsDll.FOURNINE);
@@ -444,15 +444,15 @@ namespace MacMBoxExport
 					{
 						if (tempFlagDelete1 == 1)
 						{
-							if (!Constants.class1Obj.FourTwo(ref tableFIndexRecord))
+							if (!Constants.class1Obj.ReadFolderRecord(ref tableFIndexRecord))
 							{
-								Constants.class1Obj.FourThree(tableFIndexRecord);
+								Constants.class1Obj.InsertFolderRecord(tableFIndexRecord);
 							}
 							tempFlagDelete = tableFIndexRecord.messSaved;
 						}
 						else
 						{
-							Constants.class1Obj.FourThree(tableFIndexRecord);
+							Constants.class1Obj.InsertFolderRecord(tableFIndexRecord);
 						}
 					}
 
@@ -465,7 +465,7 @@ namespace MacMBoxExport
 					{
 						try
 						{
-							if (Constants.class1Obj.Two(input1, ref folderInfo_Write) != 0)
+							if (Constants.class1Obj.OpenOrCreatePstFolderPath(input1, ref folderInfo_Write) != 0)
 							{
 								SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
 								iForIndex++;
@@ -484,10 +484,10 @@ namespace MacMBoxExport
 					else if (iExportType == 4)
 					{
 						string fileName = string.Empty;
-						Constants.class1Obj.Fourteen(ref fileName, input1, DFP);
+						Constants.class1Obj.PrepareMboxFilePath(ref fileName, input1, DFP);
 						try
 						{
-							if (Constants.class1Obj.Fifteen(ref writeStream, fileName, ref mboxrdStorageWriter) == 1)
+							if (Constants.class1Obj.OpenMboxWriter(ref writeStream, fileName, ref mboxrdStorageWriter) == 1)
 							{
 								SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
 								iForIndex++;
@@ -507,7 +507,7 @@ namespace MacMBoxExport
 					{
 						try
 						{
-							Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, input1, DFP);
+							Constants.class1Obj.PrepareCsvPaths(ref strCsvFileName, ref strCsvAttDir, input1, DFP);
 						}
 						catch (Exception ex)
 						{
@@ -555,7 +555,7 @@ namespace MacMBoxExport
 												{
 													try
 													{
-														if (Constants.class1Obj.Seventeen(ref writeStreamTB, fileName, ref mboxrdStorageWriterTB) == 1)
+														if (Constants.class1Obj.OpenThunderbirdMboxWriter(ref writeStreamTB, fileName, ref mboxrdStorageWriterTB) == 1)
 														{
 															if (mboxrdStorageWriterTB != null)
 															{
@@ -1829,8 +1829,8 @@ namespace MacMBoxExport
 										}
 										catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.193"); str = iCurConvertedEMailsPerFolder.ToString(); }
 										dirPath = string.Empty;
-										Constants.class1Obj.Twenty(ref tempLoc, DFP, curFolderList[iExpIndex], str, iExpIndex, ref dirPath, iExportType);
-										try { Constants.class1Obj.TwentyOne(iExportType, ref mailMessage, tempLoc, dirPath); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.194"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.195"); } continue; }
+										Constants.class1Obj.MakeUniqueEmlOrEmlxPath(ref tempLoc, DFP, curFolderList[iExpIndex], str, iExpIndex, ref dirPath, iExportType);
+										try { Constants.class1Obj.SaveMessageAsEmlOrEmlx(iExportType, ref mailMessage, tempLoc, dirPath); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.194"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.195"); } continue; }
 										try
 										{
 											Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1851,8 +1851,8 @@ namespace MacMBoxExport
 											str = Constants.class1Obj.GetSavingName(mapiMessage, mailMessage, Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex], SelectedNamingCon);
 										}
 										catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.197"); str = iCurConvertedEMailsPerFolder.ToString(); }
-										Constants.class1Obj.TwoTwo(ref tempLoc, DFP, curFolderList[iExpIndex], str, iCurConvertedEMailsPerFolder);
-										try { Constants.class1Obj.TwoThree(ref mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.198"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.199"); } continue; }
+										Constants.class1Obj.MakeUniqueMsgPath(ref tempLoc, DFP, curFolderList[iExpIndex], str, iCurConvertedEMailsPerFolder);
+										try { Constants.class1Obj.SaveMessageAsMsg(ref mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.198"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.199"); } continue; }
 										try
 										{
 											Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1890,8 +1890,8 @@ namespace MacMBoxExport
 												str = Constants.class1Obj.GetSavingName(mapiMessage, mailMessage, Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex], SelectedNamingCon);
 											}
 											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.204"); str = iCurConvertedEMailsPerFolder.ToString(); }
-											Constants.class1Obj.Eight(ref tempLoc, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
-											try { Constants.class1Obj.Nine(mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.205"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.206"); } continue; }
+											Constants.class1Obj.MakeUniqueEmlPath(ref tempLoc, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
+											try { Constants.class1Obj.SaveMessageAsMhtml(mailMessage, tempLoc); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.205"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.206"); } continue; }
 											try
 											{
 												Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1917,7 +1917,7 @@ namespace MacMBoxExport
 												string dirPath = DFP;
 												Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 												string tempLoc = tempLoc1;
-												try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.210"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.211"); } continue; }
+												try { Constants.class1Obj.SaveMessageAsHtml(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.210"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.211"); } continue; }
 												try
 												{
 													Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex]++;
@@ -1929,7 +1929,7 @@ namespace MacMBoxExport
 												}
 												catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.212"); }
 												File.ReadAllBytes(tempLoc);
-												Constants.class1Obj.Twelve(tempLoc, mapiMessage, mailMessage, dirPath);
+												Constants.class1Obj.AddHeaderAndAttachmentsToHtml(tempLoc, mapiMessage, mailMessage, dirPath);
 											}
 											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.213"); }
 										}
@@ -1982,7 +1982,7 @@ namespace MacMBoxExport
 												strTemp = Constants.class1Obj.GetSavingName(mapiMessage, mailMessage, Constants.class1Obj.ConvertedEMailsPerFolderCountList[iExpIndex], SelectedNamingCon);
 											}
 											catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.219"); strTemp = iCurConvertedEMailsPerFolder.ToString(); }
-											Constants.class1Obj.Five(ref strLocn, ref strLocnHtml, strTemp, DFP, curFolderList[iExpIndex], ref strPDFPath, iExpIndex);
+											Constants.class1Obj.PreparePdfExportPaths(ref strLocn, ref strLocnHtml, strTemp, DFP, curFolderList[iExpIndex], ref strPDFPath, iExpIndex);
 											String temp_path1 = strLocnHtml;
 											try
 											{
@@ -2044,7 +2044,7 @@ namespace MacMBoxExport
 											bool bHas = false;
 											try
 											{
-												bHas = Constants.class1Obj.TwoFive(mailMessage);
+												bHas = Constants.class1Obj.IsMessageNearlyEmpty(mailMessage);
 												if (bHas == false)
 												{
 													Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++;
@@ -2167,7 +2167,7 @@ namespace MacMBoxExport
 											bool bHas = false;
 											try
 											{
-												bHas = Constants.class1Obj.TwoFive(mailMessage);
+												bHas = Constants.class1Obj.IsMessageNearlyEmpty(mailMessage);
 												if (bHas == false)
 												{
 													Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++;
@@ -2554,7 +2554,7 @@ namespace MacMBoxExport
 																try
 																{
 																	bSize = false;
-																	bSize = Constants.class1Obj.ThreeOne(data, dTab3AttSizeCheckDouble1);
+																	bSize = Constants.class1Obj.IsAttachmentTooLarge(data, dTab3AttSizeCheckDouble1);
 																}
 																catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.153"); }
 															}
@@ -2564,7 +2564,7 @@ namespace MacMBoxExport
 															continue;
 														}
 														String fileName1 = Constants.class1Obj.GetAttName(mapiMessage1, mailMessage, sFileName, 0, iattNameIndex);
-														if (Constants.class1Obj.ThreeTwo(DFP, input1, fileName1, data))
+														if (Constants.class1Obj.SaveMapiAttachmentToFolder(DFP, input1, fileName1, data))
 														{
 															lTBoxCount1++;
 															iTotAttDeletedCount++;
@@ -2582,7 +2582,7 @@ namespace MacMBoxExport
 													else
 													{
 													String fileName = Constants.class1Obj.GetAttName(mapiMessage1, mailMessage, sFileName, 0, iattNameIndex);
-														if (Constants.class1Obj.ThreeTwo(DFP, input1, fileName, data))
+														if (Constants.class1Obj.SaveMapiAttachmentToFolder(DFP, input1, fileName, data))
 														{
 															lTBoxCount1++;
 															iTotAttDeletedCount++;
@@ -2617,10 +2617,10 @@ namespace MacMBoxExport
 											string dirPath = DFP;
 											Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 											string tempLoc = tempLoc1;
-											try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.242"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.243"); } }
+											try { Constants.class1Obj.SaveMessageAsHtml(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.242"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.243"); } }
 											string strLen = "";
-											Constants.class1Obj.TwoSeven(ref strLen, tempLoc1);
-											int lLen = Constants.class1Obj.TwoEight(mapiMessage, dirPath, mailMessage, tempLoc, strLen);
+											Constants.class1Obj.MakeTxtPath(ref strLen, tempLoc1);
+											int lLen = Constants.class1Obj.ConvertMessageToTxt(mapiMessage, dirPath, mailMessage, tempLoc, strLen);
 											try
 											{
 												if (lLen == 0)
@@ -2669,10 +2669,10 @@ namespace MacMBoxExport
 											string dirPath = DFP;
 											Constants.class1Obj.GenerateUniqueAttachmentPath(ref dirPath, ref tempLoc1, DFP, str, curFolderList[iExpIndex], iCurConvertedEMailsPerFolder);
 											string tempLoc = tempLoc1;
-											try { Constants.class1Obj.Eleven(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.294"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.250"); } }
+											try { Constants.class1Obj.SaveMessageAsHtml(mailMessage, tempLoc1); } catch (Exception ex) { String S = string.Format(ConstantsDll.TWELVE, ex); LogDll.WriteErrorLog(" "+S+" in VC.1.294"); try { Constants.class1Obj.FailedEMailsPerFolderCountList[iExpIndex]++; MailboxCsvMessageFailed(iExpIndex); iTotFailedEmailsCount++; BeginInvokeOnMainThread(() => { UpdateExportStatus(); }); } catch (Exception ex1) { String S1 = string.Format(ConstantsDll.TWELVE, ex1); LogDll.WriteErrorLog(" "+S1+" in VC.1.250"); } }
 											string strLen = "";
-											Constants.class1Obj.TwoNine(ref strLen, tempLoc1);
-											int lLen = Constants.class1Obj.Thirty(mapiMessage, dirPath, mailMessage, tempLoc, strLen);
+											Constants.class1Obj.MakeDocPath(ref strLen, tempLoc1);
+											int lLen = Constants.class1Obj.ConvertMessageToDoc(mapiMessage, dirPath, mailMessage, tempLoc, strLen);
 											try
 											{
 												if (lLen == 0)

@@ -109,7 +109,7 @@ namespace MacMBoxExport
                 MailboxCsvMessageMailBee(n, envelopes);
                 MailBee.Mime.MailMessage cm = objMailBee.DownloadEntireMessage(n, true);
                 MemoryStream content = new MemoryStream();
-                Constants.class1Obj.NINETEEN(ref cm, ref am, ref content);
+                Constants.class1Obj.LoadMailBeeMessageAsAspose(ref cm, ref am, ref content);
                 mapi = MapiMessage.FromMailMessage(am, MapiConversionOptions.UnicodeFormat);
             }
             catch (Exception ex)
@@ -263,11 +263,11 @@ namespace MacMBoxExport
                     break;
                 }
                 if (c.IsInlineAttachment(att, mapi) || att.BinaryData == null || att.BinaryData.Length == 0
-                    || (bFilter5 && ((bFilter6 && !FilterExt.Contains(ext)) || (bFilter7 && !c.ThreeOne(att, dTab3AttSizeCheckDouble1)))))
+                    || (bFilter5 && ((bFilter6 && !FilterExt.Contains(ext)) || (bFilter7 && !c.IsAttachmentTooLarge(att, dTab3AttSizeCheckDouble1)))))
                 {
                     continue;
                 }
-                bool saved = (iExportType == 27 || bFilter8) && c.ThreeTwo(DFP, name, iExportType == 27 ? c.GetAttName(mapi, am, file, 0, iattNameIndex) : file, att);
+                bool saved = (iExportType == 27 || bFilter8) && c.SaveMapiAttachmentToFolder(DFP, name, iExportType == 27 ? c.GetAttName(mapi, am, file, 0, iattNameIndex) : file, att);
                 if (iExportType == 24 && (!bFilter8 || saved))
                 {
                     taken.Add(file);

@@ -333,7 +333,7 @@ namespace MacMBoxExport
                                 }
 
                                 EmailContent = new MemoryStream();
-                                Constants.class1Obj.NINETEEN(ref cm, ref am, ref EmailContent);
+                                Constants.class1Obj.LoadMailBeeMessageAsAspose(ref cm, ref am, ref EmailContent);
                                 if (am == null)
                                 {
                                     iTotFailedEmailsCount++;
@@ -615,11 +615,11 @@ namespace MacMBoxExport
 
 
                                             string sForward = "";
-                                            Constants.class1Obj.Twenty(ref alternatename, DFP, curFolderList[iTempForIndex], uVAL1, iTempForIndex, ref sForward, iExportType);
+                                            Constants.class1Obj.MakeUniqueEmlOrEmlxPath(ref alternatename, DFP, curFolderList[iTempForIndex], uVAL1, iTempForIndex, ref sForward, iExportType);
 
                                             try
                                             {
-                                                Constants.class1Obj.TwentyOne(iExportType, ref am, alternatename, sForward);
+                                                Constants.class1Obj.SaveMessageAsEmlOrEmlx(iExportType, ref am, alternatename, sForward);
 
                                             }
                                             catch (Exception ex)
@@ -722,11 +722,11 @@ namespace MacMBoxExport
                                                 uVAL = iCurConvertedEMailsPerFolder.ToString();
                                             }
 
-                                            Constants.class1Obj.TwoTwo(ref alternatename, DFP, curFolderList[iTempForIndex], uVAL, iCurConvertedEMailsPerFolder);
+                                            Constants.class1Obj.MakeUniqueMsgPath(ref alternatename, DFP, curFolderList[iTempForIndex], uVAL, iCurConvertedEMailsPerFolder);
                                             #region 2.10.4.1.2.3.3
                                             try
                                             {
-                                                Constants.class1Obj.TwoThree(ref am, alternatename);
+                                                Constants.class1Obj.SaveMessageAsMsg(ref am, alternatename);
 
                                             }
                                             catch (Exception ex)
@@ -836,11 +836,11 @@ namespace MacMBoxExport
                                                     uVAL = iCurConvertedEMailsPerFolder.ToString();
                                                 }
 
-                                                Constants.class1Obj.Eight(ref alternatename, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
+                                                Constants.class1Obj.MakeUniqueEmlPath(ref alternatename, DFP, uVAL, curFolderList[iTempForIndex], iCurConvertedEMailsPerFolder);
 
                                                 try
                                                 {
-                                                    Constants.class1Obj.Nine(am, alternatename);
+                                                    Constants.class1Obj.SaveMessageAsMhtml(am, alternatename);
 
                                                 }
                                                 catch (Exception ex)
@@ -908,7 +908,7 @@ namespace MacMBoxExport
                                                     #region 2.10.4.1.2.3.2.1.2
                                                     try
                                                     {
-                                                        Constants.class1Obj.Eleven(am, alternatename);
+                                                        Constants.class1Obj.SaveMessageAsHtml(am, alternatename);
 
                                                     }
                                                     catch (Exception ex)
@@ -953,7 +953,7 @@ namespace MacMBoxExport
                                                     #region 2.10.4.1.99
                                                     byte[] fileBuffer = System.IO.File.ReadAllBytes(attachmentPath);
 
-                                                    Constants.class1Obj.Twelve(attachmentPath, mapiM, am, extractfileName);
+                                                    Constants.class1Obj.AddHeaderAndAttachmentsToHtml(attachmentPath, mapiM, am, extractfileName);
                                                     #endregion
 
                                                 }
@@ -1062,7 +1062,7 @@ namespace MacMBoxExport
                                                     LogDll.WriteErrorLog(" " + logchage54 + " in VC.R.1.098");
                                                     uVAL1 = iCurConvertedEMailsPerFolder.ToString();
                                                 }
-                                                Constants.class1Obj.Five(ref inputFolder, ref alternatename, uVAL1, DFP, curFolderList[iTempForIndex], ref fileName, iTempForIndex);
+                                                Constants.class1Obj.PreparePdfExportPaths(ref inputFolder, ref alternatename, uVAL1, DFP, curFolderList[iTempForIndex], ref fileName, iTempForIndex);
 
                                                 #endregion
                                                 string extractPath = alternatename;
@@ -1648,7 +1648,7 @@ namespace MacMBoxExport
                                                 #region 2.10.4.1.2.3.2.1.2
                                                 try
                                                 {
-                                                    Constants.class1Obj.Eleven(am, extractfileName);
+                                                    Constants.class1Obj.SaveMessageAsHtml(am, extractfileName);
 
                                                 }
                                                 catch (Exception ex)
@@ -1679,9 +1679,9 @@ namespace MacMBoxExport
                                                 if (ireturn==0)
                                                 {
                                                     string strPostStr = "";
-                                                    Constants.class1Obj.TwoSeven(ref strPostStr, extractfileName);
+                                                    Constants.class1Obj.MakeTxtPath(ref strPostStr, extractfileName);
 
-                                                    int streturn = Constants.class1Obj.TwoEight(mapiM, basepath, am, outFilePath, strPostStr);
+                                                    int streturn = Constants.class1Obj.ConvertMessageToTxt(mapiM, basepath, am, outFilePath, strPostStr);
 
 
                                                     #region Message Count
@@ -1789,7 +1789,7 @@ namespace MacMBoxExport
                                                 int ireturn = 0;
                                                 try
                                                 {
-                                                    Constants.class1Obj.Eleven(am, extractfileName);
+                                                    Constants.class1Obj.SaveMessageAsHtml(am, extractfileName);
 
                                                 }
                                                 catch (Exception ex)
@@ -1817,10 +1817,10 @@ namespace MacMBoxExport
                                                 if (ireturn==0)
                                                 {
                                                     String strPostStr = "";
-                                                    Constants.class1Obj.TwoNine(ref strPostStr, extractfileName);
+                                                    Constants.class1Obj.MakeDocPath(ref strPostStr, extractfileName);
                                                     //for white color font with black background
 
-                                                    int stRet = Constants.class1Obj.Thirty(mapiM, basepath, am, outFilePath, strPostStr);
+                                                    int stRet = Constants.class1Obj.ConvertMessageToDoc(mapiM, basepath, am, outFilePath, strPostStr);
 
 
                                                     #region Message Count

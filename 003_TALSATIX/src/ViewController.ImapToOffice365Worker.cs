@@ -196,7 +196,7 @@ namespace MacMBoxExport
 
 				if (iExportType == 12)
 				{
-					Constants.class1Obj.FourTwo();
+					Constants.class1Obj.CreatePdfConverter();
 				}
 
 
@@ -725,7 +725,7 @@ namespace MacMBoxExport
 														bool bTmpFlag = false;
 														try
 														{
-															bTmpFlag = Constants.class1Obj.TwoFive(msg);
+															bTmpFlag = Constants.class1Obj.IsMessageNearlyEmpty(msg);
 															if (!bTmpFlag)
 															{
 																int iFirst = ++Constants.class1Obj.FailedEMailsPerFolderCountList[threadIndex];
@@ -1201,7 +1201,7 @@ namespace MacMBoxExport
 													bool bTmpFlag = false;
 													try
 													{
-														bTmpFlag = Constants.class1Obj.TwoFive(msg);
+														bTmpFlag = Constants.class1Obj.IsMessageNearlyEmpty(msg);
 														if (!bTmpFlag)
 														{
 															int iFirst = ++Constants.class1Obj.FailedEMailsPerFolderCountList[threadIndex];
@@ -1604,7 +1604,7 @@ namespace MacMBoxExport
 														bool bTmpFlag = false;
 														try
 														{
-															bTmpFlag = Constants.class1Obj.TwoFive(msg);
+															bTmpFlag = Constants.class1Obj.IsMessageNearlyEmpty(msg);
 															if (!bTmpFlag)
 															{
 																int iFirst = ++Constants.class1Obj.FailedEMailsPerFolderCountList[threadIndex];

@@ -75,14 +75,14 @@ namespace MacMBoxExport
                         accountFailed = ImapBatchSignIn(account);
                         if (accountFailed != null)
                         {
-                            Constants.class1Obj.One(i, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(i, iExportType);
                             BatchSkipFolderLoginFailed(i, accountFailed);
                             continue;
                         }
                     }
                     else if (ConstantsDll.bBatchModeFlag && accountFailed != null)
                     {
-                        Constants.class1Obj.One(i, iExportType);
+                        Constants.class1Obj.InsertFolderExportSlot(i, iExportType);
                         BatchSkipAccountFolder(i, null);
                         continue;
                     }
@@ -133,7 +133,7 @@ namespace MacMBoxExport
             });
             if (iExportType == 12)
             {
-                Constants.class1Obj.FourTwo();
+                Constants.class1Obj.CreatePdfConverter();
             }
             if (iExportType == 0)
             {
@@ -143,7 +143,7 @@ namespace MacMBoxExport
                     pstPath = DFP + ConstantsDll.TEN + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.NINE + n + ConstantsDll.ELEVEN;
                 }
                 Aspose.Email.Storage.Pst.PersonalStorage pst = null;
-                if (Constants.class1Obj.Thirteen(ref pst, pstPath, ref _imapPstRoot, _imapRunName) != 0)
+                if (Constants.class1Obj.CreatePstFile(ref pst, pstPath, ref _imapPstRoot, _imapRunName) != 0)
                 {
                     BeginInvokeOnMainThread(() =>
                     {
@@ -175,7 +175,7 @@ namespace MacMBoxExport
             {
                 var run = new RootTableRecord(ConstantsDll.strEmailG, selectedSource, Tab1SourceEmail, Constants.class1Obj.GetExportTypeString(iExportType),
                     string.IsNullOrEmpty(IMAPEmailDest) ? "NONE" : IMAPEmailDest, string.Empty);
-                _imapIncRepeat = Constants.class1Obj.FourOne(run) == 1;
+                _imapIncRepeat = Constants.class1Obj.FindOrAddIncrementalRun(run) == 1;
             }
             return true;
         }
@@ -335,7 +335,7 @@ namespace MacMBoxExport
             if (skip != null)
             {
                 BatchSkipFolderCore(index, skip, true, false);
-                lists.One(index, iExportType);
+                lists.InsertFolderExportSlot(index, iExportType);
                 lists.ExportedStatusList[index] = ConstantsDll.SEVENFIVE;
                 return;
             }
@@ -343,11 +343,11 @@ namespace MacMBoxExport
             curFolderList.Insert(index, name);
             if (count < 0 || !ImapFolderDestination(name))
             {
-                lists.One(index, iExportType);
+                lists.InsertFolderExportSlot(index, iExportType);
                 SkipFolderSetupFailed(index, count < 0 ? "could not open this folder in the source mailbox" : "could not create this folder at the destination");
                 return;
             }
-            lists.One(index, iExportType);
+            lists.InsertFolderExportSlot(index, iExportType);
             switch (iExportType)
             {
                 case 0: lists.inputListFinPSTFolderInfo[index] = folderInfo_Write; break;
@@ -392,13 +392,13 @@ namespace MacMBoxExport
                 {
                     case 0:
                         folderInfo_Write = _imapPstRoot;
-                        return Constants.class1Obj.Two(name, ref folderInfo_Write) == 0;
+                        return Constants.class1Obj.OpenOrCreatePstFolderPath(name, ref folderInfo_Write) == 0;
                     case 4:
                         string mboxFile = string.Empty;
-                        Constants.class1Obj.Fourteen(ref mboxFile, name, DFP);
-                        return Constants.class1Obj.Fifteen(ref writeStream, mboxFile, ref mboxrdStorageWriter) == 0;
+                        Constants.class1Obj.PrepareMboxFilePath(ref mboxFile, name, DFP);
+                        return Constants.class1Obj.OpenMboxWriter(ref writeStream, mboxFile, ref mboxrdStorageWriter) == 0;
                     case 7:
-                        return Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, name, DFP) == 0;
+                        return Constants.class1Obj.PrepareCsvPaths(ref strCsvFileName, ref strCsvAttDir, name, DFP) == 0;
                     case 8:
                         return ImapThunderbirdFolder(name);
                     case 9:
@@ -452,7 +452,7 @@ namespace MacMBoxExport
             {
                 File.Delete(mbox);
             }
-            return Constants.class1Obj.Seventeen(ref writeStreamTB, mbox, ref mboxrdStorageWriterTB) == 0;
+            return Constants.class1Obj.OpenThunderbirdMboxWriter(ref writeStreamTB, mbox, ref mboxrdStorageWriterTB) == 0;
         }
 
         // The folder of an IMAP, Gmail or Exchange destination that a source folder's messages go to, created when
@@ -525,9 +525,9 @@ namespace MacMBoxExport
                 return 1;
             }
             var folder = new FolderTableRecord(name, ConstantsDll.RootTableIndex, 0, 0, 0, 0, 0, 0);
-            if (!_imapIncRepeat || !Constants.class1Obj.FourTwo(ref folder))
+            if (!_imapIncRepeat || !Constants.class1Obj.ReadFolderRecord(ref folder))
             {
-                Constants.class1Obj.FourThree(folder);
+                Constants.class1Obj.InsertFolderRecord(folder);
             }
             _imapIncRecord = folder;
             return folder.messSaved + 1;
@@ -552,7 +552,7 @@ namespace MacMBoxExport
                 _imapIncRecord.totMess = _imapIncRecord.messSaved = count;
                 _imapIncRecord.cmessSaved = lists.ConvertedEMailsPerFolderCountList[index];
                 _imapIncRecord.messFailed = lists.FailedEMailsPerFolderCountList[index];
-                lists.FourFour(_imapIncRecord);
+                lists.UpdateFolderRecord(_imapIncRecord);
             }
             SettleCheckedMessage();
             lists.ExportedStatusList[index] = StopFlag ? ConstantsDll.SEVENEIGHT : ConstantsDll.SEVENFIVE;

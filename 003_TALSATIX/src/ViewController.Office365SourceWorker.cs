@@ -81,7 +81,7 @@ namespace MacMBoxExport
 
 					try
 					{
-						if (Constants.class1Obj.Thirteen(ref personalStorage_Write, tempstrDestFilePath, ref folderInfo_Write, tempRootPathMessage) == 1)
+						if (Constants.class1Obj.CreatePstFile(ref personalStorage_Write, tempstrDestFilePath, ref folderInfo_Write, tempRootPathMessage) == 1)
 						{
 							return;
 						}
@@ -272,7 +272,7 @@ namespace MacMBoxExport
 
 				if(iExportType == 12)
 				{
-					Constants.class1Obj.FourTwo();
+					Constants.class1Obj.CreatePdfConverter();
 				}
 
 				foreach (string sloop in Constants.class1Obj.inputListFin)
@@ -336,7 +336,7 @@ namespace MacMBoxExport
 
 					if ((EmptyFolderFlag == false) && (Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0))
 					{
-						Constants.class1Obj.One(iForIndex, iExportType);
+						Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 
 						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
 						if (iExportType == 24 || iExportType == 27)
@@ -379,15 +379,15 @@ namespace MacMBoxExport
 							int iVal = 1;
 
 							if (IMAPFolderName == "Con")
-								iVal = Constants.class1Obj.TwoO(sForDestrootFile, ref folderInfo_Write, "IPF.Contact");
+								iVal = Constants.class1Obj.OpenOrCreateTypedPstFolder(sForDestrootFile, ref folderInfo_Write, "IPF.Contact");
 							else if(IMAPFolderName == "Cal")
-								iVal = Constants.class1Obj.TwoO(sForDestrootFile, ref folderInfo_Write, "IPF.Appointment");
+								iVal = Constants.class1Obj.OpenOrCreateTypedPstFolder(sForDestrootFile, ref folderInfo_Write, "IPF.Appointment");
 							else
-								iVal = Constants.class1Obj.Two(sForDestrootFile, ref folderInfo_Write);
+								iVal = Constants.class1Obj.OpenOrCreatePstFolderPath(sForDestrootFile, ref folderInfo_Write);
 
 							if (iVal == 4)
 							{
-								Constants.class1Obj.One(iForIndex, iExportType);
+								Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 								SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
 								iForIndex++;
 								continue;
@@ -397,7 +397,7 @@ namespace MacMBoxExport
 						{
 							string tstr001 = string.Format(TWELVE, ex);
 							LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.012");
-							Constants.class1Obj.One(iForIndex, iExportType);
+							Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 							SkipFolderSetupFailed(iForIndex, "could not create this folder in the PST file");
 							iForIndex++;
 							continue;
@@ -407,13 +407,13 @@ namespace MacMBoxExport
 					if (iExportType == 4)
 					{
 						string DestFilePath = string.Empty;
-						Constants.class1Obj.Fourteen(ref DestFilePath, sForDestrootFile, DFP);
+						Constants.class1Obj.PrepareMboxFilePath(ref DestFilePath, sForDestrootFile, DFP);
 
 						try
 						{
-							if (Constants.class1Obj.Fifteen(ref writeStream, DestFilePath, ref mboxrdStorageWriter) == 1)
+							if (Constants.class1Obj.OpenMboxWriter(ref writeStream, DestFilePath, ref mboxrdStorageWriter) == 1)
 							{
-								Constants.class1Obj.One(iForIndex, iExportType);
+								Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 								SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
 								iForIndex++;
 								continue;
@@ -423,7 +423,7 @@ namespace MacMBoxExport
 						{
 							string tstr001 = string.Format(TWELVE, ex);
 							LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.013");
-							Constants.class1Obj.One(iForIndex, iExportType);
+							Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 							SkipFolderSetupFailed(iForIndex, "could not create the MBOX file for this folder");
 							iForIndex++;
 							continue;
@@ -434,7 +434,7 @@ namespace MacMBoxExport
 					{
 						try
 						{
-							Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, sForDestrootFile, DFP);
+							Constants.class1Obj.PrepareCsvPaths(ref strCsvFileName, ref strCsvAttDir, sForDestrootFile, DFP);
 						}
 						catch (Exception ex)
 						{
@@ -485,7 +485,7 @@ namespace MacMBoxExport
 												{
 													try
 													{
-														if (Constants.class1Obj.Seventeen(ref writeStreamTB, targetFileName, ref mboxrdStorageWriterTB) == 1)
+														if (Constants.class1Obj.OpenThunderbirdMboxWriter(ref writeStreamTB, targetFileName, ref mboxrdStorageWriterTB) == 1)
 														{
 															if (mboxrdStorageWriterTB != null) mboxrdStorageWriterTB.Dispose();
 															iForIndex++;
@@ -530,14 +530,14 @@ namespace MacMBoxExport
 						{
 							string tstr001 = string.Format(TWELVE, ex);
 							LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.019");
-							Constants.class1Obj.One(iForIndex, iExportType);
+							Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 							iForIndex++;
 							iFileCountForDispaly++;
 							continue;
 						}
 						if (bSkipTBFolder)
 						{
-							Constants.class1Obj.One(iForIndex - 1, iExportType);
+							Constants.class1Obj.InsertFolderExportSlot(iForIndex - 1, iExportType);
 							continue;
 						}
 					}
@@ -2765,11 +2765,11 @@ namespace MacMBoxExport
 														strTempPath = iCurConvertedEMailsPerFolder.ToString();
 													}
 													string tempOutfilepath = "";
-													Constants.class1Obj.Twenty(ref strDestTemp, DFP, curFolderList[locForIndex], strTempPath, locForIndex, ref tempOutfilepath, iExportType);
+													Constants.class1Obj.MakeUniqueEmlOrEmlxPath(ref strDestTemp, DFP, curFolderList[locForIndex], strTempPath, locForIndex, ref tempOutfilepath, iExportType);
 
 													try
 													{
-														Constants.class1Obj.TwentyOne(iExportType, ref objMM, strDestTemp, tempOutfilepath);
+														Constants.class1Obj.SaveMessageAsEmlOrEmlx(iExportType, ref objMM, strDestTemp, tempOutfilepath);
 													}
 													catch (Exception ex)
 													{
@@ -2865,11 +2865,11 @@ namespace MacMBoxExport
 														strTempPath = iCurConvertedEMailsPerFolder.ToString();
 													}
 
-													Constants.class1Obj.TwoTwo(ref strDestTemp, DFP, curFolderList[locForIndex], strTempPath, iCurConvertedEMailsPerFolder);
+													Constants.class1Obj.MakeUniqueMsgPath(ref strDestTemp, DFP, curFolderList[locForIndex], strTempPath, iCurConvertedEMailsPerFolder);
 
 													try
 													{
-														Constants.class1Obj.TwoThree(ref objMM, strDestTemp);
+														Constants.class1Obj.SaveMessageAsMsg(ref objMM, strDestTemp);
 													}
 													catch (Exception ex)
 													{
@@ -2968,11 +2968,11 @@ namespace MacMBoxExport
 															LogDll.WriteErrorLog(" " + tstr001 + " in VC.1.083");
 															strTempPath = iCurConvertedEMailsPerFolder.ToString();
 														}
-														Constants.class1Obj.Eight(ref strDestTemp2, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
+														Constants.class1Obj.MakeUniqueEmlPath(ref strDestTemp2, DFP, strTempPath, curFolderList[locForIndex], iCurConvertedEMailsPerFolder);
 
 														try
 														{
-															Constants.class1Obj.Nine(objMM, strDestTemp2);
+															Constants.class1Obj.SaveMessageAsMhtml(objMM, strDestTemp2);
 														}
 														catch (Exception ex)
 														{
@@ -3035,7 +3035,7 @@ namespace MacMBoxExport
 
 															try
 															{
-																Constants.class1Obj.Eleven(objMM, strDestTemp2);
+																Constants.class1Obj.SaveMessageAsHtml(objMM, strDestTemp2);
 															}
 															catch (Exception ex)
 															{
@@ -3075,7 +3075,7 @@ namespace MacMBoxExport
 															}
 
 															System.IO.File.ReadAllBytes(strDestTemp);
-															Constants.class1Obj.Twelve(strDestTemp, cMessageMapi, objMM, tempStrDestTemp);
+															Constants.class1Obj.AddHeaderAndAttachmentsToHtml(strDestTemp, cMessageMapi, objMM, tempStrDestTemp);
 														}
 														catch (Exception ex)
 														{
@@ -3173,7 +3173,7 @@ namespace MacMBoxExport
 															strTempPath = iCurConvertedEMailsPerFolder.ToString();
 														}
 
-														Constants.class1Obj.Five(ref strDestOut, ref strDestTemp, strTempPath, DFP, curFolderList[locForIndex], ref strDestAtt, locForIndex);
+														Constants.class1Obj.PreparePdfExportPaths(ref strDestOut, ref strDestTemp, strTempPath, DFP, curFolderList[locForIndex], ref strDestAtt, locForIndex);
 
 														string strHtmlPath = strDestTemp;
 
@@ -3648,7 +3648,7 @@ namespace MacMBoxExport
 
 														try
 														{
-															Constants.class1Obj.Eleven(objMM, strDestTempTemp);
+															Constants.class1Obj.SaveMessageAsHtml(objMM, strDestTempTemp);
 														}
 														catch (Exception ex)
 														{
@@ -3671,9 +3671,9 @@ namespace MacMBoxExport
 														}
 														string temppqw = "";
 
-														Constants.class1Obj.TwoSeven(ref temppqw, strDestTempTemp);
+														Constants.class1Obj.MakeTxtPath(ref temppqw, strDestTempTemp);
 
-														int ret22 = Constants.class1Obj.TwoEight(cMessageMapi, tempStrDestTemp, objMM, strDestTemp2, temppqw);
+														int ret22 = Constants.class1Obj.ConvertMessageToTxt(cMessageMapi, tempStrDestTemp, objMM, strDestTemp2, temppqw);
 														try
 														{
 															if (ret22 == 0)
@@ -3762,7 +3762,7 @@ namespace MacMBoxExport
 
 														try
 														{
-															Constants.class1Obj.Eleven(objMM, strDestTemp2);
+															Constants.class1Obj.SaveMessageAsHtml(objMM, strDestTemp2);
 														}
 														catch (Exception ex)
 														{
@@ -3790,9 +3790,9 @@ namespace MacMBoxExport
 															temppqw = "";
 														}
 
-														Constants.class1Obj.TwoNine(ref temppqw, strDestTemp2);
+														Constants.class1Obj.MakeDocPath(ref temppqw, strDestTemp2);
 
-														int ret222 = Constants.class1Obj.Thirty(cMessageMapi, tempStrDestTemp, objMM, strDestTemp2, temppqw);
+														int ret222 = Constants.class1Obj.ConvertMessageToDoc(cMessageMapi, tempStrDestTemp, objMM, strDestTemp2, temppqw);
 														try
 														{
 															if (ret222 == 0)
@@ -3961,7 +3961,7 @@ namespace MacMBoxExport
 																			try
 																			{
 																				bAttFilterSize = false;
-																				bAttFilterSize = Constants.class1Obj.ThreeOneO(att.Size.Value, dTab3AttSizeCheckDouble1);
+																				bAttFilterSize = Constants.class1Obj.IsSizeOverAttachmentLimit(att.Size.Value, dTab3AttSizeCheckDouble1);
 																			}
 																			catch (Exception ex)
 																			{
@@ -3992,7 +3992,7 @@ namespace MacMBoxExport
 
 																			Microsoft.Graph.Models.FileAttachment att3 = att2 as Microsoft.Graph.Models.FileAttachment;
 																			string attname = Constants.class1Obj.GetAttName(oMapiMsg, objMM, att.Name, 0, iattNameIndex);
-																			bAttFilterSize = Constants.class1Obj.ThreeTwoO(DFP, sForDestrootFile, attname, att3);
+																			bAttFilterSize = Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, sForDestrootFile, attname, att3);
 																		}
 																	}
 
@@ -4338,7 +4338,7 @@ namespace MacMBoxExport
 																			try
 																			{
 																				bAttFilterSize = false;
-																				bAttFilterSize = Constants.class1Obj.ThreeOneO(att.Size.Value, dTab3AttSizeCheckDouble1);
+																				bAttFilterSize = Constants.class1Obj.IsSizeOverAttachmentLimit(att.Size.Value, dTab3AttSizeCheckDouble1);
 																			}
 																			catch (Exception ex)
 																			{
@@ -4373,7 +4373,7 @@ namespace MacMBoxExport
 
 																	Microsoft.Graph.Models.FileAttachment att3 = att2 as Microsoft.Graph.Models.FileAttachment;
 																	string attname = Constants.class1Obj.GetAttName(oMapiMsg, objMM, att.Name, 0, iattNameIndex);
-																	if (Constants.class1Obj.ThreeTwoO(DFP, sForDestrootFile, attname, att3) == false)
+																	if (Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, sForDestrootFile, attname, att3) == false)
 																	{
 																		continue;
 																	}

@@ -107,7 +107,7 @@ namespace MacMBoxExport
 				Constants.class1Obj.BodyListF.Clear ();
 
 				if (iExportType == 12) {
-					Constants.class1Obj.FourTwo ();
+					Constants.class1Obj.CreatePdfConverter ();
 				}
 
 				foreach (string f2 in Constants.class1Obj.inputListFin)
@@ -177,7 +177,7 @@ namespace MacMBoxExport
 					curFolderList.Insert (iForIndex, tempPath);
 
 					if (!EmptyFolderFlag && Constants.class1Obj.TotEMailsPerFolderCountList [iForIndex] == 0) {
-						Constants.class1Obj.One (iForIndex, iExportType);
+						Constants.class1Obj.InsertFolderExportSlot (iForIndex, iExportType);
 						LogDll.WriteLog (ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin [iForIndex]);
 						LogDll.WriteLog (ConstantsDll.FOURNINE);
 						LogDll.WriteLog (ConstantsDll.FIFTY);
@@ -1182,7 +1182,7 @@ namespace MacMBoxExport
 															try {
 																bool bRetVal = false;
 																try {
-																	bRetVal = Constants.class1Obj.TwoFive (mailMessage);
+																	bRetVal = Constants.class1Obj.IsMessageNearlyEmpty (mailMessage);
 																	if (!bRetVal) {
 																		Constants.class1Obj.FailedEMailsPerFolderCountList [iForIndex2]++;
 																		iTotFailedEmailsCount++;

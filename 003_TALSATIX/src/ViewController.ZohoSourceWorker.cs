@@ -98,7 +98,7 @@ namespace MacMBoxExport
 
                     try
                     {
-                        int ires1 = Constants.class1Obj.Thirteen(ref personalStorage, strPath, ref folderInfo_Write, fNowForPST);
+                        int ires1 = Constants.class1Obj.CreatePstFile(ref personalStorage, strPath, ref folderInfo_Write, fNowForPST);
                         if (ires1 == 1)
                         {
                             return;
@@ -300,7 +300,7 @@ namespace MacMBoxExport
 
                 if (iExportType == ConstantsDll.IEXPORTTYPE_G)
                 {
-                    Constants.class1Obj.FourTwo();
+                    Constants.class1Obj.CreatePdfConverter();
                 }
 
                 #region  process folders seleced for export
@@ -375,7 +375,7 @@ namespace MacMBoxExport
 
                     if (!EmptyFolderFlag && Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0)
                     {
-                        Constants.class1Obj.One(iForIndex, iExportType);
+                        Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                         LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
                         if (iExportType == ConstantsDll.IEXPORTTYPE_ATTACHMENT || iExportType == ConstantsDll.IEXPORTTYPE_OFFICE365_ATTACH || iExportType == ConstantsDll.IEXPORTTYPE_G_ATTACH)
                         {
@@ -406,9 +406,9 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            if (Constants.class1Obj.Two(strFName, ref folderInfo_Write) != 0)
+                            if (Constants.class1Obj.OpenOrCreatePstFolderPath(strFName, ref folderInfo_Write) != 0)
                             {
-                                Constants.class1Obj.One(iForIndex, iExportType);
+                                Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETWOTWO);
                                 iForIndex++;
                                 continue;
@@ -418,7 +418,7 @@ namespace MacMBoxExport
                         {
                             string strExp = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.012");
-                            Constants.class1Obj.One(iForIndex, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETWOTWO);
                             iForIndex++;
                             continue;
@@ -434,10 +434,10 @@ namespace MacMBoxExport
 
                         try
                         {
-                            Constants.class1Obj.Fourteen(ref strPath11, strFName, DFP);
-                            if (Constants.class1Obj.Fifteen(ref writeStream, strPath11, ref mboxrdStorageWriter) == 1)
+                            Constants.class1Obj.PrepareMboxFilePath(ref strPath11, strFName, DFP);
+                            if (Constants.class1Obj.OpenMboxWriter(ref writeStream, strPath11, ref mboxrdStorageWriter) == 1)
                             {
-                                Constants.class1Obj.One(iForIndex, iExportType);
+                                Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                                 SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETHREETHREE);
                                 iForIndex++;
                                 continue;
@@ -447,7 +447,7 @@ namespace MacMBoxExport
                         {
                             string strExp = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.013");
-                            Constants.class1Obj.One(iForIndex, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                             SkipFolderSetupFailed(iForIndex, ConstantsDll.FIVETHREETHREE);
                             iForIndex++;
                             continue;
@@ -460,7 +460,7 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            Constants.class1Obj.Sixteen(ref strCsvFileName, ref strCsvAttDir, strFName, DFP);
+                            Constants.class1Obj.PrepareCsvPaths(ref strCsvFileName, ref strCsvAttDir, strFName, DFP);
                         }
                         catch (Exception ex)
                         {
@@ -518,7 +518,7 @@ namespace MacMBoxExport
                                                     //the file will be created only last folder in the heirarchy, others will be treated as folders not a file by TB
                                                     try
                                                     {
-                                                        int ires1 = Constants.class1Obj.Seventeen(ref writeStreamTB, abc, ref mboxrdStorageWriterTB);
+                                                        int ires1 = Constants.class1Obj.OpenThunderbirdMboxWriter(ref writeStreamTB, abc, ref mboxrdStorageWriterTB);
                                                         if (ires1 == 1)
                                                         {
                                                             if (mboxrdStorageWriterTB != null)
@@ -570,7 +570,7 @@ namespace MacMBoxExport
                         {
                             string strExp = string.Format(ConstantsDll.TWELVE, ex);
                             LogDll.WriteErrorLog(" "+ strExp + " in VC.1.019");
-                            Constants.class1Obj.One(iForIndex, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                             iForIndex++;
                             iFileCountForDispaly++;
                             continue;
@@ -578,7 +578,7 @@ namespace MacMBoxExport
 
                         if (bTBSkipFolder)
                         {
-                            Constants.class1Obj.One(iForIndex - 1, iExportType);
+                            Constants.class1Obj.InsertFolderExportSlot(iForIndex - 1, iExportType);
                             continue;
                         }
                     }
@@ -2249,11 +2249,11 @@ namespace MacMBoxExport
                                                 }
 
                                                 String dummy = "";
-                                                Constants.class1Obj.Twenty(ref fileWithoutExtension, DFP, curFolderList[tempind], fileSaveName, tempind, ref dummy, iExportType);
+                                                Constants.class1Obj.MakeUniqueEmlOrEmlxPath(ref fileWithoutExtension, DFP, curFolderList[tempind], fileSaveName, tempind, ref dummy, iExportType);
 
                                                 try
                                                 {
-                                                    Constants.class1Obj.TwentyOne(iExportType, ref macEmailMessage, fileWithoutExtension, dummy);
+                                                    Constants.class1Obj.SaveMessageAsEmlOrEmlx(iExportType, ref macEmailMessage, fileWithoutExtension, dummy);
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -2368,11 +2368,11 @@ namespace MacMBoxExport
                                                     LogDll.WriteErrorLog(" "+ strExp + " in VC.1.075");
                                                     fileSaveNames = iCurConvertedEMailsPerFolder.ToString();
                                                 }
-                                                Constants.class1Obj.TwoTwo(ref fileSaveNameTxt, DFP, curFolderList[tempind], fileSaveNames, iCurConvertedEMailsPerFolder);
+                                                Constants.class1Obj.MakeUniqueMsgPath(ref fileSaveNameTxt, DFP, curFolderList[tempind], fileSaveNames, iCurConvertedEMailsPerFolder);
 
                                                 try
                                                 {
-                                                    Constants.class1Obj.TwoThree(ref macEmailMessage, fileSaveNameTxt);
+                                                    Constants.class1Obj.SaveMessageAsMsg(ref macEmailMessage, fileSaveNameTxt);
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -2503,11 +2503,11 @@ namespace MacMBoxExport
                                                         LogDll.WriteErrorLog(" "+ strExp + " in VC.1.083");
                                                         fileNames = iCurConvertedEMailsPerFolder.ToString();
                                                     }
-                                                    Constants.class1Obj.Eight(ref fileName, DFP, fileNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
+                                                    Constants.class1Obj.MakeUniqueEmlPath(ref fileName, DFP, fileNames, curFolderList[tempind], iCurConvertedEMailsPerFolder);
 
                                                     try
                                                     {
-                                                        Constants.class1Obj.Nine(macEmailMessage, fileName);
+                                                        Constants.class1Obj.SaveMessageAsMhtml(macEmailMessage, fileName);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -2585,7 +2585,7 @@ namespace MacMBoxExport
 
                                                     try
                                                     {
-                                                        Constants.class1Obj.Eleven(macEmailMessage, fileSaveEmlLastPath);
+                                                        Constants.class1Obj.SaveMessageAsHtml(macEmailMessage, fileSaveEmlLastPath);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -2639,7 +2639,7 @@ namespace MacMBoxExport
                                                     //  we have to check for encoding specific OLM and EMLX exports
                                                     Byte[] nstrDataMM = System.IO.File.ReadAllBytes(fileSaveEmlPathLatest);
 
-                                                    Constants.class1Obj.Twelve(fileSaveEmlPathLatest, amMessage, macEmailMessage, fileSaveEmlPath);
+                                                    Constants.class1Obj.AddHeaderAndAttachmentsToHtml(fileSaveEmlPathLatest, amMessage, macEmailMessage, fileSaveEmlPath);
                                                   
 
                                                 }
@@ -2746,7 +2746,7 @@ namespace MacMBoxExport
                                                     LogDll.WriteErrorLog(" "+ strExp + " in VC.1.098");
                                                     fnameHtml = iCurConvertedEMailsPerFolder.ToString();
                                                 }
-                                                Constants.class1Obj.Five(ref strHtmlSavePath, ref fileNameForHtml, fnameHtml, DFP, curFolderList[tempind], ref dummy, tempind);
+                                                Constants.class1Obj.PreparePdfExportPaths(ref strHtmlSavePath, ref fileNameForHtml, fnameHtml, DFP, curFolderList[tempind], ref dummy, tempind);
 
                                                 String displayFilePath = fileNameForHtml;
 
@@ -3228,7 +3228,7 @@ namespace MacMBoxExport
 
                                                     try
                                                     {
-                                                        Constants.class1Obj.Eleven(macEmailMessage, fileSaveEmlLastPath);
+                                                        Constants.class1Obj.SaveMessageAsHtml(macEmailMessage, fileSaveEmlLastPath);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -3252,8 +3252,8 @@ namespace MacMBoxExport
                                                     String strDTemp = fileSaveEmlPathLatest;
 
                                                     String strUploadName = "";
-                                                    Constants.class1Obj.TwoSeven(ref strUploadName, fileSaveEmlLastPath);
-                                                    int iUploadRes = Constants.class1Obj.TwoEight(amMessage, fileSaveEmlPath, macEmailMessage, fileSaveEmlPathLatest, strUploadName);
+                                                    Constants.class1Obj.MakeTxtPath(ref strUploadName, fileSaveEmlLastPath);
+                                                    int iUploadRes = Constants.class1Obj.ConvertMessageToTxt(amMessage, fileSaveEmlPath, macEmailMessage, fileSaveEmlPathLatest, strUploadName);
                                                     try
                                                     {
                                                         if (iUploadRes == 0)
@@ -3356,7 +3356,7 @@ namespace MacMBoxExport
 
                                                     try
                                                     {
-                                                        Constants.class1Obj.Eleven(macEmailMessage, fileSaveEmlLastPath);
+                                                        Constants.class1Obj.SaveMessageAsHtml(macEmailMessage, fileSaveEmlLastPath);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -3396,8 +3396,8 @@ namespace MacMBoxExport
                                                     String strDTemp = fileSaveEmlPathLatest;
 
                                                     String strUploadName = "";
-                                                    Constants.class1Obj.TwoNine(ref strUploadName, fileSaveEmlLastPath);
-                                                    int iUploadRes = Constants.class1Obj.Thirty(amMessage, fileSaveEmlPath, macEmailMessage, strDTemp, strUploadName);
+                                                    Constants.class1Obj.MakeDocPath(ref strUploadName, fileSaveEmlLastPath);
+                                                    int iUploadRes = Constants.class1Obj.ConvertMessageToDoc(amMessage, fileSaveEmlPath, macEmailMessage, strDTemp, strUploadName);
                                                     try
                                                     {
                                                         if (iUploadRes == 0)
@@ -3626,7 +3626,7 @@ namespace MacMBoxExport
                                                                         try
                                                                         {
                                                                             bMsgCheck1 = false;
-                                                                            bMsgCheck1 = Constants.class1Obj.ThreeOneO((Int32)att.Size, dTab3AttSizeCheckDouble1); //true if size within range
+                                                                            bMsgCheck1 = Constants.class1Obj.IsSizeOverAttachmentLimit((Int32)att.Size, dTab3AttSizeCheckDouble1); //true if size within range
                                                                         }
                                                                         catch (Exception ex)
                                                                         {
@@ -3673,7 +3673,7 @@ namespace MacMBoxExport
 
                                                                                 string strFileName12 = Constants.class1Obj.GetAttName(macEmailMessage1, macEmailMessage, att.Name,iForIndex, iattNameIndex);
 
-                                                                                bAttSaved = Constants.class1Obj.ThreeTwoO(DFP, curFolder, strFileName12, at1);
+                                                                                bAttSaved = Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, curFolder, strFileName12, at1);
 
 
                                                                             }
@@ -4173,7 +4173,7 @@ namespace MacMBoxExport
                                                                         try
                                                                         {
                                                                             bMsgCheck1 = false;
-                                                                            bMsgCheck1 = Constants.class1Obj.ThreeOneO((Int32)att.Size, dTab3AttSizeCheckDouble1); //true if size within range
+                                                                            bMsgCheck1 = Constants.class1Obj.IsSizeOverAttachmentLimit((Int32)att.Size, dTab3AttSizeCheckDouble1); //true if size within range
                                                                         }
                                                                         catch (Exception ex)
                                                                         {
@@ -4227,7 +4227,7 @@ namespace MacMBoxExport
 
                                                                             string strFileName12 = Constants.class1Obj.GetAttName(macEmailMessage1, macEmailMessage, att.Name,iForIndex, iattNameIndex);
 
-                                                                            if (Constants.class1Obj.ThreeTwoO(DFP, curFolder, strFileName12, at1))
+                                                                            if (Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, curFolder, strFileName12, at1))
                                                                             {
 
 

@@ -82,7 +82,7 @@ namespace MacMBoxExport
                 Constants.class1Obj.BodyListF.Clear();
                 if (iExportType == 12)
                 {
-                    Constants.class1Obj.FourTwo();
+                    Constants.class1Obj.CreatePdfConverter();
                 }
 
                 foreach (var FolName in Constants.class1Obj.inputListFin)
@@ -131,7 +131,7 @@ namespace MacMBoxExport
 
                     if (!EmptyFolderFlag &&  Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0)
                     {
-                        Constants.class1Obj.One(iForIndex, iExportType);
+                        Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
                         LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
                         if (iExportType == 24 || iExportType == 25 || iExportType == 27 )
                         {
@@ -695,7 +695,7 @@ namespace MacMBoxExport
                                             try
                                             {
                                                 bool iCreateFoldFlag = false;
-                                                iCreateFoldFlag = Constants.class1Obj.TwoFive(mailMessage);
+                                                iCreateFoldFlag = Constants.class1Obj.IsMessageNearlyEmpty(mailMessage);
                                                 if (iCreateFoldFlag == false)
                                                 {
                                                     Constants.class1Obj.FailedEMailsPerFolderCountList[iTempForIndex]++;
@@ -826,7 +826,7 @@ namespace MacMBoxExport
                                             try
                                             {
                                                 bool iCreateFoldFlag = false;
-                                                iCreateFoldFlag = Constants.class1Obj.TwoFive(mailMessage);
+                                                iCreateFoldFlag = Constants.class1Obj.IsMessageNearlyEmpty(mailMessage);
                                                 if (iCreateFoldFlag == false)
                                                 {
                                                     Constants.class1Obj.FailedEMailsPerFolderCountList[iTempForIndex]++;

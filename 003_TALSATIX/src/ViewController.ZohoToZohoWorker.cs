@@ -101,7 +101,7 @@ namespace MacMBoxExport
 				Constants.class1Obj.BodyListF.Clear();
 				if (iExportType == 12)
 				{
-					Constants.class1Obj.FourTwo();
+					Constants.class1Obj.CreatePdfConverter();
 				}
 				foreach (string item in Constants.class1Obj.inputListFin)
 				{
@@ -151,7 +151,7 @@ namespace MacMBoxExport
 					curFolderList.Insert(iForIndex, fStr);
 					if (!EmptyFolderFlag && Constants.class1Obj.TotEMailsPerFolderCountList[iForIndex] == 0)
 					{
-						Constants.class1Obj.One(iForIndex, iExportType);
+						Constants.class1Obj.InsertFolderExportSlot(iForIndex, iExportType);
 						LogDll.WriteLog(ConstantsDll.FOUREIGHT + Constants.class1Obj.inputListFin[iForIndex]);
 						if (iExportType == 24 || iExportType == 25 || iExportType == 27)
 						{
@@ -666,10 +666,10 @@ namespace MacMBoxExport
 													iMyCnt = iCurConvertedEMailsPerFolder.ToString();
 												}
 												string iMyPath = "";
-												Constants.class1Obj.Twenty(ref strSaveFile, DFP, curFolderList[index], iMyCnt, index, ref iMyPath, iExportType);
+												Constants.class1Obj.MakeUniqueEmlOrEmlxPath(ref strSaveFile, DFP, curFolderList[index], iMyCnt, index, ref iMyPath, iExportType);
 												try
 												{
-													Constants.class1Obj.TwentyOne(iExportType, ref mailMessage, strSaveFile, iMyPath);
+													Constants.class1Obj.SaveMessageAsEmlOrEmlx(iExportType, ref mailMessage, strSaveFile, iMyPath);
 												}
 												catch (Exception ex)
 												{
@@ -756,10 +756,10 @@ namespace MacMBoxExport
 													LogDll.WriteErrorLog(" " + message + " in VC.1.075");
 													iMyCnt2 = iCurConvertedEMailsPerFolder.ToString();
 												}
-												Constants.class1Obj.TwoTwo(ref strSaveFile2, DFP, curFolderList[index], iMyCnt2, iCurConvertedEMailsPerFolder);
+												Constants.class1Obj.MakeUniqueMsgPath(ref strSaveFile2, DFP, curFolderList[index], iMyCnt2, iCurConvertedEMailsPerFolder);
 												try
 												{
-													Constants.class1Obj.TwoThree(ref mailMessage, strSaveFile2);
+													Constants.class1Obj.SaveMessageAsMsg(ref mailMessage, strSaveFile2);
 												}
 												catch (Exception ex)
 												{
@@ -853,10 +853,10 @@ namespace MacMBoxExport
 														LogDll.WriteErrorLog(" " + message + " in VC.1.083");
 														iMyCnt3 = iCurConvertedEMailsPerFolder.ToString();
 													}
-													Constants.class1Obj.Eight(ref strSaveFile3, DFP, iMyCnt3, curFolderList[index], iCurConvertedEMailsPerFolder);
+													Constants.class1Obj.MakeUniqueEmlPath(ref strSaveFile3, DFP, iMyCnt3, curFolderList[index], iCurConvertedEMailsPerFolder);
 													try
 													{
-														Constants.class1Obj.Nine(mailMessage, strSaveFile3);
+														Constants.class1Obj.SaveMessageAsMhtml(mailMessage, strSaveFile3);
 													}
 													catch (Exception ex)
 													{
@@ -914,7 +914,7 @@ namespace MacMBoxExport
 														string strEmlFile = strSaveFile4;
 														try
 														{
-															Constants.class1Obj.Eleven(mailMessage, strSaveFile4);
+															Constants.class1Obj.SaveMessageAsHtml(mailMessage, strSaveFile4);
 														}
 														catch (Exception ex)
 														{
@@ -951,7 +951,7 @@ namespace MacMBoxExport
 															LogDll.WriteErrorLog(" " + message + " in VC.1.090");
 														}
 														File.ReadAllBytes(strEmlFile);
-														Constants.class1Obj.Twelve(strEmlFile, mapiMessage, mailMessage, strPath2);
+														Constants.class1Obj.AddHeaderAndAttachmentsToHtml(strEmlFile, mapiMessage, mailMessage, strPath2);
 													}
 													catch (Exception ex)
 													{
@@ -1043,7 +1043,7 @@ namespace MacMBoxExport
 														LogDll.WriteErrorLog(" " + message + " in VC.1.098");
 														fName = iCurConvertedEMailsPerFolder.ToString();
 													}
-													Constants.class1Obj.Five(ref strCmd, ref eFolderPath, fName, DFP, curFolderList[index], ref savingName, index);
+													Constants.class1Obj.PreparePdfExportPaths(ref strCmd, ref eFolderPath, fName, DFP, curFolderList[index], ref savingName, index);
 													string toFilePath = eFolderPath;
 													try
 													{
@@ -1473,7 +1473,7 @@ namespace MacMBoxExport
 													string strEmlFile = strSaveFile5;
 													try
 													{
-														Constants.class1Obj.Eleven(mailMessage, strSaveFile5);
+														Constants.class1Obj.SaveMessageAsHtml(mailMessage, strSaveFile5);
 													}
 													catch (Exception ex)
 													{
@@ -1495,8 +1495,8 @@ namespace MacMBoxExport
 														}
 													}
 													string savingName = "";
-													Constants.class1Obj.TwoSeven(ref savingName, strSaveFile5);
-													int iConvertResult = Constants.class1Obj.TwoEight(mapiMessage, strPath3, mailMessage, strEmlFile, savingName);
+													Constants.class1Obj.MakeTxtPath(ref savingName, strSaveFile5);
+													int iConvertResult = Constants.class1Obj.ConvertMessageToTxt(mapiMessage, strPath3, mailMessage, strEmlFile, savingName);
 													try
 													{
 														if (iConvertResult == 0)
@@ -1577,7 +1577,7 @@ namespace MacMBoxExport
 													string strEmlFile = strSaveFile6;
 													try
 													{
-														Constants.class1Obj.Eleven(mailMessage, strSaveFile6);
+														Constants.class1Obj.SaveMessageAsHtml(mailMessage, strSaveFile6);
 													}
 													catch (Exception ex)
 													{
@@ -1600,8 +1600,8 @@ namespace MacMBoxExport
 													}
 													_ = strEmlFile.Length;
 													string savingName = "";
-													Constants.class1Obj.TwoNine(ref savingName, strSaveFile6);
-													int iConvertResult = Constants.class1Obj.Thirty(mapiMessage, strPath4, mailMessage, strEmlFile, savingName);
+													Constants.class1Obj.MakeDocPath(ref savingName, strSaveFile6);
+													int iConvertResult = Constants.class1Obj.ConvertMessageToDoc(mapiMessage, strPath4, mailMessage, strEmlFile, savingName);
 													try
 													{
 														if (iConvertResult == 0)
@@ -1766,7 +1766,7 @@ namespace MacMBoxExport
 																		try
 																		{
 																			bSizeMatch = false;
-																			bSizeMatch = Constants.class1Obj.ThreeOneO((int)attachment.Size, dTab3AttSizeCheckDouble1);
+																			bSizeMatch = Constants.class1Obj.IsSizeOverAttachmentLimit((int)attachment.Size, dTab3AttSizeCheckDouble1);
 																		}
 																		catch (Exception ex)
 																		{
@@ -1794,7 +1794,7 @@ namespace MacMBoxExport
 																		}
 																		Microsoft.Graph.Models.FileAttachment attachment2 = iAttachment as Microsoft.Graph.Models.FileAttachment;
 																		string iAttName2 = Constants.class1Obj.GetAttName(attMapiMessage, mailMessage, attachment.Name, 0, iattNameIndex);
-																		bSizeMatch = Constants.class1Obj.ThreeTwoO(DFP, fStr, iAttName2, attachment2);
+																		bSizeMatch = Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, fStr, iAttName2, attachment2);
 																	}
 																}
 																if (bSizeMatch && bExtMatch)
@@ -2116,7 +2116,7 @@ namespace MacMBoxExport
 																		try
 																		{
 																			bSizeMatch = false;
-																			bSizeMatch = Constants.class1Obj.ThreeOneO((int)attachment3.Size, dTab3AttSizeCheckDouble1);
+																			bSizeMatch = Constants.class1Obj.IsSizeOverAttachmentLimit((int)attachment3.Size, dTab3AttSizeCheckDouble1);
 																		}
 																		catch (Exception ex)
 																		{
@@ -2146,7 +2146,7 @@ namespace MacMBoxExport
 																	}
 																	Microsoft.Graph.Models.FileAttachment attachment4 = iAttachment2 as Microsoft.Graph.Models.FileAttachment;
 																	string iAttName3 = Constants.class1Obj.GetAttName(iMapiMsg, mailMessage, attachment3.Name, 0, iattNameIndex);
-																	if (!Constants.class1Obj.ThreeTwoO(DFP, fStr, iAttName3, attachment4))
+																	if (!Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, fStr, iAttName3, attachment4))
 																	{
 																		continue;
 																	}
@@ -2178,7 +2178,7 @@ namespace MacMBoxExport
 																}
 																Microsoft.Graph.Models.FileAttachment attachment5 = iAttachment3 as Microsoft.Graph.Models.FileAttachment;
 																string iAttName4 = Constants.class1Obj.GetAttName(iMapiMsg, mailMessage, attachment3.Name, 0, iattNameIndex);
-																if (Constants.class1Obj.ThreeTwoO(DFP, fStr, iAttName4, attachment5))
+																if (Constants.class1Obj.SaveGraphAttachmentToFolder(DFP, fStr, iAttName4, attachment5))
 																{
 																	iAttDeleted++;
 																	iTotAttDeletedCount++;

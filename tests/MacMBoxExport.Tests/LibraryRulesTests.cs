@@ -83,7 +83,7 @@ namespace MacMBoxExport.Tests
             var exporter = new MailboxExporter();
             exporter.ConvertedEMailsPerFolderCountList.Add(0);
             string att = "", html = "", pdf = "";
-            exporter.Five(ref att, ref html, "x", dfp, "INBOX", ref pdf, 0);
+            exporter.PreparePdfExportPaths(ref att, ref html, "x", dfp, "INBOX", ref pdf, 0);
             Assert.Equal("old", File.ReadAllText(Path.Combine(dfp, "INBOX", "x_0.pdf")));
             Assert.False(File.Exists(pdf));
         }
