@@ -382,7 +382,7 @@ namespace MacMBoxExport
             try
             {
                 var folder = ExecuteGraphWithRetryAsync(
-                    () => GetGraphClient().MeHop(EmbeddedStringReader.ReadString(137910)).MailFolders[wellKnown].GetAsync(reqConfig =>
+                    () => GetGraphClient().Users[EmbeddedStringReader.ReadString(137910)].MailFolders[wellKnown].GetAsync(reqConfig =>
                     {
                         reqConfig.QueryParameters.Select = new[] { EmbeddedStringReader.ReadString(116497) };
                     }),

@@ -223,13 +223,4 @@ namespace MacMBoxExport
             }
         }
     }
-
-    public static class GraphServiceClientExtensions
-    {
-        // The mailbox a request goes to: "me" or a user id.
-        public static Microsoft.Graph.Users.Item.UserItemRequestBuilder MeHop(this GraphServiceClient client, string user)
-        {
-            return client.Users[user];
-        }
-    }
 }
