@@ -152,7 +152,7 @@ namespace MacMBoxExport
                         //SentRepresentingName
                         new SingleValueLegacyExtendedProperty { Id = "String {00020329-0000-0000-C000-000000000046} Name SentRepresentingName", Value = event1.Organizer.EmailAddress.Name },
                         //SentRepresentingEntryId
-                        new SingleValueLegacyExtendedProperty { Id = "Binary {00020329-0000-0000-C000-000000000046} Id 0x0042", Value = "000000000000000000000000000000000000000000" },
+                        new SingleValueLegacyExtendedProperty { Id = "Binary {00020329-0000-0000-C000-000000000046} Id 0x0042", Value = Convert.ToBase64String(new byte[21]) },
                         //SendRepresentingEmailAddress
                         new SingleValueLegacyExtendedProperty { Id = "String {00020329-0000-0000-C000-000000000046} Name SentRepresentingEmailAddress", Value = event1.Organizer.EmailAddress.Address },
                     }; 
@@ -293,7 +293,18 @@ namespace MacMBoxExport
 		        From = new Recipient
 		        {
 		            EmailAddress = new EmailAddress { Address = mailMessage.From?.Address, Name = mailMessage.From?.DisplayName }
-		        }
+		        },
+		        ToRecipients = ToGraphRecipients(mailMessage.To),
+		        CcRecipients = ToGraphRecipients(mailMessage.CC),
+		        BccRecipients = ToGraphRecipients(mailMessage.Bcc),
+		        Attachments = new List<Attachment>(BuildFileAttachments(mailMessage, "CreateMessageAsMime:")),
+		        // not a draft, with the message's own sent and received times
+		        SingleValueExtendedProperties = new List<SingleValueLegacyExtendedProperty>
+		        {
+		            new SingleValueLegacyExtendedProperty { Id = "Integer 0xE07", Value = "1" },
+		            new SingleValueLegacyExtendedProperty { Id = "SystemTime 0x39", Value = ToGraphSystemTime(mailMessage.Date) },
+		            new SingleValueLegacyExtendedProperty { Id = "SystemTime 0xE06", Value = ToGraphSystemTime(mailMessage.Date) }
+		        }.Where(p => p.Value != null).ToList()
 		    };
 
 		    while (retry)
@@ -453,7 +464,7 @@ namespace MacMBoxExport
 					new Microsoft.Graph.Models.SingleValueLegacyExtendedProperty
 					{
 						Id    = "Binary {00020329-0000-0000-C000-000000000046} Id 0x0042",
-						Value = "000000000000000000000000000000000000000000"
+						Value = Convert.ToBase64String(new byte[21])
 					},
 					// SendRepresentingEmailAddress
 					new Microsoft.Graph.Models.SingleValueLegacyExtendedProperty
@@ -471,7 +482,7 @@ namespace MacMBoxExport
 					new Microsoft.Graph.Models.SingleValueLegacyExtendedProperty
 					{
 						Id    = "Binary {00020329-0000-0000-C000-000000000046} Id 0x0043",
-						Value = "000000000000000000000000000000000000000000"
+						Value = Convert.ToBase64String(new byte[21])
 					}
 						}
 

@@ -101,8 +101,7 @@ namespace MacMBoxExport
 
                 if (isRefetchNeeded)
                 {
-                    ConstantsDll.NetNotAvl = true;
-                    return null;
+                    retryWithNewToken = true;
                 }
 
                 // Default: attempt recovery via refresh
@@ -221,8 +220,7 @@ namespace MacMBoxExport
 
                 if (isRefetchNeeded)
                 {
-                    ConstantsDll.NetNotAvl = true;
-                    return null;
+                    retryWithNewToken = true;
                 }
 
                 // Default: attempt recovery via refresh

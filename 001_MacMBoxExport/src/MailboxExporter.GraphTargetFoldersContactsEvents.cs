@@ -669,13 +669,6 @@ namespace MacMBoxExport
 						{
 							Name = mapiContact.ConvertibleName3,
 							Address = mapiContact.Email3AddressType == "SMTP" ?  mapiContact.Email3Address : "unknown@mail.example"
-						},
-
-
-						new EmailAddress
-						{
-							Name = mapiContact.ContactAddressPostalCode,
-							Address = mapiContact.JobTitle
 						}
 					} : null)
 
@@ -727,7 +720,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    return null;
+                    return result;
                 }
             }
             catch (Microsoft.Graph.ServiceException svcEx)
@@ -737,7 +730,7 @@ namespace MacMBoxExport
                 if (IsNetworkRelated(svcEx))
                 {
                     ConstantsDll.NetNotAvl = true;
-                    return null;
+                    return result;
                 }
                 else if (svcEx.ResponseStatusCode == 401 || svcEx.ResponseStatusCode == 403)
                 {
@@ -749,19 +742,19 @@ namespace MacMBoxExport
             {
                 LogDll.WriteErrorLog($"{httpEx.Message}  HTTP request failed (should issue case)");
                 ConstantsDll.NetNotAvl = true;
-                return null;
+                return result;
             }
             catch (TaskCanceledException tce)
             {
                 LogDll.WriteErrorLog($"Task canceled/timeout: {tce.Message}  maybe time out should issue case");
                 ConstantsDll.NetNotAvl = true;
-                return null;
+                return result;
             }
             catch (OperationCanceledException ocEx)
             {
                 bool results = LogDll.WriteErrorLog($"Operation canceled: {ocEx.Message}  maybe time out should issue case");
                 ConstantsDll.NetNotAvl = true;
-                return null;
+                return result;
             }
             catch (AggregateException ae)
             {
@@ -770,7 +763,7 @@ namespace MacMBoxExport
                 if (flattened.InnerExceptions.Any(e => e is HttpRequestException || e is TimeoutException || e is TaskCanceledException))
                 {
                     ConstantsDll.NetNotAvl = true;
-                    return null;
+                    return result;
                 }
                 else if (flattened.InnerExceptions.Any(e => IsAuthRelatedMessage(e.Message)))
                 {
@@ -785,7 +778,7 @@ namespace MacMBoxExport
                 if (msalEx.ErrorCode.Equals("origin_required") || msalEx.ErrorCode.Equals("platform_not_supported"))
                 {
                     ConstantsDll.NetNotAvl = true;
-                    return null;
+                    return result;
                 }
                 else
                 {
@@ -795,7 +788,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 bool results = LogDll.WriteErrorLog($"{ex.Message}   CreateSingleContact with photo");
-                return null;
+                return result;
             }
 
             if (auth_err)
@@ -803,7 +796,7 @@ namespace MacMBoxExport
                 if (!RefreshOTar())
                 {
                     bool results = LogDll.WriteErrorLog("No Success after RefreshOTar");
-                    return null;
+                    return result;
 
                 }
                 try
@@ -861,13 +854,6 @@ namespace MacMBoxExport
 						{
 							Name = mapiContact.ConvertibleName3,
 							Address = mapiContact.Email3AddressType == "SMTP" ?  mapiContact.Email3Address : "unknown@mail.example"
-						},
-
-
-						new EmailAddress
-						{
-							Name = mapiContact.ContactAddressPostalCode,
-							Address = mapiContact.JobTitle
 						}
 					} : null)
 
@@ -890,7 +876,7 @@ namespace MacMBoxExport
                         imgdata = mapiContact.ThumbnailPhoto;
                     }
 
-                    result = await ConstantsDll.graphServiceClientTar.Me.Contacts.PostAsync(newViaContacts);
+                    result ??= await ConstantsDll.graphServiceClientTar.Me.Contacts.PostAsync(newViaContacts);
 
                     if (imgdata != null && result != null)
                     {
@@ -910,12 +896,12 @@ namespace MacMBoxExport
                 catch (ODataError ex)
                 {
                     bool results = LogDll.WriteErrorLog("Odata Error, CreateSingleContact" + ex.Error?.Message);
-                    return null;
+                    return result;
                 }
                 catch (Exception av)
                 {
                     bool results = LogDll.WriteErrorLog($"CreateSingleContact with photo{ConstantsDll.ERROROTHERS}{av}    ");
-                    return null;
+                    return result;
                 }
             }
             return result;

@@ -119,11 +119,11 @@ namespace MacMBoxExport
                                             strextension = strOutputFilename.Substring(FileExtIndex + 1);
                                         }
                                     }
-                                    strattachfilepath = strattachfilepath + @""" <img src=""data:image/" + strextension + @";base64,";
+                                    strattachfilepath = strattachfilepath + @"""><img src=""data:image/" + strextension + @";base64,";
 
                                     var fileSize = attlength.ToString("#,##0");
 
-                                    strattachfilepath = strattachfilepath + fileSize + @" bytes "" /a>";
+                                    strattachfilepath = strattachfilepath + Convert.ToBase64String(File.ReadAllBytes(strfilepath)) + @""" /> " + fileSize + @" bytes</a>";
 
                                     if (strcontentID.Length > 1)
                                     {
@@ -218,10 +218,10 @@ namespace MacMBoxExport
                                     strextension = objMailattachment.Name.Substring(FileExtIndex + 1);
                                 }
 
-                                strattachMailfilepath = strattachMailfilepath + @""" <img src=""data:image/" + strextension + @";base64,";
+                                strattachMailfilepath = strattachMailfilepath + @"""><img src=""data:image/" + strextension + @";base64,";
 
                                 var fileSize = attlength.ToString("#,##0");
-                                strattachMailfilepath = strattachMailfilepath + fileSize + @" bytes "" /a>";
+                                strattachMailfilepath = strattachMailfilepath + Convert.ToBase64String(File.ReadAllBytes(strfilepath)) + @""" /> " + fileSize + @" bytes</a>";
                                 strattachMailfilepath = strattachMailfilepath + @"<p>
 												<table border=""0"" cellspacing=""0"" cellpadding=""0"" width=""610"" style=""border-collapse: collapse; border: medium none;"">
 													<tr>

@@ -68,6 +68,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 {
                     string strError = string.Format("{0}", ex);
                     bool bLogWritten = LogDll.WriteErrorLog("The files are not generated" + strError + "GenerateOlmFileLocallyReadFile");
+                    fs.Write(new byte[4], 0, 4);   // the entry keeps its CRC field, as for a folder
                 }
                 byte[] b1 = new byte[] {
                             (byte)iFileLength, (byte)(iFileLength >> 8), (byte)(iFileLength >> 16), (byte)(iFileLength >> 24), (byte)iFileLength, (byte)(iFileLength >> 8), (byte)(iFileLength >> 16), (byte)(iFileLength >> 24)
@@ -165,6 +166,7 @@ public void CreateOLMFile(string strFolderPath, string strOLMPath)
                 {
                     string strErrorPath = string.Format("{0}", exPath);
                     bool bLogWrittenPath = LogDll.WriteErrorLog("The files are not generated" + strErrorPath + "GenerateOlmFileLocallyWriteChachingFile");
+                    fs.Write(new byte[4], 0, 4);   // the entry keeps its CRC field, as for a folder
                 }
 
                 byte[] bsomeData = new byte[] {

@@ -10,7 +10,7 @@ namespace MacMBoxExport
     public partial class MailboxExporter
     {
         #region Tab1LoginProcDll Implementation
-        public void Tab1LoginProcDll(String selectedSource, String Tab1SourceEmail, ref String  Tab1SourceHost,
+        public void Tab1LoginProcDll(String selectedSource, ref String Tab1SourceEmail, ref String  Tab1SourceHost,
          ref String Tab1SourcePort, String Tab1Host, String Tab1Port)
         {
             if (selectedSource != null)

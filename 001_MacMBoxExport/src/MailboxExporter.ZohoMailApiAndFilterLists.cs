@@ -439,12 +439,12 @@ namespace MacMBoxExport
                             done = 1;
 
                         }
-                        else if(loc == "SAU")
+                        else if(loc == "POL")
                         {
                             dc = "pl"; mailDc = "";
                             done = 1;
                         }
-                        else if (loc == "SAU")
+                        else if (loc == "IRL")
                         {
                             dc = "ie"; mailDc = "";
                             done = 1;

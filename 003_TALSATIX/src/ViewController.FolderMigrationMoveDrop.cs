@@ -133,7 +133,7 @@ namespace MacMBoxExport
 						foldernm = MigratorObj.ConvertToLegalFileName(leaf[x].Name);
 						await Constants.class1Obj.CreateContactFolder(parentFol);
 						await Task.Delay(2000);
-						AspNetContactListAllGlobal = new List<Microsoft.Graph.Models.Contact>();
+						list = new List<Microsoft.Graph.Models.Contact>();
 
 						await Task.Delay(3000);
 						var result1 = await Constants.class1Obj.GetContactsFromFolders(Constants.inputListFinFID[x]);
@@ -168,7 +168,7 @@ namespace MacMBoxExport
 
 							for (int j = 0; j < list.Count; j++)
 							{
-								await Constants.class1Obj.CreateContactFolder(parentFol);
+								await Constants.class1Obj.CreateContactAsync(Tiraganino, list[j]);
 								await Task.Delay(2000);
 							}
 						}

@@ -664,7 +664,7 @@ namespace MacMBoxExport
             }
             if (selectedSource != "Zoho Mail")
             {
-                Constants.class1Obj.Tab1LoginProcDll(ConstantsDll.LOGINPROC_SOURCE.GetValueOrDefault(selectedSource, selectedSource), Tab1SourceEmail, ref Tab1SourceHost, ref Tab1SourcePort, Tab1Host.StringValue.Trim(), Tab1Port.StringValue.Trim());
+                Constants.class1Obj.Tab1LoginProcDll(ConstantsDll.LOGINPROC_SOURCE.GetValueOrDefault(selectedSource, selectedSource), ref Tab1SourceEmail, ref Tab1SourceHost, ref Tab1SourcePort, Tab1Host.StringValue.Trim(), Tab1Port.StringValue.Trim());
             }
             Tab1ProgressBar.StartAnimation(this);
             Tab1ConnectionStatusText.StringValue = "Connecting. Please wait...";

@@ -297,6 +297,32 @@ namespace MacMBoxExport.Tests
             }
         }
 
+        // An Exchange contact as the Office 365 destination creates it: its own addresses only, and when its photo can't
+        // be saved the contact, made once, is still handed back.
+        [Fact]
+        public void Office365DestinationContactKeepsItsAddressesWhenItsPhotoFails()
+        {
+            var contact = new Aspose.Email.Mapi.MapiContact { ThumbnailPhoto = new List<byte> { 1, 2, 3 } };
+            contact.NameInfo.DisplayName = "Ann Lee";
+            contact.ElectronicAddresses.Email1 = new Aspose.Email.Mapi.MapiContactElectronicAddress("Ann Lee", "SMTP", "ann@example.test");
+            contact.ProfessionalInfo.Title = "Engineer";
+            using (var graph = new FakeGraph())
+            {
+                try
+                {
+                    ConstantsDll.graphServiceClientTar = graph.Client;
+                    Assert.Equal("item-1", new MailboxExporter().CreateSingleContact(contact, "contacts-2", false).GetAwaiter().GetResult()?.Id);
+                }
+                finally
+                {
+                    ConstantsDll.graphServiceClientTar = null;
+                }
+                Assert.Equal(new[] { "POST /v1.0/me/contacts", "PUT /v1.0/me/contacts/item-1/photo/$value" }, graph.Requests);
+                Assert.Equal(new[] { "ann@example.test", "unknown@mail.example", "unknown@mail.example" },
+                    graph.Body.RootElement.GetProperty("emailAddresses").EnumerateArray().Select(a => a.GetProperty("address").GetString()));
+            }
+        }
+
         [Fact]
         public void AdminUsersCsvGivesTheEmailsOfItsFourthColumn()
         {

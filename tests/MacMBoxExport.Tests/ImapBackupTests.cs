@@ -144,7 +144,13 @@ namespace MacMBoxExport.Tests
                     break;
                 case "OLM":
                     using (ZipArchive olm = ZipFile.OpenRead(Directory.GetFiles(run, "*.olm").Single()))
-                        Assert.Contains(olm.Entries, e => e.FullName == "Local/INBOX/Attachments/report-3.pdf");
+                    {
+                        var report = new MemoryStream();
+                        olm.GetEntry("Local/INBOX/Attachments/report-3.pdf").Open().CopyTo(report);
+                        // the message's page shows the attachment as a picture of its data, linked, with its size
+                        string shown = "<img src=\"data:image/pdf;base64," + Convert.ToBase64String(report.ToArray()) + "\" /> " + report.Length + " bytes</a>";
+                        Assert.Contains(olm.Entries, e => e.FullName.StartsWith("Local/INBOX/Message_") && new StreamReader(e.Open()).ReadToEnd().Contains(shown));
+                    }
                     Assert.Single(Directory.GetFileSystemEntries(run));
                     break;
                 case "HTML":

@@ -131,12 +131,19 @@ namespace MacMBoxExport.Tests
             Assert.Equal(1, exporter.GetSelectedExportType("EML"));
             Assert.Equal(13, exporter.GetSelectedExportType("IMAP Server"));
             Assert.Equal(25, exporter.GetSelectedExportType("Extract Email Addresses"));
-            string host = "", port = "";
-            exporter.Tab1LoginProcDll("1&1 Mail", "alice@example.test", ref host, ref port, "", "");
-            Assert.Equal((ConstantsDll.ONEAND1_HOST, "993"), (host, port));
-            host = ""; port = "";
-            exporter.Tab1LoginProcDll("IMAP Server", "alice@example.test", ref host, ref port, "127.0.0.1", "143");
-            Assert.Equal(("127.0.0.1", "143"), (host, port));
+            string email = "alice", host = "", port = "";
+            exporter.Tab1LoginProcDll("1&1 Mail", ref email, ref host, ref port, "", "");
+            Assert.Equal(("alice@1und1.de", ConstantsDll.ONEAND1_HOST, "993"), (email, host, port));   // a bare name gets the provider's domain
+            email = "alice@example.test"; host = ""; port = "";
+            exporter.Tab1LoginProcDll("IMAP Server", ref email, ref host, ref port, "127.0.0.1", "143");
+            Assert.Equal(("alice@example.test", "127.0.0.1", "143"), (email, host, port));
+            // Zoho's three-letter data-centre locations
+            foreach (var (location, domain) in new[] { ("SAU", "sa"), ("POL", "pl"), ("IRL", "ie") })
+            {
+                string dc = "", mailDc = "";
+                Assert.Equal(1, exporter.GetDC(location, ref dc, ref mailDc));
+                Assert.Equal(domain, dc);
+            }
         }
     }
 }
